@@ -1,0 +1,9 @@
+namespace Caltevia.Manager.Mobile.Model
+{
+    public enum AuditPeriodType
+    {
+        Weekly,
+        Monthly,
+        Yearly
+    }
+}

@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace Caltevia.Manager.Mobile.Model
+{
+    public class DeviceNotificationToken : Cacheable
+    {
+        public string DeviceToken { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Caltevia.Manager.Mobile.Model
+{
+    public enum KPPActionType
+    {
+        Action,
+        Project
+    }
+}

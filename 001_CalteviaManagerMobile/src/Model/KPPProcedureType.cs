@@ -1,0 +1,9 @@
+namespace Caltevia.Manager.Mobile.Model
+{
+    public enum KPPProcedureType
+    {
+        Undefined,
+        Procedure,
+		StandardAction
+    }
+}

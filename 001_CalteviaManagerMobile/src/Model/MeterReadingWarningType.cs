@@ -1,0 +1,12 @@
+namespace Caltevia.Manager.Mobile.Model
+{
+	public enum MeterReadingWarningType
+	{
+		None,
+		Previous,
+		Next,
+		PreviousAndNext,
+		DateOverwrite,
+		AlarmThreshold
+	}
+}

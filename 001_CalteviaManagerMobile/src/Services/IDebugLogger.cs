@@ -1,0 +1,7 @@
+namespace Caltevia.Manager.Mobile.Services
+{
+    public interface IDebugLogger
+    {
+        void Log( string message );
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+
+namespace Caltevia.Manager.Mobile.Services
+{
+	public interface INotificationRegistration
+	{
+		Task RegisterForAppNotifications();
+		Task UnRegisterForAppNotifications();
+	}
+}

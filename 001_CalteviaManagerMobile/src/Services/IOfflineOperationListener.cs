@@ -1,0 +1,7 @@
+namespace Caltevia.Manager.Mobile.Services
+{
+    public interface IOfflineOperationListener
+    {
+        void OfflineOperationsExecuted( DataUpdatedArgs args );
+    }
+}

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+using Caltevia.Manager.Mobile.Model;
+
+
+namespace Caltevia.Manager.Mobile.Services
+{
+    public interface IUsageLogging
+    {
+        Task LogUsageData( UsageLogMessage message );
+    }
+}

@@ -1,0 +1,9 @@
+namespace Caltevia.Manager.Mobile.Services.Login
+{
+    public enum FailureTypeEnum
+    {
+        InvalidLogin,
+        ConnectionError,
+        Unknown
+    }
+}

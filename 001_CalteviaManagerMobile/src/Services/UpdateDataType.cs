@@ -1,0 +1,7 @@
+namespace Caltevia.Manager.Mobile.Services
+{
+	public enum UpdateDataType
+	{
+        MeterReading
+	}
+}

@@ -1,0 +1,13 @@
+namespace Caltevia.Manager.Mobile
+{
+	public enum SourceObjectType
+	{
+		Unknown,
+		Task,
+		Meter,
+		CodedObject,
+		LongTermPlanningAction,
+		Audit,
+		AuditPoint
+	}
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Caltevia.Manager.Model.RestModel.LAP
+{
+    /// <summary>
+    /// Required makes the note compulsory.
+    /// </summary>
+    public class AuditPointNoteRm
+    {
+        [Required]
+        public string Note { get; set; }
+    }
+}
