@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Caltevia.Manager.Model.RestModel.COB;
 using Newtonsoft.Json;
 
 namespace Caltevia.Manager.Mobile.Model

@@ -1,4 +1,3 @@
-using Caltevia.Manager.Model.RestModel.COB;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -9,7 +9,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
-using Caltevia.Manager.Mobile.Helpers;
 using Xamarin.Essentials;
 using Caltevia.Manager.Mobile.Api;
 using Caltevia.Manager.Mobile.Cache;

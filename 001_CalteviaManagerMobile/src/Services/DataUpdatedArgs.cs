@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Caltevia.Manager.Mobile.Model;
-using Caltevia.Manager.Mobile.Services.DataStorage;
 using Caltevia.Manager.Mobile.Extensions;
 
 namespace Caltevia.Manager.Mobile.Services

@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Nito.AsyncEx.Synchronous;
-using Caltevia.Manager.Mobile.Utilities;
 
 namespace Caltevia.Manager.Mobile.Services.Login
 {

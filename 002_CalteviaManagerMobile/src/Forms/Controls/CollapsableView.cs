@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Caltevia.Manager.Mobile.Forms;
-using Caltevia.Manager.Mobile.Helpers;
 using Xamarin.Forms;
 
 namespace Caltevia.Manager.Mobile.Forms.Controls

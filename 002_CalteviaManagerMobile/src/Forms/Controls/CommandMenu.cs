@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Linq;
-using Caltevia.Manager.Mobile.Helpers;
 using Xamarin.Forms;
 
 namespace Caltevia.Manager.Mobile.Forms.Controls

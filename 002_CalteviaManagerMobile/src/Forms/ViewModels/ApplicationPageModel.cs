@@ -7,8 +7,6 @@ using Xamarin.Forms;
 
 using FreshMvvm;
 
-using Caltevia.Manager.BackgroundDataSender;
-using Caltevia.Manager.Mobile.DataModel;
 using Caltevia.Manager.Mobile.Extensions;
 using Caltevia.Manager.Mobile.Forms.Features.Audit;
 using Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning;

@@ -8,14 +8,10 @@ using System.Linq;
 using System.Windows.Input;
 using Caltevia.Manager.Mobile.utils;
 using Caltevia.Manager.Mobile.Model;
-using PropertyChanged;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
-using static Caltevia.Manager.WebClient.ManagerApi;
 using Caltevia.Manager.Mobile.Services;
-using Caltevia.Manager.Mobile.Forms.Features.Attachments;
-using Caltevia.Manager.Mobile.Services.FileData;
 
 namespace Caltevia.Manager.Mobile.Forms.ViewModels
 {

@@ -6,16 +6,12 @@ using Plugin.Media.Abstractions;
 using System.Windows.Input;
 using Plugin.Media;
 using Caltevia.Manager.Mobile.utils;
-using PropertyChanged;
 using System.Net.Http;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Caltevia.Manager.Mobile.Services;
-using Caltevia.Manager.Mobile.Forms.Features.Attachments;
-using Caltevia.Manager.Mobile.Services.FileData;
 using Caltevia.Manager.Mobile.Model;
-using static Caltevia.Manager.WebClient.ManagerApi;
 namespace Caltevia.Manager.Mobile.Forms.ViewModels
 {
 	/// <summary>

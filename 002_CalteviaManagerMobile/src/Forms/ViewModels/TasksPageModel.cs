@@ -1,11 +1,6 @@
-using Caltevia.Manager.Mobile.Core.Services;
-using Caltevia.Manager.Mobile.DTO;
 using Caltevia.Manager.Mobile.Model;
-using Caltevia.Manager.Mobile.Forms.Constants;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
-using Caltevia.Manager.Mobile.Forms.Util;
-using Caltevia.Manager.Mobile.Mapper;
 using Caltevia.Manager.Mobile.Services;
 using System;
 using System.Threading.Tasks;

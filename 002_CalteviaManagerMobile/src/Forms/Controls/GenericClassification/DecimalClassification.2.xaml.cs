@@ -1,4 +1,3 @@
-using Caltevia.Manager.Mobile.Forms.Interfaces;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;

@@ -1,12 +1,9 @@
 using System.ComponentModel;
 using System.Reactive.Linq;
-using Caltevia.Manager.Mobile.Internals;
-using Caltevia.Manager.Mobile.Models.Global;
 using Caltevia.Manager.Mobile.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Caltevia.Manager.Mobile.Model;
-using Xamarin.Forms.Platform.Android;
 
 namespace Caltevia.Manager.Mobile.Forms.Controls.GenericClassification {
     [XamlCompilation(XamlCompilationOptions.Compile)]

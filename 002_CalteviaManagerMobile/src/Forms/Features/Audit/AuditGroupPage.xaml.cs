@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Caltevia.Manager.Model;
-using Caltevia.Manager.Mobile.Core.ViewModels;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 {

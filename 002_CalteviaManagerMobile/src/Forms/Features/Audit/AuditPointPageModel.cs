@@ -1,5 +1,4 @@
 using FreshMvvm;
-using Caltevia.Manager.Model.RestModel.MobileGateway;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
 using Caltevia.Manager.Mobile.Forms.Features.ServiceRequest;
@@ -17,9 +16,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.Model;
-using Caltevia.Manager.Mobile.Reports;
 using Caltevia.Manager.Mobile.Repository;
 using Caltevia.Manager.Mobile.Services;
 using Rg.Plugins.Popup.Services;

@@ -1,5 +1,4 @@
 using System;
-using Caltevia.Manager.Mobile.Core.PubSubEvents;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Xamarin.Essentials;

@@ -1,5 +1,4 @@
 using System;
-using Caltevia.Manager.Mobile.Core.DependencyServices;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Xamarin.Forms;
 

@@ -4,9 +4,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
   using System.Threading.Tasks;
   using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
   using Caltevia.Manager.Mobile.Forms.Features.OwnTasks;
-  using Caltevia.Manager.Mobile.Forms.Tabs;
   using Caltevia.Manager.Mobile.Forms.ViewModels;
-  using Caltevia.Manager.Mobile.Interfaces;
   using Caltevia.Manager.Mobile.Model;
   using Caltevia.Manager.Mobile.Services;
   using Xamarin.Forms;

@@ -1,16 +1,8 @@
-using Caltevia.Manager.Mobile.Core.State;
-using Caltevia.Manager.Mobile.Forms.Constants;
 using Caltevia.Manager.Mobile.Forms.Controls;
-using Caltevia.Manager.Mobile.Forms.Features.Helpers;
-using Caltevia.Manager.Mobile.Forms.Features.Languages;
-using Caltevia.Manager.Mobile.Forms.Features.TaskPage;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
-using Caltevia.Manager.Mobile.Forms.Utilities;
-using Caltevia.Manager.Mobile.Core.Utilities;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using Caltevia.Manager.Mobile.Core.Extensions;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Core;
 

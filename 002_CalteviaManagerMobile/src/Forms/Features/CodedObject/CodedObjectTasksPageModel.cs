@@ -1,22 +1,13 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Caltevia.Manager.Mobile.Forms.Features.Events;
-using Caltevia.Manager.Mobile.Forms.Features.Events.Forms;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Model;
-using Caltevia.Manager.Mobile.Model.Features.Events;
-using Caltevia.Manager.Mobile.Model.Features.Events.Forms;
-using Caltevia.Manager.Mobile.Model.Features.Events.Garo;
 using Caltevia.Manager.Mobile.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Caltevia.Manager.Mobile.Core.Localization;
-using Caltevia.Manager.Resources;
 using Xamarin.Forms;
-using Caltevia.Manager.Mobile.Forms.Features.Events.FireAlarmBMSReset;
-using Caltevia.Manager.Mobile.Forms.Resources;
 using Plugin.CurrentActivity;
 using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 

@@ -12,7 +12,6 @@ using Caltevia.Manager.Model.RestModel;
 using Caltevia.Manager.Mobile.ServerIntegration;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Forms.Extensions;
-using Caltevia.Manager.Common;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 {

@@ -1,4 +1,3 @@
-using Caltevia.Manager.Localized.Resources;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Caltevia.Manager.Mobile.Forms.Xaml;
 using Xamarin.Forms;

@@ -1,6 +1,4 @@
-using Caltevia.Manager.Mobile.Forms.Helpers;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
-using Caltevia.Manager.Mobile.Forms.ViewModels.Favorites;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

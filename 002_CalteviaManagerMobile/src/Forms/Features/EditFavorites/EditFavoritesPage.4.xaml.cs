@@ -1,4 +1,3 @@
-using Caltevia.Manager.Mobile.Forms.Framework.FreshMVVM;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Xamarin.Forms.Xaml;
 

@@ -1,4 +1,3 @@
-using Caltevia.Manager.Mobile.Core.Features.LongTermPlanning;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using System;
 using System.Threading.Tasks;

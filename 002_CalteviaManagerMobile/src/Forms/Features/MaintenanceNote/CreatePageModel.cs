@@ -1,7 +1,5 @@
 using Caltevia.Manager.Model.RestModel.Common;
 using Caltevia.Manager.Mobile.Core;
-using Caltevia.Manager.Mobile.Features._Resources;
-using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;

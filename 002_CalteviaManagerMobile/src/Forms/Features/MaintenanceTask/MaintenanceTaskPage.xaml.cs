@@ -1,9 +1,5 @@
 using System.Reactive.Linq;
-using Caltevia.Manager.Mobile.Core.Features.MaintenanceTask;
-using Caltevia.Manager.Mobile.Core.Helpers;
-using Caltevia.Manager.Mobile.Forms.Behaviors;
 using Caltevia.Manager.Mobile.Forms.Controls;
-using Caltevia.Manager.Mobile.Forms.Helpers;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Caltevia.Manager.Mobile.Forms.Xaml;
 using Xamarin.Forms;

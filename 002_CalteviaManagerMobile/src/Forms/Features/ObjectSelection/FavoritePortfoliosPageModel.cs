@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Caltevia.Manager.Mobile.Forms.ListPicker;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;

@@ -1,10 +1,8 @@
 using Caltevia.Manager.Mobile.Core;
 using System.Linq;
-using Caltevia.Manager.Mobile.Forms.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Model = Caltevia.Manager.Mobile.Model;
-using NavigationPage = Caltevia.Manager.Mobile.Forms.Features.Navigation.NavigationPage;
 using FreshMvvm;
 using Caltevia.Manager.Mobile.Services;
 

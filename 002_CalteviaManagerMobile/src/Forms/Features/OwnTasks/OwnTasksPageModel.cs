@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
-using Plugin.Multilingual;
 using Xamarin.Forms;
 using CodedObjectTaskItem = Caltevia.Manager.Mobile.Model.CodedObjectTask;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows.Input;
-using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Xamarin.Forms;
 using FreshMvvm;
 

@@ -1,8 +1,6 @@
 using System;
-using Caltevia.Manager.Mobile.Core.ViewModels.ServiceRequest;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Caltevia.Manager.Mobile.Core.ViewModels.ServiceRequest.CreateViewModel;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 {

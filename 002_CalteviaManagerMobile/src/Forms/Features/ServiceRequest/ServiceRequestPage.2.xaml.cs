@@ -1,16 +1,8 @@
 #pragma warning disable RECS0108 // Warns about static fields in generic types
-using Caltevia.Manager.Mobile.Features.Common.Extensions;
-using Caltevia.Manager.Mobile.Forms.Bases;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
-using Caltevia.Manager.Mobile.Forms.Popups;
-using Caltevia.Manager.Mobile.Forms.Pages.Auth;
-using Caltevia.Manager.Mobile.Forms.Pages.Home;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
-using Caltevia.Manager.Mobile.Forms.Services.RequestFactory;
 using Caltevia.Manager.Mobile.Localization;
-using Caltevia.Manager.Mobile.Services.Authentication;
-using Caltevia.Manager.Model.CommonModels;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,13 +1,8 @@
 #pragma warning disable RCS1036 // Remove unnecessary blank line.
 
 using System;
-using Caltevia.Manager.Mobile.Controls;
 using Caltevia.Manager.Mobile.Forms.Controls;
-using Caltevia.Manager.Mobile.Forms.Controls.EventArgsModels;
-using Caltevia.Manager.Mobile.Forms.Features.Assets;
-using Caltevia.Manager.Mobile.Forms.Features.Supervisors;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
-using Caltevia.Manager.Mobile.Shared.Notifications.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
