@@ -6,6 +6,11 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
 {
     public class CommandMenuCommand : CommandMenu<object>, ICommand
     {
+        public CommandMenuCommand(string title, string cancel, params CommandMenuItem<object>[] options)
+            : base(title, cancel, options)
+        {
+        }
+
         public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter)

@@ -10,10 +10,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
 [XamlFilePath (@"C:\Projects\Mobile\src\Forms\Features\ObjectSelection\FavoritePortfoliosPage.xaml")]
 public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCustomStyle
 {
-	public FavoritePortfoliosPage ()
-	{
-		InitializeComponent ();
-	}
+	private FavoritePortfoliosPage PortfoliosPage;
+	private TabButtonSet buttons;
+	private TabButton btnFavorites, btnNearby;
 
 	private void InitializeComponent ()
 	{
@@ -41,17 +40,17 @@ public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCusto
 		var sectionContent = new Style (typeof (StackLayout));
 		// The thickness is left 16, top 4, right 0, bottom 6, so content is inset on the left
 		// only. The two styles below repeat these values.
-		sectionContent.Setters.Add (new Setter { Property = Layout.PaddingProperty, Value = new Thickness (16, 4, 0, 6) });
+		sectionContent.Setters.Add (new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness (16, 4, 0, 6) });
 		sectionContent.Setters.Add (new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White });
 		resources.Add ("SectionContent", sectionContent);
 
 		var subSectionContent = new Style (typeof (StackLayout));
-		subSectionContent.Setters.Add (new Setter { Property = Layout.PaddingProperty, Value = new Thickness (16, 4, 0, 6) });
+		subSectionContent.Setters.Add (new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness (16, 4, 0, 6) });
 		subSectionContent.Setters.Add (new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White });
 		resources.Add ("SubSectionContent", subSectionContent);
 
 		var subSectionContentGrid = new Style (typeof (Grid));
-		subSectionContentGrid.Setters.Add (new Setter { Property = Layout.PaddingProperty, Value = new Thickness (16, 4, 0, 6) });
+		subSectionContentGrid.Setters.Add (new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness (16, 4, 0, 6) });
 		subSectionContentGrid.Setters.Add (new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White });
 		resources.Add ("SubSectionContentGrid", subSectionContentGrid);
 
@@ -72,6 +71,7 @@ public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCusto
 		resources.Add ("NotificationMessages", notificationMessages);
 
 		resources.Add ("IsZero", new IsZeroToBooleanConverter ());
+		resources.Add ("GreaterThanZero", new GreaterThanZeroToBooleanConverter ());
 
 		// Reading "MainText" from the application resources happens once, while the page is built.
 		// The key must already exist there or the indexer throws and the page cannot be created.
@@ -159,7 +159,7 @@ public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCusto
 		listView.IsVirtualScrollingEnabled = true;
 		listView.HorizontalOptions = LayoutOptions.FillAndExpand;
 		// The 80 units of bottom padding leave empty space below the last row.
-		listView.SetValue (Layout.PaddingProperty, new Thickness (0, 0, 0, 80));
+		listView.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (0, 0, 0, 80));
 		listView.SetBinding (HierarchicalListView.IsLoadingProperty, "IsBusy");
 		listView.VerticalOptions = LayoutOptions.FillAndExpand;
 		listView.Style = listStyle;
@@ -169,24 +169,18 @@ public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCusto
 		object[] TemplateParents (DataTemplate template) => new object[] { template, listView, refreshView, layout, this };
 
 		var sectionTemplate = new DataTemplate ();
-		((IDataTemplate)sectionTemplate).LoadTemplate = new SectionTemplateLoader { parentValues = TemplateParents (sectionTemplate), root = this }.LoadDataTemplate;
+		((IDataTemplate)sectionTemplate).LoadTemplate = new go { parentValues = TemplateParents (sectionTemplate), root = this }.LoadDataTemplate;
 		listView.SectionTemplate = sectionTemplate;
 
 		var itemTemplate = new DataTemplate ();
-		((IDataTemplate)itemTemplate).LoadTemplate = new ItemTemplateLoader { parentValues = TemplateParents (itemTemplate), root = this }.LoadDataTemplate;
+		((IDataTemplate)itemTemplate).LoadTemplate = new CodedObjectCellTemplateLoader { parentValues = TemplateParents (itemTemplate), root = this }.LoadDataTemplate;
 		listView.ItemTemplate = itemTemplate;
 
-		var itemLoadingTemplate = new DataTemplate ();
-		((IDataTemplate)itemLoadingTemplate).LoadTemplate = new ItemLoadingTemplateLoader { parentValues = TemplateParents (itemLoadingTemplate), root = this }.LoadDataTemplate;
-		listView.ItemLoadingTemplate = itemLoadingTemplate;
+		listView.ItemLoadingTemplate = CreateLoadingTemplate ();
 
-		var subItemTemplate = new DataTemplate ();
-		((IDataTemplate)subItemTemplate).LoadTemplate = new SubItemTemplateLoader { parentValues = TemplateParents (subItemTemplate), root = this }.LoadDataTemplate;
-		listView.SubItemTemplate = subItemTemplate;
+		listView.SubItemTemplate = CreatePortfolioItemTemplate ();
 
-		var missingItemsTemplate = new DataTemplate ();
-		((IDataTemplate)missingItemsTemplate).LoadTemplate = new MissingItemsTemplateLoader { parentValues = TemplateParents (missingItemsTemplate), root = this }.LoadDataTemplate;
-		listView.MissingItemsTemplate = missingItemsTemplate;
+		listView.MissingItemsTemplate = CreateNoFavoritesTemplate ();
 
 		// The list is the refresh view's content, so pulling the list down runs Refresh.
 		refreshView.Content = listView;

@@ -13,6 +13,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
 
           private sealed partial class go
           {
+              internal object[] parentValues;
+              internal object root;
+
               /// <summary>
               /// Builds one row: a type/state icon, the name texts, then the badge and toggle;
               /// children are added left to right, so the insertion order is the visual order.

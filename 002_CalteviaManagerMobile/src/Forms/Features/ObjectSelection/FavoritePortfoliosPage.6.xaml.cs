@@ -11,6 +11,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
     {
         private sealed partial class CodedObjectCellTemplateLoader
         {
+            internal object[] parentValues;
+            internal object root;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid
@@ -127,7 +130,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
                 };
                 // Padding is set through the property so that the 16-unit insets on both sides
                 // widen the tap area around the 16-unit arrow.
-                openCloseButton.SetValue(Layout.PaddingProperty, new Thickness(16d, 0d, 16d, 0d));
+                openCloseButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(16d, 0d, 16d, 0d));
                 // One-way, so the arrow follows IsOpen but toggling it never writes back;
                 // expanding goes through the view model.
                 openCloseButton.SetBinding(OpenCloseButton.IsToggledProperty, new Binding("IsOpen", BindingMode.OneWay));

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCustomStyle
     {
         private DataTemplate CreateNoFavoritesTemplate()

@@ -187,7 +187,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
         private async Task UpdateServiceRequestCounts(Model.Portfolio item, PortfolioVM pvm, bool forceRefresh)
         {
             Model.PortfolioServiceRequestCounts counts;
-            if (item.AllowedProcesses.Contains(Model.Process.ManageServiceRequestProcess))
+            if (item.AllowedProcesses.Contains(Model.Process.ServiceRequests))
             {
                 counts = await repo.GetOpenServiceRequestCount(item.PortfolioId, item.CustomerId, forceRefresh);
             }
