@@ -7,6 +7,7 @@ namespace Caltevia.Manager.Mobile.Model
 		Portfolio,
 		Equipment,
 		PrivatePortfolio,
-		Undefined
+		Undefined,
+		Site
 	}
 }

@@ -5,6 +5,7 @@ using Caltevia.Manager.Mobile.Localization;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.ServerIntegration;
 using Newtonsoft.Json;
+using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 
 namespace Caltevia.Manager.Mobile.Operations
 {

@@ -35,7 +35,7 @@ namespace Caltevia.Manager.Mobile.Operations.LAP
                 Id = rm.Id,
                 Name = rm.Name,
                 Auditor = $"{rm.Auditor.FirstName} {rm.Auditor.LastName}",
-                Status = rm.Status,
+                Status = (Model.TaskStatus)rm.Status,
                 StartDate = rm.StartDate,
                 EndDate = rm.EndDate,
                 ServiceAreas = rm.ServiceAreas.Select(x => x.Name).ToList()

@@ -8,7 +8,7 @@ using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
 using Caltevia.Manager.Mobile.Services.Login;
 using Caltevia.Manager.Mobile.ServerIntegration;
-using Caltevia.Manager.Mobile.ServerIntegration.Models.DeviceRegistration;
+using static Caltevia.Manager.Mobile.ServerIntegration.Models.DeviceRegistration;
 
 namespace Caltevia.Manager.Mobile.Droid.Services
 {
@@ -123,7 +123,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
         {
             try
             {
-                return await api.CreateOrUpdateRegistrationAsync(token, NotificationPlatform.FCM);
+                return await api.CreateOrUpdateRegistrationAsync(token, NotificationPlatform.Fcm);
             }
             catch (Exception exception)
             {
@@ -138,7 +138,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
         {
             try
             {
-                return await api.DeregistrationAsync(serverId,NotificationPlatform.FCM);
+                return await api.DeregistrationAsync(serverId,NotificationPlatform.Fcm);
             }
             catch (Exception exception)
             {

@@ -392,7 +392,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 			{
 				ReadingWarning = GetWarningText(e.Warning.Type);
 
-				if (e.Warning.Type == MeterReadingWarningType.SameDayCollision)
+				if (e.Warning.Type == MeterReadingWarningType.DateOverwrite)
 				{
 					// Server knows which reading to overwrite, use it
 					retryStatus = RetryStatus.Overwrite;
@@ -412,11 +412,11 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 		string GetWarningText(MeterReadingWarningType warningType)
 		{
 			var warningName = Enum.GetName(typeof(MeterReadingWarningType), warningType);
-			var instructionStr = warningType == MeterReadingWarningType.SameDayCollision ?
+			var instructionStr = warningType == MeterReadingWarningType.DateOverwrite ?
 					"CodedObjectEnergyView_MeterReadingWarning_DateOverwrite_Instructions" :
 					"CodedObjectEnergyView_MeterReadingWarning_Fix_Instructions";
 			// The resource key is built from the enum name, for example
-			// "CodedObjectEnergyView_MeterReadingWarning_SameDayCollision". Renaming an enum
+			// "CodedObjectEnergyView_MeterReadingWarning_DateOverwrite". Renaming an enum
 			// member needs a matching resource key.
 			return $"{parent.R($"CodedObjectEnergyView_MeterReadingWarning_{warningName}")}. {parent.R(instructionStr)}.";
 		}
