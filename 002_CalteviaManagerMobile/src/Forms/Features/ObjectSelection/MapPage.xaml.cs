@@ -15,6 +15,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.GoogleMaps;
+    using Map = Xamarin.Forms.GoogleMaps.Map;
 
     public partial class MapPage : CalteviaContentPage, IProvideCustomStyle
     {
