@@ -11,7 +11,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
 {
     public class MapPageModel : ObjectSelectorPageModel
     {
-        public MapPageModel(Services.LocalRepository repo, ObjectCache cache) : base(repo, cache)
+        public MapPageModel(Mobile.Services.LocalRepository repo, ObjectCache cache) : base(repo, cache)
         {
             // The Lazy wrapper means the permission prompt runs at most once per page model,
             // however often the page reappears; later appearances reuse the same task result.
