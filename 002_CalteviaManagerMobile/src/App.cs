@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Threading.Tasks;
 using Akavache;
 using FreshMvvm;
@@ -81,6 +82,13 @@ namespace Caltevia.Manager.Mobile
         }
 
         public static App CurrentApp => Current as App;
+
+        public static Color DefaultBarBackgroundColor => CalteviaMobileTheme.DefaultBarBackgroundColor;
+
+        /// <summary>
+        /// The platform registers its UI-thread scheduler in the DependencyService before the app starts.
+        /// </summary>
+        public static IScheduler MainThreadScheduler => DependencyService.Get<IMainThreadScheduler>();
 
         public static TimeService Time => FreshIOC.Container.Resolve<TimeService>();
 

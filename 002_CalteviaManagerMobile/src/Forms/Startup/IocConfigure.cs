@@ -111,6 +111,7 @@ namespace Caltevia.Manager.Mobile.Forms.Startup
                                            FreshIOC.Container.Resolve<IOfflineOperationListener>());
             FreshIOC.Container.Register<LocalRepository>(repo);
             FreshIOC.Container.Register<ILocalRepositoryOperationsAdmin>(repo);
+            FreshIOC.Container.Register<IAppStartupService, AppStartupService>();
 
 
             // Two registrations wrap one inner manager: IOperationManager gets the notifying

@@ -244,7 +244,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Login
 
             switch (failureResult.Type)
             {
-                case FailureTypeEnum.UnauthorizedOrNoRole:
+                case FailureTypeEnum.InvalidLogin:
                     ErrorMessage = App.CurrentApp.Translations.GetText("LoginView_Error");
                     break;
                 case FailureTypeEnum.ConnectionError:

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Caltevia.Manager.Mobile.Forms.Services
+{
+    public interface IAppStartupService
+    {
+        Task RefreshMemberData();
+    }
+}
