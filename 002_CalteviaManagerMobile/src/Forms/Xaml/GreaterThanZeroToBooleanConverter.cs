@@ -5,12 +5,18 @@ using Xamarin.Forms;
 namespace Caltevia.Manager.Mobile.Forms.Xaml
 {
     /// <summary>
-    /// True when a count is above zero.
+    /// True for a number above zero; false for zero, a negative number or null.
     /// </summary>
     public class GreaterThanZeroToBooleanConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => System.Convert.ToInt64(value ?? 0) > 0;
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return System.Convert.ToDecimal(value ?? 0, CultureInfo.InvariantCulture) > 0;
+        }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
