@@ -1,0 +1,24 @@
+// The host program: runs the app as the Android head would, printing each page that comes to the
+// top, each alert and each toast. Each line read from standard input is the answer to the next
+// alert, action sheet or prompt; the run ends when standard input ends.
+using System;
+using System.IO;
+
+namespace Caltevia.Manager.Mobile.Host
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var dataFolder = Environment.GetEnvironmentVariable("CALTEVIA_HOST_DATA")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "caltevia-host");
+            var head = new AndroidHead(Console.Out, dataFolder);
+            head.Closed += () => Environment.Exit(0);
+            head.Start(args);
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+                head.Forms.Answers.Enqueue(line);
+            head.Stop();
+        }
+    }
+}
