@@ -41,7 +41,7 @@ namespace StubServer
         public Guid Customer;
         public byte[] Bytes;
         public long Id(string name = "id") => long.Parse((string)Http.Request.RouteValues[name]);
-        public string Q(string name) => Http.Request.Query[name];
+        public string Q(string name) => string.IsNullOrEmpty(Http.Request.Query[name]) ? null : (string)Http.Request.Query[name];
         public T Body<T>() => JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(Bytes), Json) ?? throw Bad("A request body is required");
     }
 
@@ -296,7 +296,7 @@ namespace StubServer
             Get("service-requests/{id:long}", c =>
             {
                 var r = s.Sr(c.Customer, c.Id());
-                return With(SrRm(r), new { History = r.History, Images = Images(r.Documents) });
+                return With(SrRm(r), new { History = Enumerable.Reverse(r.History), Images = Images(r.Documents) });
             });
             Get("objects/{co:long}/service-request-settings", c =>
             {
@@ -410,7 +410,7 @@ namespace StubServer
                 var last = n.History.LastOrDefault(h => h.Type == MaintenanceNoteHistoryTypeRm.Comment);
                 n.Rm.LastComment = last?.Value;
                 n.Rm.LastCommentBy = last == null ? null : Person(s.Users.FirstOrDefault(u => FullName(u) == last.UpdatedBy)) ?? new() { FirstName = last.UpdatedBy };
-                return With(n.Rm, new { History = n.History, Images = Images(n.Documents) });
+                return With(n.Rm, new { History = Enumerable.Reverse(n.History), Images = Images(n.Documents) });
             });
             Get("objects/{co:long}/maintenance-note-settings", c =>
             {
@@ -481,7 +481,7 @@ namespace StubServer
                 var rm = Clone(t.Rm);
                 if (long.TryParse(c.Q("objectId"), out var co)) { var ids = s.Subtree(co).ToHashSet(); rm.Jobs = rm.Jobs.Where(j => ids.Contains(j.ObjectId)).ToList(); }
                 rm.Jobs.ForEach(j => j.CodedObject = s.NameRm(j.ObjectId));
-                return With(rm, new { Descriptions = t.Descriptions });
+                return rm;
             });
             object MtSummary(Call c)
             {

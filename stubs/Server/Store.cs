@@ -62,7 +62,7 @@ namespace StubServer
         public List<MaintenanceNoteHistoryRm> History = new();
         public List<DocRec> Documents = new();
     }
-    public class MtRec { public Guid CustomerId; public MaintenanceTaskPhaseRm Phase; public MaintenanceTaskRm Rm; public List<MissionDescriptionRm> Descriptions = new(); }
+    public class MtRec { public Guid CustomerId; public MaintenanceTaskPhaseRm Phase; public MaintenanceTaskRm Rm; }
     public class ApproverRec { public Guid UserGuid; public ApprovalRoleRm Role; public ApprovingAnswerTypeRm Answer; public string Reasoning; public DateTime? AnsweredAt; }
     public class ActionRec { public Guid CustomerId; public long ObjectId; public ActionDetailsRm Rm; public List<ApproverRec> Approvers = new(); public List<DocRec> Documents = new(); }
     public class AuditRec { public Guid CustomerId; public long ObjectId; public AuditDetailsRm Rm; public Dictionary<long, List<FileRec>> Pictures = new(); }
