@@ -188,7 +188,7 @@ namespace StubServer
             FileRec DocFile(List<DocRec> docs, Call c)
                 => Find(Find(docs, d => d.Id == c.Id("doc"), "Document", c.Id("doc")).Files, f => f.Id == c.Id("file"), "File", c.Id("file"));
             List<SimpleDocumentWithBase64ImageRm> Images(List<DocRec> docs) => docs.SelectMany(d => d.Files.Select(f => new SimpleDocumentWithBase64ImageRm
-                { DocumentId = d.Id, FileId = f.Id, Name = f.Name, IsImage = f.MimeType.StartsWith("image/"), ImageSource = f.Content })).ToList();
+                { DocumentId = d.Id, FileId = f.Id, Name = f.Name, IsImage = f.MimeType.StartsWith("image/"), ImageSource = $"data:{f.MimeType};base64,{f.Content}" })).ToList();
             DocRec Upload(Call c, List<DocRec> docs)
             {
                 if (c.Bytes.Length == 0) throw Bad("The file has no content");
@@ -563,18 +563,14 @@ namespace StubServer
             {
                 var m = s.Meter(c.Customer, c.Id());
                 var body = c.Body<CreateMeterReadingRm>();
-                if (body.IsNightTimeReading && !m.Rm.IsDualTime) throw Bad($"Meter {m.Rm.Id} has no night-time reading");
+                if (body.IsNightTimeReading != (m.Rm.TimeType == ReadingTimeTypeRm.Night)) throw Bad($"Meter {m.Rm.Id} takes {(body.IsNightTimeReading ? "no" : "only")} night-time readings");
                 var date = body.ReadingDateTime == default ? DateTime.UtcNow : body.ReadingDateTime.ToUniversalTime();
-                var same = m.Readings.FirstOrDefault(r => r.ReadingDate.Date == date.Date && m.NightReadingIds.Contains(r.Id) == body.IsNightTimeReading);
+                var same = m.Readings.FirstOrDefault(r => r.ReadingDate.Date == date.Date);
                 if (same != null && !body.IgnoreWarnings)
                     return JsonResult(new CreateMeterReadingResultRm { WasCreated = false, Reading = same, Warning = MeterReadingWarningRm.DateOverwrite }, 409);
                 var reading = same ?? new MeterReadingRm { Id = s.NewId(), MeterId = m.Rm.Id };
                 (reading.ReadingDate, reading.Value, reading.UpdatedAt, reading.UpdatedBy) = (date, body.ReadingValue, DateTime.UtcNow, Person(c.User));
-                if (same == null)
-                {
-                    m.Readings.Add(reading);
-                    if (body.IsNightTimeReading) m.NightReadingIds.Add(reading.Id);
-                }
+                if (same == null) m.Readings.Add(reading);
                 return new CreateMeterReadingResultRm { WasCreated = true, Reading = reading, Warning = MeterReadingWarningRm.None };
             });
             Put("meters/{id:long}/readings/{r:long}", c =>

@@ -66,7 +66,7 @@ namespace StubServer
     public class ApproverRec { public Guid UserGuid; public ApprovalRoleRm Role; public ApprovingAnswerTypeRm Answer; public string Reasoning; public DateTime? AnsweredAt; }
     public class ActionRec { public Guid CustomerId; public long ObjectId; public ActionDetailsRm Rm; public List<ApproverRec> Approvers = new(); public List<DocRec> Documents = new(); }
     public class AuditRec { public Guid CustomerId; public long ObjectId; public AuditDetailsRm Rm; public Dictionary<long, List<FileRec>> Pictures = new(); }
-    public class MeterRec { public Guid CustomerId; public long ObjectId; public MeterRm Rm; public List<MeterReadingRm> Readings = new(); public List<long> NightReadingIds = new(); }
+    public class MeterRec { public Guid CustomerId; public long ObjectId; public MeterRm Rm; public List<MeterReadingRm> Readings = new(); }
     public class DeviceRec { public string Id, Platform, Handle; public Guid UserGuid; public string[] Tags; }
     public class TokenRec { public Guid UserGuid; public DateTime Expires; }
 
