@@ -1,11 +1,14 @@
-using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using Newtonsoft.Json;
 
 
 namespace Caltevia.Manager.Mobile
 {
     public class ByteArrayConverter
     {
+        // JSON with the type names, since the runtime no longer has a BinaryFormatter.
+        private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
+
         /// <summary>
         /// A null object yields null instead of an empty array, so callers must null-check the
         /// result.
@@ -14,12 +17,7 @@ namespace Caltevia.Manager.Mobile
         {
             if (obj == null)
                 return null;
-            var bf = new BinaryFormatter();
-            using (var ms = new MemoryStream()) 
-            {
-                bf.Serialize(ms, obj);
-                return ms.ToArray();
-            }
+            return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(obj, settings));
         }
 
         /// <summary>
@@ -27,14 +25,7 @@ namespace Caltevia.Manager.Mobile
         /// </summary>
         public object ByteArrayToObject(byte[] arrBytes)
         {
-
-            var memStream = new MemoryStream();
-            var binForm = new BinaryFormatter();
-            memStream.Write(arrBytes, 0, arrBytes.Length);
-            memStream.Seek(0, SeekOrigin.Begin);
-            // Returns whatever object graph the bytes describe; callers have to cast the result
-            // themselves.
-            var obj = binForm.Deserialize(memStream);
+            var obj = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(arrBytes, 0, arrBytes.Length), settings);
             return obj;
         }
     }

@@ -326,7 +326,7 @@ namespace Caltevia.Manager.Mobile
 			var policy = EnsurePolicyForType(cachePolicyType);
 			// When offline, no fetch is started. The result is whatever is cached, or null if
 			// nothing is.
-			if (connectionStatusProvider.ConnectionState == ConnectionState.Disconnected)
+			if (connectionStatusProvider.ConnectionState == ConnectionState.Offline)
 			{
 				return GetObjectOrDefault<T>(key);
 			} else

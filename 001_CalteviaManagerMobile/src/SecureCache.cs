@@ -1,6 +1,7 @@
 using Akavache;
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 
 namespace Caltevia.Manager.Mobile
@@ -25,8 +26,8 @@ namespace Caltevia.Manager.Mobile
 			try
 			{
 				var result = await this.Cache.Get(key);
-				// Cached values are BinaryFormatter bytes, so only types that can be
-				// binary-serialized round-trip here.
+				// Cached values are JSON bytes with type names, so the object comes back as its
+				// own type.
 				var returnObject = byteConverter.ByteArrayToObject(result);
 				return returnObject;
 			}

@@ -10,6 +10,7 @@ using Caltevia.Manager.Mobile.Extensions;
 using Caltevia.Manager.Mobile.Forms;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
+using Caltevia.Manager.Mobile.Forms.Features;
 using Caltevia.Manager.Mobile.Forms.Features.Login;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Caltevia.Manager.Mobile.Forms.Services;

@@ -335,7 +335,7 @@ namespace Caltevia.Manager.Mobile.Cache
                     _cache.GetObject<AuditCollection>(key)
                         .Catch<AuditCollection, KeyNotFoundException>(ex =>
                         {
-                            if (notFoundBehabior == NotFoundBehaviorEnum.Skip)
+                            if (notFoundBehabior == NotFoundBehaviorEnum.IgnoreNotFound)
                             {
                                 return Observable.Return((AuditCollection)null);
                             }

@@ -56,7 +56,7 @@ namespace Caltevia.Manager.Mobile.Services
         {
             return _localRepository.FindFirstCodedObject(customerId, codedObjectId).ToObservable()
                                    .Select(codedObject => new AuditNotificationData { CodedObject = codedObject })
-                                   .Select(nd => _localRepository.GetAuditsFromCache(codedObjectId, customerId).ToObservable().Select((AuditCollection auditCollection) =>
+                                   .Select(nd => _localRepository.GetAuditsFromCache(codedObjectId, customerId, null).ToObservable().Select((AuditCollection auditCollection) =>
                                    {
                                        nd.Audit = auditCollection.FindAudit(auditId);
                                        return nd;

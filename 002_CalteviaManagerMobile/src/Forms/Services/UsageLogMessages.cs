@@ -2,6 +2,7 @@ using FreshMvvm;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 using Xamarin.Forms;
 using Caltevia.Manager.Mobile.Services;
 using Caltevia.Manager.Mobile.Model;
@@ -93,7 +94,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 			var msg = CreateMessage(process, customerId);
 			msg.ContentId = codId;
 			msg.Customer = customerId;
-			msg.LogType = UsageLogType.Page;
+			msg.LogType = UsageLogType.MobilePage;
 			msg.Data = GetData(codId, cod?.Name, ObjectSelectionSource.Object, page.GetType().Name);
 			Send(msg);
 		}
@@ -166,35 +167,35 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 		/// <summary>
 		/// Unlike LogTask, covm must not be null here.
 		/// </summary>
-		public void LogObjectTask(CodedObjectVM covm, Page page, TaskStatus filter = TaskStatus.NA)
+		public void LogObjectTask(CodedObjectVM covm, Page page, TaskStatus filter = TaskStatus.Unknown)
 		{
 			var customerId = covm.CustomerId;
 			var msg = CreateMessage(customer: customerId);
 			msg.ContentId = covm.Id;
-			msg.LogType = UsageLogType.Page;
+			msg.LogType = UsageLogType.MobilePage;
 			msg.Data = GetData(covm.Id, covm.Name, ObjectSelectionSource.Object, page.GetType().Name, new { Filter = GetFilterLogData(filter) });
 			Send(msg);
 		}
 
-		public void LogTask(CodedObjectTaskVM task, Page page, TaskStatus filter = TaskStatus.NA)
+		public void LogTask(CodedObjectTaskVM task, Page page, TaskStatus filter = TaskStatus.Unknown)
 		{
 			var customerId = task?.CustomerId ?? Guid.Empty;
 
 			var msg = CreateMessage(customer: customerId);
 			msg.ContentId = task?.Id ?? 0;
-			msg.LogType = UsageLogType.Page;
+			msg.LogType = UsageLogType.MobilePage;
 			// ObjectSelectionSource.NA is used because a task can be opened from either a
 			// portfolio or an object.
 			msg.Data = GetData(task?.Id ?? 0, task?.CodedObjectName, ObjectSelectionSource.NA, page.GetType().Name, new { Filter = GetFilterLogData(filter) });
 			Send(msg);
 		}
 
-		public void LogPortfolioTask(PortfolioVM pvm, Page page, TaskStatus filter = TaskStatus.NA)
+		public void LogPortfolioTask(PortfolioVM pvm, Page page, TaskStatus filter = TaskStatus.Unknown)
 		{
 			var customerId = pvm.CustomerId;
 			var msg = CreateMessage(customer: customerId);
 			msg.ContentId = pvm.Id;
-			msg.LogType = UsageLogType.Page;
+			msg.LogType = UsageLogType.MobilePage;
 			msg.Data = GetData(pvm.Id, pvm.Name, ObjectSelectionSource.Porfolio, page.GetType().Name, new { Filter = GetFilterLogData(filter) });
 			Send(msg);
 		}
@@ -249,7 +250,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 		private void LogStandalonePage(Page page)
 		{
 			var msg = CreateMessage();
-			msg.LogType = UsageLogType.Page;
+			msg.LogType = UsageLogType.MobilePage;
 			msg.Data = GetData(0, null, ObjectSelectionSource.NA, page.GetType().Name);
 			Send(msg);
 		}
@@ -259,7 +260,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 			var source = ResolveSelectionSource();
 			var msg = CreateMessage(process, customerId);
 			msg.ContentId = id;
-			msg.LogType = UsageLogType.DetailPage;
+			msg.LogType = UsageLogType.MobileDetailPage;
 			msg.Data = GetData(objectId, objectName, source, pageName);
 			Send(msg);
 		}
@@ -383,7 +384,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 
 		private static object GetFilterLogData(TaskStatus filter)
 		{
-			return new { Filter = filter != TaskStatus.NA ? filter.ToString() : "" };
+			return new { Filter = filter != TaskStatus.Unknown ? filter.ToString() : "" };
 		}
 
 		private string GetData(long id, string name, ObjectSelectionSource selectionSource, string page, object customData = null)
