@@ -113,11 +113,12 @@ namespace Caltevia.Manager.Mobile.Host
                 page.IsPlatformEnabled = true;
             var previous = TopPage;
             TopPage = top;
-            previous?.SendDisappearing();
-            top?.SendAppearing();
             if (top != null)
                 Print($"page: {top.GetType().Name}" + (string.IsNullOrEmpty(top.Title) ? "" : $" \"{top.Title}\""));
             TopPageChanged?.Invoke(top);
+            // The events come last: a page may navigate again while it appears.
+            previous?.SendDisappearing();
+            top?.SendAppearing();
         }
 
         private static Page FindTopPage(Page root, out List<Page> chain)
@@ -134,6 +135,17 @@ namespace Caltevia.Manager.Mobile.Host
                 page = inner;
             }
             return page;
+        }
+
+        /// <summary>
+        /// Waits until a page of the given type is on top, and returns it.
+        /// </summary>
+        public T WaitForPage<T>(TimeSpan timeout) where T : Page
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (!(TopPage is T) && DateTime.UtcNow < end)
+                Thread.Sleep(50);
+            return TopPage as T ?? throw new TimeoutException($"No {typeof(T).Name} on top; the top page is {TopPage?.GetType().Name}.");
         }
 
         /// <summary>
