@@ -1,6 +1,7 @@
 using Caltevia.Manager.Mobile.Forms.Features.Login;
 using Caltevia.Manager.Mobile.Forms.Features.Notifications;
 using Caltevia.Manager.Mobile.Forms.Services;
+using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
 using Caltevia.Manager.Mobile.Services.Login;
