@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Threading.Tasks;
 using Akavache;
 using FreshMvvm;
@@ -9,6 +10,7 @@ using Caltevia.Manager.Mobile.Extensions;
 using Caltevia.Manager.Mobile.Forms;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
+using Caltevia.Manager.Mobile.Forms.Features;
 using Caltevia.Manager.Mobile.Forms.Features.Login;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Caltevia.Manager.Mobile.Forms.Services;
@@ -81,6 +83,13 @@ namespace Caltevia.Manager.Mobile
         }
 
         public static App CurrentApp => Current as App;
+
+        public static Color DefaultBarBackgroundColor => CalteviaMobileTheme.DefaultBarBackgroundColor;
+
+        /// <summary>
+        /// The platform registers its UI-thread scheduler in the DependencyService before the app starts.
+        /// </summary>
+        public static IScheduler MainThreadScheduler => DependencyService.Get<IMainThreadScheduler>();
 
         public static TimeService Time => FreshIOC.Container.Resolve<TimeService>();
 
