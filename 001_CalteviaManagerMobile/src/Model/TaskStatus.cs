@@ -7,6 +7,7 @@ namespace Caltevia.Manager.Mobile.Model
         InProgress,
         Finished,
         Approved,
-        Draft
+        Draft,
+        All
     }
 }

@@ -107,12 +107,16 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 			MarkDataAsDirty();
 		}
 
-		protected Task<T> GetData<T>(Func<bool, Task<T>> generator, string forceFailedResourceKey, string getFailedResourceKey, bool forceRefresh) where T : class, ICacheable
+		/// <summary>
+		/// errorMessageKey and nullDataErrorResId name the message shown when the data can't be
+		/// loaded, where getFailedResourceKey is not given.
+		/// </summary>
+		protected Task<T> GetData<T>(Func<bool, Task<T>> generator, string forceFailedResourceKey = null, string getFailedResourceKey = null, bool forceRefresh = false, string errorMessageKey = null, string nullDataErrorResId = null) where T : class, ICacheable
 		{
 			return GetData<T>((refresh, cancellationToken) =>
 			{
 				return generator(refresh);
-			}, forceFailedResourceKey, getFailedResourceKey, forceRefresh, CancellationToken.None);
+			}, forceFailedResourceKey, getFailedResourceKey ?? errorMessageKey ?? nullDataErrorResId, forceRefresh, CancellationToken.None);
 		}
 
 		/// <summary>
@@ -239,28 +243,28 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
                 {
                     switch (process)
                     {
-                        case Process.ServiceRequest:
+                        case Process.ServiceRequests:
                             actions.Add(singleAction ? R("CreateNewDialog_ServiceRequest") : R("CreateNewMenu_ServiceRequest"), async () =>
                             {
                                 await CoreMethods
                                     .PushPageModel<Features.ServiceRequest.CreatePageModel>(new CreateServiceRequestVM(codedObject));
                             });
                             break;
-                        case Process.MaintenanceNote:
+                        case Process.MaintenanceNotes:
                             actions.Add(singleAction ? R("CreateNewDialog_MaintenanceNote") : R("CreateNewMenu_MaintenanceNote"), async () =>
                             {
                                 await CoreMethods
                                     .PushPageModel<Features.MaintenanceNote.CreatePageModel>(codedObject);
                             });
                             break;
-                        case Process.LongTermPlanning:
+                        case Process.LongtermPlanning:
                             actions.Add(singleAction ? R("CreateNewDialog_LongTermPlanAction") : R("CreateNewMenu_LongTermPlanAction"), async () =>
                             {
                                 await CoreMethods
                                     .PushPageModel<CreateKPPActionPageModel>(new CreateKPPActionPageVM(codedObject));
                             });
                             break;
-                        case Process.Audit:
+                        case Process.Audits:
                             actions.Add(singleAction ? R("CreateNewMenu_Audit") : R("CreateNewMenu_Audit"), async () =>
                             {
                                 await CoreMethods
@@ -312,8 +316,11 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 			return TaskStatus.Unknown;
 		}
 
-        protected void QueueRefreshFromPreviousPage(bool includeAllParents = false)
+        protected void QueueRefreshFromPreviousPage(bool includeAllParents = false, bool suppressRefresh = false)
         {
+            if (suppressRefresh)
+                return;
+
             // A null stack makes this comparison false, and the code below then dereferences
             // MainPage directly.
             if (Application.Current.MainPage?.Navigation?.NavigationStack?.Count <= 1)

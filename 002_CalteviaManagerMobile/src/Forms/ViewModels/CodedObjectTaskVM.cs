@@ -21,6 +21,7 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 		public TaskType Type { get; set; }
 		public TaskStatus Status { get; set; }
 		public DateTime Deadline { get; set; }
+		public int Comments { get; set; }
 
 		// KPP action fields
 		public DateTime? EstimatedStartsAt { get; set; }
@@ -115,7 +116,7 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 					return App.CurrentApp.CoreMethods.PushPageModel<MaintenanceTaskPageModel>(this);
 				case TaskType.MaintenanceNote:
 					return App.CurrentApp.CoreMethods.PushPageModel<MaintenanceNotePageModel>(this);
-				case TaskType.LongTermAction:
+				case TaskType.LongTermPlanning:
 					return App.CurrentApp.CoreMethods.PushPageModel<LongTermPlanningActionPageModel>(this);
 				default:
 					return System.Threading.Tasks.Task.FromResult(true);

@@ -4,6 +4,7 @@ using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
 using Caltevia.Manager.Mobile.Services;
 using System;
 using System.Threading.Tasks;
+using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 
 namespace Caltevia.Manager.Mobile.Forms.ViewModels
 {
@@ -76,10 +77,10 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
             await Refresh(false);
             await base.ViewIsAppearingAsync(sender, e);
 
-            // Runs after Refresh, so on the first appearance Refresh still sees TaskStatus.None
+            // Runs after Refresh, so on the first appearance Refresh still sees TaskStatus.Unknown
             // and decides NoTasksFound from the task count alone; the filter applies from the next
             // reload.
-            if(activeFilter == TaskStatus.None)
+            if(activeFilter == TaskStatus.Unknown)
             {
                 activeFilter = TaskStatus.All;
             }
@@ -104,7 +105,7 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 
             // With a filter, only a task whose status equals activeFilter clears NoTasksFound;
             // otherwise the previous value is kept.
-            if(activeFilter != TaskStatus.None)
+            if(activeFilter != TaskStatus.Unknown)
             {
                 foreach (CodedObjectTaskVM task in Tasks)
                 {

@@ -79,9 +79,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             base.Init(initData);
         }
 
-        internal Task LoadMeters(bool forceRefresh = false)
+        internal async Task LoadMeters(bool forceRefresh = false)
         {
-            return BusyWrap(async () =>
+            using (BusyBlock())
             {
                 var meters = await GetData(force => repo.GetEnergyMeters(CodedObject.Id, CodedObject.CustomerId, force), "CodedObjectEnergyPageModel_CouldNotRefresh", "CodedObjectEnergyPageModel_NoDataAvailable", forceRefresh);
 
@@ -101,16 +101,16 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
                 // leaves the previous meters on screen.
                 Meters.Clear();
                 Meters.AddRange(conv.ToList());
-            });
+            }
         }
 
         private async void BackgroundUpdate(IOfflineOperationListener offlineOperationListener, DataUpdatedArgs args)
         {
             if (args == null)
                 return;
-            // Reloads only when the update touched this object's tasks; other objects and other
-            // data types are ignored.
-            if (args.HasUpdated(CodedObject.Id, UpdateDataType.Tasks))
+            // Reloads only when the update touched this object's meter readings; other objects and
+            // other data types are ignored.
+            if (args.HasUpdated(CodedObject.Id, UpdateDataType.MeterReading))
             {
                 await LoadMeters();
             }
@@ -133,7 +133,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             }
 
             // Logged on every appearance, whether or not the data was reloaded.
-            UsageLogging.LogCodedObjectPage(Model.Process.ShowCodedObject, CodedObject, CurrentPage);
+            UsageLogging.LogCodedObjectPage(Model.Process.Energy, CodedObject, CurrentPage);
         }
 
         protected override void ViewIsDisappearing(object sender, EventArgs e)

@@ -124,7 +124,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 			{
 				// Comparing the result to true treats a null CodedObject as not allowed, so no
 				// loader is added.
-				if (CodedObject?.AllowedProcesses.Any(pr => pr == Process.PPP) == true)
+				if (CodedObject?.AllowedProcesses.Any(pr => pr == Process.ServiceRequests) == true)
 				{
 					// Collected as an Action, so this lambda is async void. Exceptions must be
 					// caught inside it, because nothing outside can observe them.
@@ -158,7 +158,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 						}
 					});
 				}
-				if (CodedObject?.AllowedProcesses.Any(pr => pr == Process.PJP) == true)
+				if (CodedObject?.AllowedProcesses.Any(pr => pr == Process.MaintenancePlans) == true)
 				{
 					toInit.Add(async () =>
 					{
@@ -185,7 +185,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 						}
 					});
 				}
-				if (CodedObject?.AllowedProcesses.Any(pr => pr == Process.KPP) == true)
+				if (CodedObject?.AllowedProcesses.Any(pr => pr == Process.LongtermPlanning) == true)
 				{
 					toInit.Add(async () =>
 					{
@@ -227,7 +227,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 		{
 			await base.ViewIsAppearingAsync(sender, e);
 			// This runs on every appearance, so each return to the page is logged again.
-			UsageLogging.LogObjectTask(CodedObject, CurrentPage, TaskStatus.Open);
+			UsageLogging.LogObjectTask(CodedObject, CurrentPage, TaskStatus.New);
 		}
 	}
 }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using Plugin.CurrentActivity;
 using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
@@ -38,13 +37,13 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             }
         }
 
-        private TaskStatus activeFilter = TaskStatus.Open;
+        private TaskStatus activeFilter = TaskStatus.New;
 
         public CodedObjectTasksPageModel(LocalRepository repo, ObjectCache cache) : base(repo)
         {
             this.cache = cache;
-            FabColor = TaskStatusColors[TaskStatus.Open];
-            activeFilter = TaskStatus.Open;
+            FabColor = TaskStatusColors[TaskStatus.New];
+            activeFilter = TaskStatus.New;
         }
 
         public Command<CodedObjectVM> ShowCreateActions
@@ -54,7 +53,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
                 return new Command<CodedObjectVM>(async (codedObject) =>
                 {
                     await ShowCreateActions(codedObject,
-                        new[] { Model.Process.MaintenanceCorrective, Model.Process.MaintenanceRequest });
+                        new[] { Model.Process.ServiceRequests, Model.Process.MaintenanceNotes });
                 });
             }
         }
@@ -123,12 +122,12 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 
                 ActiveFilter = newFilter;
 
-                // Only Open, Closed and All change the button colour; any other status keeps the
+                // Only New, Finished and All change the button colour; any other status keeps the
                 // previous colour.
                 switch (ActiveFilter)
                 {
-                    case TaskStatus.Open:
-                    case TaskStatus.Closed:
+                    case TaskStatus.New:
+                    case TaskStatus.Finished:
                     case TaskStatus.All:
                         FabColor = TaskStatusColors[ActiveFilter];
                         break;
@@ -164,7 +163,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             if(this.activeFilter == TaskStatus.Unknown)
             {
                 //Fallback to opened tasks by default
-                this.activeFilter = TaskStatus.Open;
+                this.activeFilter = TaskStatus.New;
             }
         }
 

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditFavoritesPage : CalteviaContentPage
     {
         /// <summary>
@@ -15,31 +14,25 @@ namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
         private EditFavoritesPage FavoriteListPage;
         private ListView ListView;
 
-        public EditFavoritesPage()
-        {
-            // Builds the page in code; runs before the Title assignment below, so this localized
-            // Title replaces the one set inside.
-            InitializeComponent();
-
-            Title = Strings.EditFavoritesPage_Title;
-        }
-
         private void InitializeComponent()
         {
             FavoriteListPage = this;
             StyleId = "FavoriteListPage";
+            var nameScope = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("FavoriteListPage", this);
 
             var mainColor = Color.FromHex("#115098");
 
             var resources = new ResourceDictionary();
 
             var sectionContent = new Style(typeof(StackLayout));
-            sectionContent.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(16, 0, 0, 0) });
+            sectionContent.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(16, 0, 0, 0) });
             sectionContent.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.FromHex("#FFFFFF") });
             resources.Add("SectionContent", sectionContent);
 
             var subSectionContent = new Style(typeof(StackLayout));
-            subSectionContent.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(16, 0, 0, 0) });
+            subSectionContent.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(16, 0, 0, 0) });
             subSectionContent.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.FromHex("#FFFFFF") });
             resources.Add("SubSectionContent", subSectionContent);
 
@@ -67,23 +60,23 @@ namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
             resources.Add("InverseBooleanConverter", new InverseBooleanConverter());
             resources.Add("CustomerImageConverter", new BooleanToImageSourceConverter
             {
-                True = Image("Caltevia.Manager.Mobile.Forms.Images.icon_portfolio_selected.png"),
-                False = Image("Caltevia.Manager.Mobile.Forms.Images.icon_portfolio.png")
+                True = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.icon_portfolio_selected.png"),
+                False = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.icon_portfolio.png")
             });
             resources.Add("FacilityImageConverter", new BooleanToImageSourceConverter
             {
-                True = Image("Caltevia.Manager.Mobile.Forms.Images.icon_facility_selected.png"),
-                False = Image("Caltevia.Manager.Mobile.Forms.Images.icon_facility.png")
+                True = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.icon_facility_selected.png"),
+                False = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.icon_facility.png")
             });
             resources.Add("CheckBoxImageConverter", new BooleanToImageSourceConverter
             {
-                True = Image("Caltevia.Manager.Mobile.Forms.Images.check_box_on.png"),
-                False = Image("Caltevia.Manager.Mobile.Forms.Images.check_box_off.png")
+                True = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.check_box_on.png"),
+                False = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.check_box_off.png")
             });
             resources.Add("OpenIconConverter", new BooleanToImageSourceConverter
             {
-                True = Image("Caltevia.Manager.Mobile.Forms.Images.icon_list_open.png"),
-                False = Image("Caltevia.Manager.Mobile.Forms.Images.icon_list_close.png")
+                True = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.icon_list_open.png"),
+                False = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.icon_list_close.png")
             });
 
             Resources = resources;
@@ -121,8 +114,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
                 BackgroundColor = CalteviaMobileTheme.ContentBackground,
                 ItemTemplate = new FavoriteTemplateSelector
                 {
-                    DatabaseTemplate = new DataTemplate(CreateDatabaseCell),
-                    CodedObjectTemplate = new DataTemplate(CreateCodedObjectCell)
+                    DatabaseTemplate = new DataTemplate(() => new FavoriteItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()),
+                    CodedObjectTemplate = new DataTemplate(CreateFavoriteItemCell)
                 }
             };
             ListView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, "Items");
@@ -132,7 +125,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
             Content = content;
         }
 
-        private static ImageSource Image(string resource)
+        private static ImageSource ResourceImage(string resource)
         {
             // Passing null works for these extensions because only Source or Text is read, not the
             // service provider.

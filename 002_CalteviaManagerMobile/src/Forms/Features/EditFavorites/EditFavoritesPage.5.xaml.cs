@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EditFavoritesPage : Caltevia.Manager.Mobile.Forms.Pages.Shared.CalteviaContentPage
 	{
 		/// <summary>

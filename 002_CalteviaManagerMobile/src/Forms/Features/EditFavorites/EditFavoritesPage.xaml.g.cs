@@ -8,6 +8,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
 	{
 		private sealed partial class FavoriteItemTemplate
 		{
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate()
 			{
 				var viewCell = new ViewCell();

@@ -1,6 +1,5 @@
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
-using GM = Caltevia.Manager.Mobile.Forms.Resources;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
 {

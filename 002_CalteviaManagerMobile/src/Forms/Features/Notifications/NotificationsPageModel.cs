@@ -223,7 +223,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
                 {
                     await OpenCodedObjectNotificationSource(selectedNotification);
                 }
-                else if (selectedNotification.SourceObjectType == SourceObjectTypeHelper.MakeString(SourceObjectType.Taskaction) || selectedNotification.SourceObjectType == "KPPAction")
+                else if (selectedNotification.SourceObjectType == SourceObjectTypeHelper.MakeString(SourceObjectType.LongTermPlanningAction) || selectedNotification.SourceObjectType == "KPPAction")
                 {
                     await OpenLongTermPlanningNotificationSource(selectedNotification);
                 }
@@ -321,11 +321,10 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
                 Longitude = customer.Longitude,
             };
 
-            // Only the Building type maps to a building view; every other type opens as a generic
-            // coded object.
+            // Only the Building type maps to a building view; every other type opens as a facility.
             codedObject.Type = customer.Type == CodedObjectTypes.Building
                 ? CodedObjectVMType.Building
-                : CodedObjectVMType.CodedObject;
+                : CodedObjectVMType.Facility;
             ((INotificationTarget)codedObject).FromNotification = true;
             
             return codedObject;

@@ -23,11 +23,11 @@ namespace Caltevia.Manager.Mobile.Forms.Features.OwnTasks
         /// </summary>
         const int NOTRESHOLD = -1;
 
-        public OwnTasksPageModel(Services.LocalRepository repo) : base(repo)
+        public OwnTasksPageModel(Mobile.Services.LocalRepository repo) : base(repo)
         {
             itemTreshold = TRESHOLDDEFAULT;
-            activeFilter = Model.TaskStatus.OPEN;
-            FabColor = ApplicationPageModel.TaskStatusColors[Model.TaskStatus.OPEN];
+            activeFilter = Model.TaskStatus.New;
+            FabColor = ApplicationPageModel.TaskStatusColors[Model.TaskStatus.New];
         }
 
         public BindableCollection<CodedObjectTaskVM> FilteredTasks
@@ -100,7 +100,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.OwnTasks
         {
             var result = await this.GetStatusFilter(false);
             //Task always set filter even when chosen the same filter. So no need to do LoadData here when filter is same.
-            if (result != Model.TaskStatus.UNKNOWN && result != activeFilter)
+            if (result != Model.TaskStatus.Unknown && result != activeFilter)
             {
                 await SetFilter(result);                
             }
@@ -183,7 +183,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.OwnTasks
 
         public string GetItemsMissingLabel()
         {
-            if (activeFilter == Model.TaskStatus.COMPLETED)
+            if (activeFilter == Model.TaskStatus.Finished)
             {
                 return resources.GetText("TaskListView_NoDoneTasks");                
             }

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using System.Diagnostics;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
 {
@@ -148,7 +147,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                 var fetchActions = new List<Action>();
 
                 //Get Pre planning process data
-                if (Portfolio?.AllowedProcesses.Any(pr => pr == Process.PrePlanning) == true)
+                if (Portfolio?.AllowedProcesses.Any(pr => pr == Process.ServiceRequests) == true)
                 {
                     // Each fetch is queued as an async lambda so the three summaries load
                     // independently; exceptions are caught inside because nothing awaits the
@@ -188,7 +187,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                 }
 
                 //Get Maintenance Planning Process data
-                if (Portfolio?.AllowedProcesses.Any(pr => pr == Process.Task) == true)
+                if (Portfolio?.AllowedProcesses.Any(pr => pr == Process.MaintenancePlans) == true)
                 {
                     // Same pattern as the pre-planning fetch, using the maintenance task summary's
                     // Open, Late and Finished counts.
@@ -218,7 +217,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                 }
 
                 //Get Long term planning process data
-                if (Portfolio?.AllowedProcesses.Any(pr => pr == Process.KPP) == true)
+                if (Portfolio?.AllowedProcesses.Any(pr => pr == Process.LongtermPlanning) == true)
                 {
                     // Same pattern again, but the long-term plan summary has four status counts
                     // and its graph is built with the selected culture.
@@ -269,7 +268,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
             // is logged.
             UsageLogging.LogCustomerChange(Portfolio, CurrentPage);
             UsageLogging.LogObjectSelection(Portfolio, CurrentPage);
-            UsageLogging.LogPortfolioTask(Portfolio, CurrentPage, Model.TaskStatus.NotSelected);
+            UsageLogging.LogPortfolioTask(Portfolio, CurrentPage, Model.TaskStatus.Unknown);
         }
         #endregion
     }

@@ -132,8 +132,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
         public PortfolioTasksPageModel(LocalRepository repo)
             : base(repo)
         {
-            FabColor = TaskStatusColors[Model.TaskStatus.Unplanned];
-            ActiveFilter = Model.TaskStatus.Unplanned;
+            FabColor = TaskStatusColors[Model.TaskStatus.New];
+            ActiveFilter = Model.TaskStatus.New;
         }
 
         protected async override Task ViewIsAppearingAsync(object sender, EventArgs e)
@@ -252,9 +252,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                     // the previous colour.
                     switch (ActiveFilter)
                     {
-                        case Model.TaskStatus.Unplanned:
-                        case Model.TaskStatus.ObservationNew:
-                        case Model.TaskStatus.Planned:
+                        case Model.TaskStatus.New:
+                        case Model.TaskStatus.InProgress:
+                        case Model.TaskStatus.Finished:
                             FabColor = TaskStatusColors[ActiveFilter];
                             break;
                     }

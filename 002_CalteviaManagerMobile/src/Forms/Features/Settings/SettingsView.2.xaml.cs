@@ -19,6 +19,8 @@ using Caltevia.Manager.Mobile.Services.Login;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Services;
+using Caltevia.Manager.Mobile.Forms.Extensions;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.Settings
 {
@@ -36,7 +38,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
         private readonly INotificationRegistration notificationRegistration;
         private readonly ObjectCache cache;
         private readonly ISecureCache secureCache;
-        private readonly Services.IBackendAddressManager backendAddressManager;
+        private readonly IBackendAddressManager backendAddressManager;
         private int devTapCounter;
         public bool DeveloperMode
         {
@@ -156,12 +158,21 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
             if (newCulture != null) { SelectedCulture = newCulture; }
 
             await cache.ClearCache();
-            // clearEssentialStorage: true clears the essential entries in secure storage as well,
-            // so a language change wipes more than the normal object cache.
-            await secureCache.ClearCache(clearEssentialStorage: true);
+            // The secure storage is cleared as well, except the sign-in token, so a language change
+            // wipes more than the normal object cache but keeps the user signed in.
+            await secureCache.ClearCache(persistAuthToken: true);
             await App.CurrentApp.ChangeCulture(SelectedCulture, true);
 
         }, _ => !IsBusy);
+
+        /// <summary>
+        /// Puts the language choice back to the current culture and closes the language popup.
+        /// </summary>
+        public ICommand CancelCultureChange => new GMAsyncCommand(async () =>
+        {
+            RestoreSelectedCulture();
+            await PopupNavigation.Instance.SafePopAsync();
+        });
 
         /// <summary>
         /// Checks for queued delayed online actions first. When some exist, logout goes ahead only
@@ -354,9 +365,16 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
             }
         });
 
+        /// <summary>
+        /// Five taps on the user name title turn developer mode on.
+        /// </summary>
         private void DeveloperModeTapped()
         {
-            _ = DeveloperMode;
+            if (DeveloperMode || ++devTapCounter < 5)
+                return;
+            devTapCounter = 0;
+            DeveloperMode = true;
+            toaster.ShowToast("Developer mode turned on!");
         }
         private void PopulateLanguages()
         {
@@ -385,7 +403,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
                     if (action)
                     {
                         await cache.ClearCache();
-                        await secureCache.ClearCache(clearEssentialStorage: true);
+                        await secureCache.ClearCache(persistAuthToken: true);
                         toaster.ShowToast("Caches cleared!");
                     }
                 }
@@ -398,7 +416,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
 
             // Chinese is matched by name rather than by LCID and resolves to the dedicated
             // ChineseCulture.
-            if (language.Name == SupportedLanguages.ZHChina.ToString())
+            if (language.Name == SupportedLanguages.Chinese.ToString())
             {
                 return SupportedCultures.ChineseCulture;
             }

@@ -4,6 +4,8 @@ using System;
 using Caltevia.Manager.Mobile.Forms.Controls;
 namespace Caltevia.Manager.Mobile.Forms.Features.Settings {
     public partial class SettingsPage : global::Caltevia.Manager.Mobile.Forms.Pages.Shared.CalteviaContentPage {
+        private ExtendedPicker languagePicker;
+
         /// <summary>
         /// Builds the settings layout in code; the developer block is visible only while
         /// DeveloperMode is true.
@@ -177,7 +179,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings {
 
             var operationsView = new CollectionView();
             operationsView.SetBinding(ItemsView.ItemsSourceProperty, "Operations");
-            operationsView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            operationsView.ItemTemplate = new DataTemplate(new OperationTemplate().LoadDataTemplate);
             developerLayout.Children.Add(operationsView);
 
             mainLayout.Children.Add(developerLayout);
