@@ -109,7 +109,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 				var customerId = covm.CustomerId;
 				var msg = CreateMessage(customer: customerId);
 				msg.ContentId = covm.Id;
-				msg.LogType = UsageLogType.SelectCustomer;
+				msg.LogType = UsageLogType.CustomerSelection;
 				// The customer name is looked up in the cached favorite portfolios and is null if
 				// the customer is not among them.
 				msg.Data = GetData(covm.Id, covm.Name, ObjectSelectionSource.Object, page.GetType().Name, new { CustomerName = await FindCustomerName(covm.CustomerId) });
@@ -125,7 +125,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 				var customerId = pvm.CustomerId;
 				var msg = CreateMessage(customer: customerId);
 				msg.ContentId = pvm.Id;
-				msg.LogType = UsageLogType.SelectCustomer;
+				msg.LogType = UsageLogType.CustomerSelection;
 				msg.Data = GetData(pvm.Id, pvm.Name, ObjectSelectionSource.Porfolio, page.GetType().Name, new { CustomerName = pvm.CustomerName });
 				Send(msg);
 			}
@@ -142,7 +142,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 				var customerId = covm.CustomerId;
 				var msg = CreateMessage(customer: customerId);
 				msg.ContentId = covm.Id;
-				msg.LogType = UsageLogType.SelectObject;
+				msg.LogType = UsageLogType.ObjectSelection;
 				msg.Data = GetData(covm.Id, covm.Name, ObjectSelectionSource.Object, page.GetType().Name);
 				Send(msg);
 			}
@@ -158,7 +158,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
 				var customerId = pvm.CustomerId;
 				var msg = CreateMessage(customer: customerId);
 				msg.ContentId = pvm.Id;
-				msg.LogType = UsageLogType.SelectObject;
+				msg.LogType = UsageLogType.ObjectSelection;
 				msg.Data = GetData(pvm.Id, pvm.Name, ObjectSelectionSource.Porfolio, page.GetType().Name, new { CustomerName = pvm.CustomerName });
 				Send(msg);
 			}

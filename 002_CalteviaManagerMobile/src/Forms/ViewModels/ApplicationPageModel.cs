@@ -239,28 +239,28 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
                 {
                     switch (process)
                     {
-                        case Process.ServiceRequest:
+                        case Process.ServiceRequests:
                             actions.Add(singleAction ? R("CreateNewDialog_ServiceRequest") : R("CreateNewMenu_ServiceRequest"), async () =>
                             {
                                 await CoreMethods
                                     .PushPageModel<Features.ServiceRequest.CreatePageModel>(new CreateServiceRequestVM(codedObject));
                             });
                             break;
-                        case Process.MaintenanceNote:
+                        case Process.MaintenanceNotes:
                             actions.Add(singleAction ? R("CreateNewDialog_MaintenanceNote") : R("CreateNewMenu_MaintenanceNote"), async () =>
                             {
                                 await CoreMethods
                                     .PushPageModel<Features.MaintenanceNote.CreatePageModel>(codedObject);
                             });
                             break;
-                        case Process.LongTermPlanning:
+                        case Process.LongtermPlanning:
                             actions.Add(singleAction ? R("CreateNewDialog_LongTermPlanAction") : R("CreateNewMenu_LongTermPlanAction"), async () =>
                             {
                                 await CoreMethods
                                     .PushPageModel<CreateKPPActionPageModel>(new CreateKPPActionPageVM(codedObject));
                             });
                             break;
-                        case Process.Audit:
+                        case Process.Audits:
                             actions.Add(singleAction ? R("CreateNewMenu_Audit") : R("CreateNewMenu_Audit"), async () =>
                             {
                                 await CoreMethods
