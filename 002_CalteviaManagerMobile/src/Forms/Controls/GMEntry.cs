@@ -9,6 +9,12 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
     {
         public bool HideUnderline { get; set; }
 
-        public Color? LineColor { get; set; }
+        public static readonly BindableProperty LineColorProperty = BindableProperty.Create(nameof(LineColor), typeof(Color?), typeof(GMEntry));
+
+        public Color? LineColor
+        {
+            get { return (Color?)GetValue(LineColorProperty); }
+            set { SetValue(LineColorProperty, value); }
+        }
     }
 }

@@ -170,6 +170,13 @@ namespace Caltevia.Manager.Mobile.Forms.Controls {
 			gv.SubscribeToChanges(newValue);
 			gv.CreateMajorGroupVMs();
 			gv.CreateControls();
+			gv.OnControlsCreated();
+		}
+
+		/// <summary>
+		/// Runs after every rebuild from a new items source; the first major group is open then.
+		/// </summary>
+		protected virtual void OnControlsCreated() {
 		}
 
 		private void UnsubscribeFromChanges(object oldValue) {

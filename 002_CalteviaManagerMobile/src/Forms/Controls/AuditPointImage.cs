@@ -1,0 +1,30 @@
+using Caltevia.Manager.Mobile.Model;
+using Xamarin.Forms;
+
+namespace Caltevia.Manager.Mobile.Forms.Controls
+{
+    /// <summary>
+    /// The icon of an audit point: one image per status, e.g. auditpoint_finished.png.
+    /// </summary>
+    public class AuditPointImage : Image
+    {
+        public static readonly BindableProperty StatusProperty = BindableProperty.Create(nameof(Status), typeof(TaskStatus), typeof(AuditPointImage),
+            TaskStatus.Unknown, propertyChanged: (b, o, n) => ((AuditPointImage)b).Update());
+
+        public AuditPointImage()
+        {
+            Update();
+        }
+
+        public TaskStatus Status
+        {
+            get { return (TaskStatus)GetValue(StatusProperty); }
+            set { SetValue(StatusProperty, value); }
+        }
+
+        void Update()
+        {
+            Source = ImageSource.FromFile($"auditpoint_{Status}.png".ToLowerInvariant());
+        }
+    }
+}
