@@ -10,6 +10,8 @@ namespace Caltevia.Manager.Mobile.Model
         Energy,
         LongtermPlanning,
         Documents,
-        Map
+        Map,
+        AlarmsAndEvents,
+        ConsumptionMonitoring
     }
 }

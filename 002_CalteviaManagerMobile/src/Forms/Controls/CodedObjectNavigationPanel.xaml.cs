@@ -47,27 +47,27 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
 
         private void TabTasks_OnClicked(object sender, EventArgs e)
         {
-            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Tasks, CodedObject, forceReload: false);
+            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Tasks, CodedObject, animate: false);
         }
 
         private void TabEnergy_OnClicked(object sender, EventArgs e)
         {
-            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Energy, CodedObject, forceReload: false);
+            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Energy, CodedObject, animate: false);
         }
 
         private void TabAudit_OnClicked(object sender, EventArgs e)
         {
-            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Audit, CodedObject, forceReload: false);
+            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Audit, CodedObject, animate: false);
         }
 
         private void TabLongterm_OnClicked(object sender, EventArgs e)
         {
-            CodedObjectViewNavigation.NavigateToView(CodedObjectView.LongtermPlanning, CodedObject, forceReload: false);
+            CodedObjectViewNavigation.NavigateToView(CodedObjectView.LongtermPlanning, CodedObject, animate: false);
         }
 
         private void TabGraphs_OnClicked(object sender, EventArgs e)
         {
-            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Graphs, CodedObject, forceReload: false);
+            CodedObjectViewNavigation.NavigateToView(CodedObjectView.Graphs, CodedObject, animate: false);
         }
     }
 }

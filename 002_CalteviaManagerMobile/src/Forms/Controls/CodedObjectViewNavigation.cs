@@ -25,14 +25,14 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
                 case CodedObjectView.Tasks:
                     return true;
                 case CodedObjectView.Energy:
-                    return allowedProcesses.Any(p => p == Process.EnergyMonitoring);
+                    return allowedProcesses.Any(p => p == Process.Energy);
                 case CodedObjectView.Audit:
-                    return allowedProcesses.Any(p => p == Process.Audit);
+                    return allowedProcesses.Any(p => p == Process.Audits);
                 case CodedObjectView.LongtermPlanning:
-                    return allowedProcesses.Any(p => p == Process.LTP);
+                    return allowedProcesses.Any(p => p == Process.LongtermPlanning);
                 // Graphs opens if any one of these three processes is allowed, not all of them.
                 case CodedObjectView.Graphs:
-                    return allowedProcesses.Any(p => p == Process.LTP || p == Process.AlarmsAndEvents || p == Process.ConsumptionMonitoring);
+                    return allowedProcesses.Any(p => p == Process.LongtermPlanning || p == Process.AlarmsAndEvents || p == Process.ConsumptionMonitoring);
             }
 
             return false;

@@ -13,7 +13,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls.GenericClassification
         public TextClassification(LocalRepository repo, ClassificationSetting mainField)
         {
             InitializeComponent();
-            BindingContext = new DecimalPageModel(repo, mainField);
+            BindingContext = new TextPageModel(repo, mainField);
             ViewClassification = mainField;
             // BindingContext is assigned first because DisplayName and ClassificationRequired read
             // and write through it.
@@ -22,14 +22,14 @@ namespace Caltevia.Manager.Mobile.Forms.Controls.GenericClassification
         }
         public String DisplayName
         {
-            // Throws if BindingContext is replaced by something other than a DecimalPageModel.
-            get => ((DecimalPageModel)BindingContext).DisplayName;
-            set => ((DecimalPageModel)BindingContext).DisplayName = value;
+            // Throws if BindingContext is replaced by something other than a TextPageModel.
+            get => ((TextPageModel)BindingContext).DisplayName;
+            set => ((TextPageModel)BindingContext).DisplayName = value;
         }
         public bool ClassificationRequired
         {
-            get => ((DecimalPageModel)BindingContext).ClassificationRequired;
-            set => ((DecimalPageModel)BindingContext).ClassificationRequired = value;
+            get => ((TextPageModel)BindingContext).ClassificationRequired;
+            set => ((TextPageModel)BindingContext).ClassificationRequired = value;
         }
         public ClassificationSetting ViewClassification { get; }
 
