@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Model;
@@ -56,7 +57,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
                 auditGroup.Audit.CustomerId, 
                 auditGroup.Audit.CodedObjectId, 
                 auditGroup.Audit.Id,
-                RefreshBehaviorEnum.RefreshIfNeeded); 
+                RefreshBehaviorEnum.RefreshIfNecessary); 
             
             // The result is used without a null check, so a group id missing from the loaded audit
             // throws below.
@@ -80,7 +81,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             };
 
             // Logged only after Group is set, so a failed load records no visit.
-            UsageLogging.LogDetailPage(auditGroup.Audit, Process.Audit, CurrentPage);
+            UsageLogging.LogDetailPage(auditGroup.Audit, Process.Audits, CurrentPage);
         }
     }
 }

@@ -19,9 +19,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
         {
             get
             {
-                // A closed audit overrides the group's own status, so every group of it shows as
-                // closed.
-                return AuditStatus == Model.TaskStatus.Closed ? AuditStatus : Status;
+                // A finished audit overrides the group's own status, so every group of it shows as
+                // finished.
+                return AuditStatus == Model.TaskStatus.Finished ? AuditStatus : Status;
             }
         }
 

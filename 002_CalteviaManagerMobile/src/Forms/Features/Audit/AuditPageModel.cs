@@ -13,6 +13,7 @@ using Caltevia.Manager.Mobile.Repository;
 using Caltevia.Manager.Mobile.Services;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 {
@@ -74,7 +75,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
           await _auditRepository.LoadAudit(auditIdentifier.CustomerId,
             auditIdentifier.CodedObjectId,
             auditIdentifier.Id,
-            force ? RefreshBehaviorEnum.AlwaysRefresh : RefreshBehaviorEnum.SkipIfCached)
+            force ? RefreshBehaviorEnum.RefreshAlways : RefreshBehaviorEnum.RefreshIfNecessary)
         ,
         "CodedObjectAuditPageModel_CouldNotRefresh",
         "CodedObjectAuditPageModel_NoDataAvailable", forceRefresh);
@@ -95,7 +96,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 
     /// <summary>
     /// Groups can be edited, and the page counts as enabled, only while the audit is in progress;
-    /// Draft and Done are read-only.
+    /// Draft and Finished are read-only.
     /// </summary>
     static readonly TaskStatus[] EnabledStatuses = {TaskStatus.InProgress};
 
@@ -165,7 +166,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
       {
         await LoadAudit(false);
       }
-      UsageLogging.LogDetailPage(auditIdentifier, Process.Audit, CurrentPage);
+      UsageLogging.LogDetailPage(auditIdentifier, Process.Audits, CurrentPage);
     }
 
     protected override void ViewIsDisappearing(object sender, EventArgs e)
@@ -178,17 +179,17 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
     private TaskStatus GetStatus(AuditGroup g)
     {
       // A group counts as done when every point is answered or out of use; a group with no points
-      // is therefore Done, since All is true on an empty sequence.
+      // is therefore Finished, since All is true on an empty sequence.
       if (g.Points.All(p => p.SelectedOptionId.HasValue || !p.IsInUse))
       {
-        return TaskStatus.Done;
+        return TaskStatus.Finished;
       }
 
       // Points that are out of use but unanswered do not count as started, so a group with only
-      // those and at least one unanswered in-use point is NotStarted.
+      // those and at least one unanswered in-use point is New.
       if (!g.Points.Any(p => p.SelectedOptionId.HasValue))
       {
-        return TaskStatus.NotStarted;
+        return TaskStatus.New;
       }
 
       return TaskStatus.InProgress;
@@ -253,7 +254,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             : TaskStatusColors[Audit.Status];
 
     /// <summary>
-    /// The FAB is offered only where a next status exists: Draft to InProgress, InProgress to Done.
+    /// The FAB is offered only where a next status exists: Draft to InProgress, InProgress to Finished.
     /// </summary>
     public bool IsFabVisible => Audit != null && (Audit.Status == TaskStatus.Draft ||
                                 Audit.Status == TaskStatus.InProgress);
@@ -295,7 +296,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
               await PopupNavigation.Instance.SafePopAsync(true);
               // The popup closes only on completion, and the previous page is asked to refresh so
               // it shows the new note.
-              QueueRefreshFromPreviousPage(suppressRefresh: false);
+              QueueRefreshFromPreviousPage();
             }));
         }
       });
@@ -317,7 +318,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
         case TaskStatus.InProgress:
           dialogTitle = R("AuditStatusDialog_Finish_Title");
           statusChangedNote = R("AuditStatus_ChangedNote_Done");
-          nextStatus = TaskStatus.Done;
+          nextStatus = TaskStatus.Finished;
           break;
         case TaskStatus.Draft:
           dialogTitle = R("AuditStatusDialog_Start_Title");
@@ -357,7 +358,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
           // each row with its updated status and enabled flag.
           Audit.Groups = Audit.Groups.ToList();
           RaisePropertyChanged("Groups");
-          QueueRefreshFromPreviousPage(suppressRefresh: false);
+          QueueRefreshFromPreviousPage();
         }
       }
     });

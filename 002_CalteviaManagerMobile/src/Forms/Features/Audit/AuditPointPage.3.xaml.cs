@@ -7,6 +7,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
     {
         private sealed partial class qb
         {
+            internal object[] parentValues;
+            internal AuditPointPage root;
+
             /// <summary>
             /// Builds one fresh cell per call, so each row gets its own views and gesture
             /// recognizer rather than shared instances.
@@ -112,6 +115,67 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
         {
             internal object[] parentValues;
             internal AuditPointPage root;
+
+            /// <summary>
+            /// The option row is built by the page itself.
+            /// </summary>
+            internal object LoadDataTemplate() => root.LoadDataTemplate();
+        }
+
+        /// <summary>
+        /// The service request row of the task list: like qb's row, with a task image that shows
+        /// the request's type and status.
+        /// </summary>
+        private sealed class qa
+        {
+            internal object[] parentValues;
+            internal AuditPointPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var row = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0D };
+                var content = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    Spacing = 0D,
+                    HeightRequest = 60D,
+                    Margin = new Thickness(16D, 0D, 16D, 0D)
+                };
+                var tap = new TapGestureRecognizer();
+                tap.SetBinding(TapGestureRecognizer.CommandProperty, "TaskTappedCommand");
+                content.GestureRecognizers.Add(tap);
+
+                var image = new TaskImage
+                {
+                    HeightRequest = 40D,
+                    Margin = new Thickness(0D, 0D, 16D, 0D),
+                    VerticalOptions = LayoutOptions.Start,
+                    Style = (Style)root.FindResource("TaskListImage"),
+                    AutomationId = "TaskImage"
+                };
+                image.SetBinding(TaskImage.TypeProperty, "Type");
+                image.SetBinding(TaskImage.StatusProperty, "Status");
+                content.Children.Add(image);
+
+                var texts = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0D };
+                var description = new Label
+                {
+                    MaxLines = 2,
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Style)root.FindResource("MainText"),
+                    AutomationId = "MainText"
+                };
+                description.SetBinding(Label.TextProperty, "Description");
+                texts.Children.Add(description);
+                var serviceArea = new Label { Style = (Style)root.FindResource("SubText"), AutomationId = "IdAndServiceArea" };
+                serviceArea.SetBinding(Label.TextProperty, "IdAndServiceArea");
+                texts.Children.Add(serviceArea);
+                content.Children.Add(texts);
+
+                row.Children.Add(content);
+                row.Children.Add(new SeparatorView { Margin = new Thickness(72D, 0D, 0D, 0D) });
+                return new ViewCell { View = row };
+            }
         }
     }
 }

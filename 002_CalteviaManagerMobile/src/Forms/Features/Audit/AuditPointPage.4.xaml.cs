@@ -70,9 +70,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit {
             gridTrigger.Setters.Add (new Setter { Property = VisualElement.OpacityProperty, Value = 0.5 });
             answerGrid.Triggers.Add (gridTrigger);
 
-            // Looked up by name because the template runs outside the page's own binding scope.
-            // The tap bindings below depend on this element existing.
-            var pageRoot = FindByName ("AuditPointPageRoot");
+            // The page is the source of the tap bindings below, since the template runs outside
+            // the page's own binding scope.
+            var pageRoot = AuditPointPageRoot;
 
             var badge = new Badge ();
             badge.SetValue (Badge.BadgeSizeProperty, BadgeSizes.Large);

@@ -8,6 +8,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 {
     public partial class AuditPointPage : CalteviaContentPage
     {
+        ScrollView scroll;
+        AuditPointPage AuditPointPageRoot;
+
+        public AuditPointPage()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Resources must be filled before FindResource reads the pppTemplate and kppTemplate
         /// entries for the selector.
@@ -440,17 +448,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             scrollView.Content = mainContent;
             pageContent.Children.Add(scrollView);
             Content = pageContent;
-        }
-
-        object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-
-            // Page resources are checked first so keys added in InitializeComponent win; otherwise
-            // the application dictionary is indexed directly, which throws KeyNotFoundException
-            // when the key is absent.
-            return Application.Current.Resources[key];
         }
 
         string Translated(string key)

@@ -66,7 +66,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             Tasks = new ObservableCollection<CodedObjectTaskVM>();
         }
 
-        private TaskStatus activeFilter = TaskStatus.Open;
+        private TaskStatus activeFilter = TaskStatus.New;
 
         private readonly ReadOnlyCollection<Type> parentPagesNotAllowedToNavigateBackTo = new List<Type>()
         {
@@ -239,7 +239,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             }
             // This check comes before the type check, so offline users see only the offline
             // message.
-            if (connectionStatusProvider.ConnectionState == ConnectionState.Disconnected)
+            if (connectionStatusProvider.ConnectionState == ConnectionState.Offline)
             {
                 toaster.ShowToast(R("AuditPointPage_ImageLoad_Offline"));
                 // Offline, the thumbnail already held in memory is returned in place of the full
@@ -429,7 +429,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             // Without refresh the repository updates in the background; with refresh it is forced,
             // and the message keys are resource names for the no-data and could-not-refresh cases.
             var data = await GetData(async forceRefresh =>
-                await _auditRepository.LoadAuditPointTasks(Audit.CustomerId, AuditPoint.Id, refresh ? RefreshBehaviorEnum.ForceRefresh : RefreshBehaviorEnum.UpdateInBackground),
+                await _auditRepository.LoadAuditPointTasks(Audit.CustomerId, AuditPoint.Id, refresh ? RefreshBehaviorEnum.RefreshAlways : RefreshBehaviorEnum.RefreshIfNecessary),
                 "AuditPointPageModel_NoDataAvailable",
                 "AuditPointPageModel_CouldNotRefresh",
                 refresh);
@@ -542,7 +542,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
         private async Task OpenServiceRequestCreatePage()
         {
             CreateServiceRequestVM vm = await GetCreateServiceRequestVm();
-            await CoreMethods.PushPageModel<CreatePageModel>(vm, false, false);
+            await CoreMethods.PushPageModel<ServiceRequest.CreatePageModel>(vm, false, false);
         }
 
         private async Task<CreateKPPActionPageVM> GetCreateKPPActionPageVM()

@@ -219,7 +219,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 
             // A null result means the settings could not be loaded. Save stays reachable, so the
             // validation below does not depend on IsSettingsAvailable.
-            var settings = await GetData(_ => repo.GetAuditSettings(CodedObject.Id, CodedObject.CustomerId), errorMessageKey: "Audit_Create_SettingsNotAvailable");
+            var settings = await GetData(_ => repo.GetAuditSettings(CodedObject.Id, CodedObject.CustomerId), null, null, false);
             IsSettingsAvailable = settings != null;
             if (IsSettingsAvailable)
             {
@@ -229,7 +229,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             {
                 toaster.ShowToast(R("Audit_Create_SettingsNotAvailable"));
             }
-            UsageLogging.LogDetailPage(CodedObject, Process.Page_Audit, CurrentPage);
+            UsageLogging.LogDetailPage(CodedObject, Process.Audits, CurrentPage);
         }
 
         private void InitializeSettings(AuditSettings settings)

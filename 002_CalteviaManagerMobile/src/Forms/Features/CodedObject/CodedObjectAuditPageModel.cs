@@ -57,18 +57,18 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
         {
             switch (ActiveFilter)
             {
-                case TaskStatus.Completed:
+                case TaskStatus.Finished:
                 case TaskStatus.Approved:
                 case TaskStatus.InProgress:
                     // These statuses take their colour from the shared status map; Draft uses a
-                    // theme colour instead, and any other status falls back to the NotSet entry.
+                    // theme colour instead, and any other status falls back to the Unknown entry.
                     FabColor = ApplicationPageModel.TaskStatusColors[ActiveFilter];
                     break;
                 case TaskStatus.Draft:
                     FabColor = CalteviaMobileTheme.DraftStatusFabColor;
                     break;
                 default:
-                    FabColor = ApplicationPageModel.TaskStatusColors[TaskStatus.NotSet];
+                    FabColor = ApplicationPageModel.TaskStatusColors[TaskStatus.Unknown];
                     break;
             }
         }
@@ -126,7 +126,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             {
                 return new Command<CodedObjectVM>(async (codedObject) =>
                 {
-                    await this.ShowCreateActions(codedObject, Process.Audit);
+                    await this.ShowCreateActions(codedObject, Process.Audits);
                 });
             }
         }
@@ -167,7 +167,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             NoTasksFound = AuditData.Count == 0;
         }
 
-        void SetAudits(System.Collections.Generic.List<Audit> auditModels)
+        void SetAudits(System.Collections.Generic.List<Model.Audit> auditModels)
         {
             // Cleared first so a null or failed load shows an empty list rather than stale items
             // from the previous filter.
@@ -188,7 +188,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             SetAudits(auditList);
         }
 
-        AuditListItemVM CreateAuditListItemVM(Audit audit)
+        AuditListItemVM CreateAuditListItemVM(Model.Audit audit)
         {
             var vm = AuditListItemVM.CreateFromAudit(audit);
             // Each item carries the parent object's name and ids, which the audit itself does not
@@ -219,7 +219,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 
             // Logged after the busy block ends, on every appearance, whether or not data was
             // reloaded.
-            UsageLogging.LogCodedObjectPage(Process.Audit, CodedObject, CurrentPage);
+            UsageLogging.LogCodedObjectPage(Process.Audits, CodedObject, CurrentPage);
         }
 
         public async Task<TaskStatus?> GetAuditStatusFilter()
@@ -243,7 +243,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             }
             if (target == completed)
             {
-                return TaskStatus.Completed;
+                return TaskStatus.Finished;
             }
             if (target == approved)
             {

@@ -72,7 +72,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 
     public Command<CodedObjectVM> ShowCreateActions => new Command<CodedObjectVM>(async (codedObject) =>
     {
-      await ShowCreateActions(codedObject, Process.YearAction);
+      await ShowCreateActions(codedObject, Process.LongtermPlanning);
     });
     
     /// <summary>
@@ -110,7 +110,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
     /// </summary>
     public override void Init(object initData) {
       base.Init(initData);
-      ActiveFilter = LongTermPlanningStatus.New;
+      ActiveFilter = LongTermPlanningStatus.ExecutionConsidered;
       CodedObject = initData as CodedObjectVM;
     }
 
@@ -123,7 +123,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
       await Refresh();
       await base.ViewIsAppearingAsync(sender, e);
 
-      UsageLogging.LogCodedObjectPage(Process.YearAction, CodedObject, CurrentPage);
+      UsageLogging.LogCodedObjectPage(Process.LongtermPlanning, CodedObject, CurrentPage);
     }
 
     /// <summary>
@@ -159,7 +159,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
     }
 
     /// <summary>
-    /// Any answer other than the three options, including cancel, falls back to New.
+    /// Any answer other than the three options, including cancel, falls back to ExecutionConsidered.
     /// </summary>
     public async Task<LongTermPlanningStatus> GetLTPFilter() {
       string open = R("LTPStatusMenu_New");
@@ -167,13 +167,13 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
       string finished = R("LTPStatusMenu_Finished");
       var res = await CoreMethods.DisplayActionSheet(R("LTPStatusMenu_Title"), R("LTPStatusMenu_Cancel"), null, open, inprogress, finished);
       if (res == open)
-        return LongTermPlanningStatus.New;
+        return LongTermPlanningStatus.ExecutionConsidered;
       if (res == inprogress)
         return LongTermPlanningStatus.InProgress;
       if (res == finished)
         return LongTermPlanningStatus.Finished;
 
-      return LongTermPlanningStatus.New;
+      return LongTermPlanningStatus.ExecutionConsidered;
     }
 
     public Command OpenFilterMenu => new Command(async () => {
@@ -181,14 +181,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
     });
 
     /// <summary>
-    /// Preliminary shares the in-progress colour; any other status keeps the current colour.
+    /// ExecutionDecided shares the in-progress colour; any other status keeps the current colour.
     /// </summary>
     void UpdateFabColor() {
       switch (ActiveFilter) {
-        case LongTermPlanningStatus.New:
+        case LongTermPlanningStatus.ExecutionConsidered:
           FabColor = CalteviaMobileTheme.OpenStatusColor;
           break;
-        case LongTermPlanningStatus.Preliminary:
+        case LongTermPlanningStatus.ExecutionDecided:
         case LongTermPlanningStatus.InProgress:
           FabColor = CalteviaMobileTheme.InProgressStatusColor;
           break;

@@ -51,7 +51,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
     /// True only when the user is not the one asked to respond and approval is still pending, so it
     /// never overlaps IsWaitingForUser.
     /// </summary>
-    public bool IsWaitingForOther => !WaitingForResponse && ApprovalState == KPPActionApprovalState.PendingApproval;
+    public bool IsWaitingForOther => !WaitingForResponse && ApprovalState is KPPActionApprovalState.New or KPPActionApprovalState.Recommended;
 
     public string EstimatedCostsString { get; set; }
     public KPPActionType Type { get; set; }
@@ -105,7 +105,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
       EstimatedCostsString = string.Format(R("CodedObjectLTPPage_EstimatedCosts"), MoneyExtensions.FormatMoney<decimal>(App.CurrentApp.SelectedCulture, action.CostEstimateAmount?.Currency, action.CostEstimateAmount?.Amount ?? 0m));
       WaitingForResponse = action.WaitingForResponse;
       ApprovalState = action.ApprovalState;
-      IsStandardAction = action.ProcedureType == KPPProcedureType.StandardProcedure;
+      IsStandardAction = action.ProcedureType == KPPProcedureType.StandardAction;
     }
 
     /// <summary>

@@ -24,11 +24,11 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
             // Picker sources are read on each appearance because Settings loads asynchronously in
             // Init and may be null on the first pass; the null-conditional leaves the class and
             // account pickers empty then.
-            classPicker.ItemsSource = ((CreateKPPActionPageModel)ViewModel).Settings?.Classes;
+            classPicker.ItemsSource = ((CreateKPPActionPageModel)BindingContext).Settings?.Classes;
             // AvailableReasons is replaced, not mutated, on every selection change, so this
             // binding holds the collection present at appearance time.
-            reasonPicker.ItemsSource = ((CreateKPPActionPageModel)ViewModel).AvailableReasons;
-            accountPicker.ItemsSource = ((CreateKPPActionPageModel)ViewModel).Settings?.Accounts;
+            reasonPicker.ItemsSource = ((CreateKPPActionPageModel)BindingContext).AvailableReasons;
+            accountPicker.ItemsSource = ((CreateKPPActionPageModel)BindingContext).Settings?.Accounts;
             base.OnAppearing();
         }
 
@@ -295,7 +295,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
             // Settings drive the pickers, required-reason rule and currency label; when loading
             // fails the model stays without settings and InitFromSettings is skipped, leaving
             // reasons empty and no default account.
-            Settings = await GetData<LongTermPlanSettings>(_ => repo.GetLongTermPlanSettings(CodedObject.CustomerId), null, "LongTermPlanAction_Create_SettingsNotAvailable");
+            Settings = await GetData<LongTermPlanSettings>(_ => repo.GetLongTermPlanSettings(CodedObject.CustomerId), null, "LongTermPlanAction_Create_SettingsNotAvailable", false);
             if (Settings != null)
             {
                 InitFromSettings(Settings);
@@ -324,7 +324,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
         {
             await base.ViewIsAppearingAsync(sender, e);
 
-            UsageLogging.LogDetailPage(CodedObject, Process.LongTermPlanning, CurrentPage);
+            UsageLogging.LogDetailPage(CodedObject, Process.LongtermPlanning, CurrentPage);
         }
 
         public GMAsyncCommand SelectScheduledYear

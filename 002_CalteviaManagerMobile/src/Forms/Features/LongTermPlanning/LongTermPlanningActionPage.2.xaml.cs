@@ -17,6 +17,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
         public LongTermPlanningActionPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(documents, CreateActionDocumentTemplate());
             // Static event: the handler keeps this page reachable and stays attached, since the
             // shown code never unsubscribes.
             DeviceDisplay.MainDisplayInfoChanged += OnMainDisplayInfoChanged;

@@ -7,7 +7,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning {
     
     public partial class LongTermPlanningActionPage : global::Caltevia.Manager.Mobile.Forms.Pages.Shared.CalteviaContentPage {
         
-        private object LoadAdvocatorTemplate() {
+        internal static object LoadAdvocatorTemplate() {
             var grid = new Grid {
                 Margin = new Thickness(0, 16, 0, 0)
             };
