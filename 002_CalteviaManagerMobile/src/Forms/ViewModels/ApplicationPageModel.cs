@@ -108,15 +108,15 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 		}
 
 		/// <summary>
-		/// errorMessageKey and nullDataErrorResId name the message shown when the data can't be
-		/// loaded, where getFailedResourceKey is not given.
+		/// nullDataErrorResId names the message shown when the data can't be loaded, where
+		/// getFailedResourceKey is not given.
 		/// </summary>
-		protected Task<T> GetData<T>(Func<bool, Task<T>> generator, string forceFailedResourceKey = null, string getFailedResourceKey = null, bool forceRefresh = false, string errorMessageKey = null, string nullDataErrorResId = null) where T : class, ICacheable
+		protected Task<T> GetData<T>(Func<bool, Task<T>> generator, string forceFailedResourceKey = null, string getFailedResourceKey = null, bool forceRefresh = false, string nullDataErrorResId = null) where T : class, ICacheable
 		{
 			return GetData<T>((refresh, cancellationToken) =>
 			{
 				return generator(refresh);
-			}, forceFailedResourceKey, getFailedResourceKey ?? errorMessageKey ?? nullDataErrorResId, forceRefresh, CancellationToken.None);
+			}, forceFailedResourceKey, getFailedResourceKey ?? nullDataErrorResId, forceRefresh, CancellationToken.None);
 		}
 
 		/// <summary>
@@ -316,11 +316,8 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 			return TaskStatus.Unknown;
 		}
 
-        protected void QueueRefreshFromPreviousPage(bool includeAllParents = false, bool suppressRefresh = false)
+        protected void QueueRefreshFromPreviousPage(bool includeAllParents = false)
         {
-            if (suppressRefresh)
-                return;
-
             // A null stack makes this comparison false, and the code below then dereferences
             // MainPage directly.
             if (Application.Current.MainPage?.Navigation?.NavigationStack?.Count <= 1)
