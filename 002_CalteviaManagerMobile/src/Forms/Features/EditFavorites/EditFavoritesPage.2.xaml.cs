@@ -18,7 +18,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
         {
             FavoriteListPage = this;
             StyleId = "FavoriteListPage";
-            var nameScope = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
             Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
             nameScope.RegisterName("FavoriteListPage", this);
 
@@ -57,7 +57,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.EditFavorites
                 FalseStyle = (Style)Application.Current.Resources["MainText"],
                 TrueStyle = mainTextOpen
             });
-            resources.Add("InverseBooleanConverter", new InverseBooleanConverter());
+            resources.Add("InverseBooleanConverter", new NegateBooleanConverter());
             resources.Add("CustomerImageConverter", new BooleanToImageSourceConverter
             {
                 True = ResourceImage("Caltevia.Manager.Mobile.Forms.Images.icon_portfolio_selected.png"),
