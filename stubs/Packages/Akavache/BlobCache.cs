@@ -1,4 +1,8 @@
-// Stand-in for Akavache's BlobCache (package not served): the app's blob stores, kept in memory.
+// Stand-in for Akavache's BlobCache (package not served): the app's blob stores, kept in memory, or in
+// files under the folder named by CALTEVIA_DATA_DIR when it is set.
+using System;
+using System.IO;
+
 namespace Akavache
 {
     public static class BlobCache
@@ -7,7 +11,7 @@ namespace Akavache
         static IBlobCache localMachine;
         static ISecureBlobCache secure;
 
-        /// <summary>Names the app's storage; the stores here live in memory, so it is only kept.</summary>
+        /// <summary>Names the app's storage: the stores' file names start with it.</summary>
         public static string ApplicationName { get; set; }
 
         public static IBlobCache LocalMachine { get { EnsureInitialized(); return localMachine; } }
@@ -19,8 +23,10 @@ namespace Akavache
         {
             lock (gate)
             {
-                localMachine ??= new InMemoryBlobCache();
-                secure ??= new InMemoryBlobCache();
+                var folder = Environment.GetEnvironmentVariable("CALTEVIA_DATA_DIR");
+                string File(string store) => string.IsNullOrEmpty(folder) ? null : Path.Combine(Directory.CreateDirectory(folder).FullName, $"{ApplicationName}.{store}.json");
+                localMachine ??= new InMemoryBlobCache(File("local"));
+                secure ??= new InMemoryBlobCache(File("secure"));
             }
         }
     }

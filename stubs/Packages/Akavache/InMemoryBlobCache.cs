@@ -1,7 +1,10 @@
-// Stand-in for Akavache's in-memory blob cache (package not served). Each call does its work at
-// once, subscribed or not, and hands back the outcome as an observable.
+// Stand-in for Akavache's blob cache (package not served): in memory, or kept in one JSON file when
+// given a path. Each call does its work at once, subscribed or not, and hands back the outcome as an
+// observable.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 using System.Reactive;
 using System.Reactive.Linq;
 
@@ -9,13 +12,30 @@ namespace Akavache
 {
     public class InMemoryBlobCache : ISecureBlobCache
     {
-        readonly Dictionary<string, (byte[] Data, DateTimeOffset CreatedAt, DateTimeOffset? Expires)> entries =
+        Dictionary<string, (byte[] Data, DateTimeOffset CreatedAt, DateTimeOffset? Expires)> entries =
             new Dictionary<string, (byte[], DateTimeOffset, DateTimeOffset?)>();
+        readonly string file;
+
+        public InMemoryBlobCache(string file = null)
+        {
+            this.file = file;
+            if (file != null && File.Exists(file))
+                entries = JsonConvert.DeserializeObject<Dictionary<string, (byte[], DateTimeOffset, DateTimeOffset?)>>(File.ReadAllText(file));
+        }
+
+        void Save()
+        {
+            if (file != null)
+                File.WriteAllText(file, JsonConvert.SerializeObject(entries));
+        }
 
         public IObservable<Unit> Insert(string key, byte[] data, DateTimeOffset? absoluteExpiration = null)
         {
             lock (entries)
+            {
                 entries[key] = (data, DateTimeOffset.UtcNow, absoluteExpiration);
+                Save();
+            }
             return Observable.Return(Unit.Default);
         }
 
@@ -36,14 +56,20 @@ namespace Akavache
         public IObservable<Unit> Invalidate(string key)
         {
             lock (entries)
+            {
                 entries.Remove(key);
+                Save();
+            }
             return Observable.Return(Unit.Default);
         }
 
         public IObservable<Unit> InvalidateAll()
         {
             lock (entries)
+            {
                 entries.Clear();
+                Save();
+            }
             return Observable.Return(Unit.Default);
         }
 
