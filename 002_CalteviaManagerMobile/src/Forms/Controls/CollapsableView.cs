@@ -41,6 +41,19 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
         public BindableCollection<View> Contents { get; set; }
 
         /// <summary>
+        /// The heading row above the items; the items' height collapses to 0 while closed.
+        /// </summary>
+        public CollapsableView()
+        {
+            headingStack = new StackLayout { Orientation = StackOrientation.Horizontal };
+            itemsStack = new StackLayout { Spacing = 0 };
+            itemsStack.SetBinding(HeightRequestProperty, new Binding(nameof(IsOpen), source: this, converter: new BooleanToHeightRequestConverter()));
+            Header = new List<View>();
+            Contents = new BindableCollection<View>();
+            Contents.CollectionChanged += Contents_CollectionChanged;
+        }
+
+        /// <summary>
         /// Only Add and Reset are mirrored into itemsStack; removals, replacements and moves leave
         /// the shown children unchanged.
         /// </summary>
