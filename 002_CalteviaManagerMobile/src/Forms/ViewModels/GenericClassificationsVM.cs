@@ -67,7 +67,7 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 				
 				if (cf.IsRequired)
 				{
-					if (cf.Type == ClassificationFieldTypeRm.SingleChoice || cf.Type == ClassificationFieldTypeRm.MultipleChoice)
+					if (cf.Type == ClassificationFieldTypeRm.SingleSelection || cf.Type == ClassificationFieldTypeRm.MultiSelection)
 					{
 						//invalid if no children are set or all of them are unchecked
 						if (cf.Children.All(c => !c.BooleanValue.HasValue) || cf.Children.All(c => c.BooleanValue == false))
@@ -75,14 +75,14 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 							return false;
 						}
 					}
-					if (cf.Type == ClassificationFieldTypeRm.DecimalRange)
+					if (cf.Type == ClassificationFieldTypeRm.Decimal)
 					{
 						if (!cf.DecimalValue.HasValue)
 						{
 							return false;
 						}
 					}
-					if (cf.Type == ClassificationFieldTypeRm.IntegerRange)
+					if (cf.Type == ClassificationFieldTypeRm.Integral)
 					{
 						if (!cf.IntValue.HasValue)
 						{

@@ -1,5 +1,6 @@
 using Caltevia.Manager.Model.RestModel.Common;
 using Caltevia.Manager.Mobile.Core;
+using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
@@ -182,7 +183,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                             // Settings are fetched again for the chosen building, so
                             // classifications and service areas follow the building rather than
                             // the facility opened first.
-                            var settings = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(SelectedBuilding.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable");
+                            var settings = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(SelectedBuilding.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable", false);
                             if (settings != null) {
                                 // This replaces the visible settings, clearing the chosen service
                                 // area; the options field still holds the ones loaded in Init, and
@@ -306,7 +307,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
 
             // Settings are loaded for the coded object first; a null result means they could not
             // be loaded.
-            options = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(CodedObject.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable");
+            options = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(CodedObject.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable", false);
 
             // The predicates close over the field, so they see options as it stands when they are
             // called.
@@ -336,7 +337,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
         {
             await base.ViewIsAppearingAsync(sender, e);
 
-            UsageLogging.LogDetailPage(CodedObject, Caltevia.Manager.Mobile.Model.Process.DetailedView, base.CurrentPage);
+            UsageLogging.LogDetailPage(CodedObject, Caltevia.Manager.Mobile.Model.Process.MaintenanceNotes, base.CurrentPage);
         }
 
         private void UpdateSettings(MaintenanceNoteCreationOptions options, bool skipClassifications)
@@ -411,7 +412,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
             if (file != null) {
                 // The media file is disposed only after its data has been copied into the view
                 // model.
-                documentFileVM = await file.ConvertToDocumentFileVM(compress: true);
+                documentFileVM = await file.ConvertToDocumentFileVM("image/jpeg", true);
                 file.Dispose();
             }
 

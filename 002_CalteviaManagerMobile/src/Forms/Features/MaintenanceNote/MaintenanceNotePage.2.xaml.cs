@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Caltevia.Manager.Mobile.Extensions;
+using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
 using Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote;
@@ -21,7 +22,6 @@ using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MaintenanceNotePage : CalteviaContentPage
     {
     }
@@ -141,7 +141,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                 UpdateFab();
 
                 maintenanceNoteCreationOptions = await GetData<MaintenanceNoteCreationOptions>(_ => repo.GetMaintenanceNoteCreationOptions(Task.CodedObjectId, Task.CustomerId),
-                                                                                               nullDataErrorResId: "MaintenanceNotePageModel_SettingsNotAvailable",
+                                                                                               null, "MaintenanceNotePageModel_SettingsNotAvailable",
                                                                                                forceRefresh: false);
 
                 SettingsAvailable = (maintenanceNoteCreationOptions != null);
@@ -159,13 +159,13 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
         protected async override Task ViewIsAppearingAsync(object sender, EventArgs e)
         {
             await base.ViewIsAppearingAsync(sender, e);
-            UsageLogging.LogDetailPage(Task, Process.CustomerCondition, CurrentPage);
+            UsageLogging.LogDetailPage(Task, Process.MaintenanceNotes, CurrentPage);
         }
 
         private async Task RefreshNote(bool forceRefresh = false)
         {
             var noteListItem = await GetData<Caltevia.Manager.Mobile.Model.MaintenanceNote>(_ => repo.GetMaintenanceNote(Task.Id, Task.CodedObjectId, Task.CustomerId),
-                                                      nullDataErrorResId: "MaintenanceNotePageModel_NoDataAvailable",
+                                                      null, "MaintenanceNotePageModel_NoDataAvailable",
                                                       forceRefresh: forceRefresh);
 
             if (noteListItem == null)
@@ -189,17 +189,17 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                 }
             };
 
-            Note.Images.DocumentFiles.AddRange(noteListItem.Images.Select(i => DocumentFileVM.FromAttachment(i, canDelete: false)));
+            Note.Images.DocumentFiles.AddRange(noteListItem.Images.Select(i => DocumentFileVM.FromAttachment(i, canRemove: false)));
         }
 
         private void UpdateFab()
         {
             switch (Task.Status)
             {
-                case TaskStatus.Open:
+                case TaskStatus.New:
                     FabColor = CalteviaMobileTheme.OpenStatusColor;
                     break;
-                case TaskStatus.Seen:
+                case TaskStatus.InProgress:
                     FabColor = CalteviaMobileTheme.InProgressStatusColor;
                     break;
                 case TaskStatus.Finished:
@@ -287,7 +287,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
             {
                 await PopupNavigation.Instance.SafePopAsync(true);
 
-                await repo.FinishMaintenanceNote(taskId: Task.Id,
+                await repo.FinishMaintenanceNote(id: Task.Id,
                                                  comment: StateChangeComment,
                                                  codedObjectId: Task.CodedObjectId,
                                                  customerId: Task.CustomerId);

@@ -19,6 +19,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceTask
     public MaintenanceTaskPage()
     {
       InitializeComponent();
+      fabBtn.Clicked = (o, args) => (BindingContext as MaintenanceTaskPageModel)?.OpenCheckJobsMenu.Execute(null);
     }
 
     /// <summary>
@@ -158,6 +159,27 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceTask
         Constraint.RelativeToParent(parent => parent.Height * yFactor - 85));
 
       Content = layout;
+    }
+
+    /// <summary>
+    /// One object: its name and a box for its done mark, usable while the task's status can change.
+    /// </summary>
+    private View CreateTaskItemView()
+    {
+      var name = new Label { Style = GetStyle("FieldValue"), HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Center };
+      name.SetBinding(Label.TextProperty, "Name");
+      var done = new CheckBox();
+      done.SetBinding(CheckBox.IsCheckedProperty, "Finished");
+      done.SetBinding(CheckBox.CommandProperty, "SetDone");
+      done.SetBinding(IsEnabledProperty, new Binding("BindingContext.CanChangeStatus", source: this));
+      return new StackLayout { Orientation = StackOrientation.Horizontal, Children = { name, done } };
+    }
+
+    private View CreateDescriptionView()
+    {
+      var label = new Label { Style = GetStyle("FieldValue") };
+      label.SetBinding(Label.TextProperty, ".");
+      return label;
     }
 
     private Label CreateFieldTitle(string textKey, string automationId)

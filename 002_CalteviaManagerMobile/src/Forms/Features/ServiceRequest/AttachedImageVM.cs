@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Input;
 using Xamarin.Forms;
 using FreshMvvm;
+using Caltevia.Manager.Mobile.Features.ImageViewer;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 {

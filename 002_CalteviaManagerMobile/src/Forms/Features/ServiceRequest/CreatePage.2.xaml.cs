@@ -20,10 +20,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 {
     public partial class CreatePage : CalteviaContentPage, IHaveVirtualNavigationBar
     {
-        public CreatePage()
-        {
-            InitializeComponent();
-        }
     }
 
     /// <summary>
@@ -51,7 +47,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         {
             if (string.IsNullOrWhiteSpace(ServiceRequestText))
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_ServiceRequestTextRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_ServiceRequestTextRequired"));
                 return;
             }
 
@@ -59,49 +55,49 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
             // object is a facility. Otherwise a missing building is accepted.
             if (MustSelectBuilding && SelectedBuilding is null)
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_BuildingRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_BuildingRequired"));
                 return;
             }
 
             if (ServiceAreaRequired && SelectedServiceArea is null)
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_ServiceAreaRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_ServiceAreaRequired"));
                 return;
             }
 
             if (AdviceTypeRequired && SelectedAdviceType is null)
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_AdviceTypeRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_AdviceTypeRequired"));
                 return;
             }
 
             if (UrgencyRequired && SelectedUrgency is null)
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_UrgencyRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_UrgencyRequired"));
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(CustomerName))
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CustomerNameRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_CustomerNameRequired"));
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(CustomerEmail))
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CustomerEmailRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_CustomerEmailRequired"));
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(CustomerPhone))
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CustomerPhoneRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_CustomerPhoneRequired"));
                 return;
             }
 
             if (CostCenterRequired && SelectedCostCenter is null)
             {
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CostCenterRequired));
+                toaster.ShowToast(R("ServiceRequest_Create_CostCenterRequired"));
                 return;
             }
 
@@ -138,7 +134,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                     AuditPointId = AuditPoint?.Id,
                     AuditId = AuditPoint?.AuditId
                 });
-                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CreateOK));
+                toaster.ShowToast(R("ServiceRequest_Create_CreateOK"));
                 // The refresh is queued before popping, so the previous page can reload and show
                 // the new request.
                 QueueRefreshFromPreviousPage(false);
@@ -188,8 +184,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
             // SettingsAvailable false, which disables every input and hides Save.
             var settings = await GetData(
                 _ => repo.GetServiceRequestSettings(CodedObject.Id, CodedObject.CustomerId),
-                nameOfTask: null, resourceForNull: StringResources.ServiceRequestCreate_SettingsNotAvailable,
-                ignoreQueueException: false
+                null, "ServiceRequestCreate_SettingsNotAvailable", false
                 );
             SettingsAvailable = settings != null;
             if (settings != null)
@@ -201,7 +196,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         protected override async Task ViewIsAppearingAsync(object sender, EventArgs e)
         {
             await base.ViewIsAppearingAsync(sender, e);
-            UsageLogging.LogDetailPage(CodedObject, Process.TaskCreation, CurrentPage);
+            UsageLogging.LogDetailPage(CodedObject, Process.ServiceRequests, CurrentPage);
         }
 
         /// <summary>
@@ -211,18 +206,18 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         private async void InitializeSettings(ServiceRequestSettings settings)
         {
             MustSelectBuilding = settings.RequestsAllowedForObjectType ==
-                                 AllowedObjectTypesForServiceRequest.Buildings &&
+                                 AllowedObjectTypesForServiceRequest.Building &&
                                  CodedObject.Type == CodedObjectVMType.Facility;
 
             // Requests limited to facilities cannot be filed on a building, so the user is told
             // and the page is popped.
-            if (settings.RequestsAllowedForObjectType == AllowedObjectTypesForServiceRequest.Facilities &&
+            if (settings.RequestsAllowedForObjectType == AllowedObjectTypesForServiceRequest.Facility &&
                 CodedObject.Type == CodedObjectVMType.Building)
             {
                 await CoreMethods.DisplayAlert(
-                    R(StringResources.ServiceRequestCreate_FacilityOnly_Title),
-                    R(StringResources.ServiceRequestCreate_FacilityOnly_Message),
-                    R(StringResources.ServiceRequestCreate_FacilityOnly_Cancel));
+                    R("ServiceRequestCreate_FacilityOnly_Title"),
+                    R("ServiceRequestCreate_FacilityOnly_Message"),
+                    R("ServiceRequestCreate_FacilityOnly_Cancel"));
                 await CoreMethods.PopPageModel(false, true);
             }
 
@@ -593,8 +588,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                 {
                     var settings = await GetData(
                         _ => repo.GetServiceRequestSettings(SelectedBuilding.Id, CodedObject.CustomerId),
-                        nameOfTask: null, resourceForNull: StringResources.ServiceRequestCreate_SettingsNotAvailable,
-                        ignoreQueueException: false
+                        null, "ServiceRequestCreate_SettingsNotAvailable", false
                         );
 
                     if (settings != null)
@@ -602,7 +596,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                         // skipPickerItems is false here, so the picker lists are filled from the
                         // building's settings and earlier selections are dropped.
                         UpdateSettings(settings);
-                        toaster.ShowToast(R(StringResources.ServiceRequest_Create_BuildingSettingsUpdated));
+                        toaster.ShowToast(R("ServiceRequest_Create_BuildingSettingsUpdated"));
                     }
                     else
                     {
@@ -627,14 +621,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         /// predicates.
         /// </summary>
         private CommandMenu<MediaFile> ChoosePhotoAction => new CommandMenu<MediaFile>(
-            R(StringResources.ServiceRequest_Create_SelectPhotoSource_Title),
-            R(StringResources.ServiceRequest_Create_SelectPhotoSource_Cancel),
+            R("ServiceRequest_Create_SelectPhotoSource_Title"),
+            R("ServiceRequest_Create_SelectPhotoSource_Cancel"),
             new CommandMenuItem<MediaFile>(
-                R(StringResources.ServiceRequest_Create_SelectPhotoSource_CameraSource),
+                R("ServiceRequest_Create_SelectPhotoSource_CameraSource"),
                 TakePhoto,
                 CanTakePhoto),
             new CommandMenuItem<MediaFile>(
-                R(StringResources.ServiceRequest_Create_SelectPhotoSource_GallerySource),
+                R("ServiceRequest_Create_SelectPhotoSource_GallerySource"),
                 PickPhoto,
                 CanPickPhoto));
 
@@ -666,10 +660,10 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         /// </summary>
         public Task<bool> RemoveDocumentFile(DocumentFileListViewVM sender, DocumentFileVM imageVM) =>
             CoreMethods.DisplayAlert(
-                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageTitle),
-                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageQuestion),
-                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageOK),
-                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageCancel));
+                R("ServiceRequest_Create_ConfirmRemoveImageTitle"),
+                R("ServiceRequest_Create_ConfirmRemoveImageQuestion"),
+                R("ServiceRequest_Create_ConfirmRemoveImageOK"),
+                R("ServiceRequest_Create_ConfirmRemoveImageCancel"));
 
         /// <summary>
         /// Always returns null. Photos taken here already hold their bytes in DocumentData.

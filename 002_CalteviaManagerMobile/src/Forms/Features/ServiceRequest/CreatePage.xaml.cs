@@ -52,5 +52,13 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         {
             Device.BeginInvokeOnMainThread(() => building.Focus());
         }
+
+        /// <summary>
+        /// A building was picked: the page model loads that building's settings.
+        /// </summary>
+        private void BuildingSelectionComplete_Completed(object sender, EventArgs e)
+        {
+            (BindingContext as CreatePageModel)?.BuildingSelectionComplete.Execute(null);
+        }
     }
 }

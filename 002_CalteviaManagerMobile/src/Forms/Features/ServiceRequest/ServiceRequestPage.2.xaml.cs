@@ -10,7 +10,6 @@ using static Caltevia.Manager.Mobile.Forms.Controls.ExtendedPicker;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceRequestPage : CalteviaContentPage
     {
         private const string SubTitleMultilineStyleKey = "PageSubTitleBarMultilineLabel";

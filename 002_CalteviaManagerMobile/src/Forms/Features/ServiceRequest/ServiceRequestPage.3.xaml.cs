@@ -11,7 +11,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
     /// <summary>
     /// Service request page.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceRequestPage : CalteviaContentPage
     {
 #pragma warning restore RCS1036 // Remove unnecessary blank line.
@@ -19,17 +18,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         #region Attributes.
 
         #endregion.
-
-        // -------------------------------------------------------------------
-
-        #region Inherited methods.
-        /// <summary>
-        /// Enums the children.
-        /// </summary>
-        public override void EnumChildren()
-        {
-        }
-        #endregion
 
         // -------------------------------------------------------------------
 
@@ -131,25 +119,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                 frame.Content = grid;
                 return frame;
             });
-        }
-
-        /// <summary>
-        /// Finds a style from the page resources or the application resources.
-        /// </summary>
-        /// <param name="key">Resource key.</param>
-        /// <returns>The style.</returns>
-        private Style FindStyle(string key)
-        {
-            // Page resources are checked first so a page-level style overrides an application-wide
-            // one with the same key.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return (Style)value;
-            }
-
-            // Fallback when the page has no such key; the indexer throws KeyNotFoundException if
-            // the application resources lack it too, and a non-Style value fails the cast.
-            return (Style)Application.Current.Resources[key];
         }
         #endregion
 

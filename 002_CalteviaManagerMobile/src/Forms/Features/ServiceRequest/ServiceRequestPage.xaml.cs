@@ -21,6 +21,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 			resources = App.CurrentApp.Translations;
 
 			InitializeComponent();
+			trail.ItemTemplate = CreateSubTitleItemTemplate();
+			comments.ItemTemplate = CreateCommentTemplate();
 
 			// Keeps model in step whenever the binding context is replaced after construction; a
 			// context that is not a ServiceRequestPageModel sets it to null.

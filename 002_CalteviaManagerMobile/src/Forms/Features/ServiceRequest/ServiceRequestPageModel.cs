@@ -14,6 +14,7 @@ using FreshMvvm;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
 using Caltevia.Manager.Mobile.Extensions;
+using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.ServerIntegration;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Extensions;
@@ -206,7 +207,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 				// even if the request fails to load.
 				UpdateFab();
 
-				settings = await this.GetData(_ => repo.GetServiceRequestSettings(Task.CodedObjectId, Task.CustomerId), null, "ServiceRequestPageModel_SettingsNotAvailable");
+				settings = await this.GetData(_ => repo.GetServiceRequestSettings(Task.CodedObjectId, Task.CustomerId), null, "ServiceRequestPageModel_SettingsNotAvailable", false);
 				SettingsAvailable = settings != null;
 
 				await RefreshServiceRequest(initData.FromPushNotification());
@@ -236,7 +237,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 
 			ResolveDynamicStyles();
 
-			UsageLogging.LogDetailPage(Task, Process.Request, CurrentPage);
+			UsageLogging.LogDetailPage(Task, Process.ServiceRequests, CurrentPage);
 		}
 
 		public string _simpleTrail;
@@ -597,7 +598,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 				AvailableStatus.Add(toNew);
 				AvailableStatus.Add(toFinished);
 			}
-			else if (Status == TaskStatus.Open.ToString())
+			else if (Status == TaskStatus.New.ToString())
 			{
 				RequestOpen = true;
 				toInProgress.IsDefault = true;
@@ -662,7 +663,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 			{
 				await repo.ReopenServiceRequest(Task.Id, comment, Task.CodedObjectId, Task.CustomerId);
 				toaster.ShowToast(R("ServiceRequestView_Reopened"));
-				return TaskStatus.Open;
+				return TaskStatus.New;
 			};
 
 			await ExecuteChangeActionStatus(comment, func);
@@ -675,7 +676,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 				await repo.StartServiceRequestProgress(Task.Id, comment, Task.CodedObjectId, Task.CustomerId);
 
 				toaster.ShowToast(
-					Task.Status == TaskStatus.Open ?
+					Task.Status == TaskStatus.New ?
 					R("ServiceRequestView_StartedProgress") : R("ServiceRequestView_ReturnedToInProgress"));
 				return TaskStatus.InProgress;
 			};
@@ -698,9 +699,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 
 		/// <summary>
 		/// The local Task is updated only after the repository call returns. If that call throws,
-		/// Status and the comment count stay unchanged. The count goes up by one because every
-		/// status change carries a comment, which may be empty. The refresh is forced so that the
-		/// page shows the server's new state.
+		/// Status stays unchanged. The refresh is forced so that the page shows the server's new
+		/// state.
 		/// </summary>
 		private async Task ExecuteChangeActionStatus(string comment, Func<Task<Model.TaskStatus>> stateChange)
 		{
@@ -709,7 +709,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 				var newState = await stateChange();
 				// Set task data
 				Task.Status = newState;
-				Task.Comments++;
 
 				await RefreshServiceRequest(true);
 			}
@@ -938,7 +937,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 			vm.SimpleTrail = CreateSimpleTrail(req.Trail);
 			vm.AssetTrail = CreateTrail(req.Trail);
 
-			vm.Images.DocumentFiles.AddRange(req.Images.Select(i => DocumentFileVM.FromAttachment(i, includeThumbnails: false)));
+			vm.Images.DocumentFiles.AddRange(req.Images.Select(i => DocumentFileVM.FromAttachment(i, canRemove: false)));
 
 			return vm;
 		}
@@ -1019,7 +1018,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 		{
 			switch (Task.Status)
 			{
-				case TaskStatus.Open:
+				case TaskStatus.New:
 					FabColor = CalteviaMobileTheme.OpenStatusColor;
 					break;
 
