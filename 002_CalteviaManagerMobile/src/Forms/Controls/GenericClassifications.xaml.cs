@@ -62,7 +62,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
             viewRepeater.ItemsSource = BindingContext as List<ClassificationValue>;
         }
 
-        private void GenerateEditFields(IList fields, Guid? parentClassificationViewId = null)
+        private void GenerateEditFields(IEnumerable fields, Guid? parentClassificationViewId = null)
         {
             var localRepository = FreshIOC.Container.Resolve<LocalRepository>();
             // Fields are ordered by OrderNumber only within this batch, and views are appended
@@ -87,7 +87,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
                     UpsertToHandle(parentClassificationViewId, single.Id);
 
                 }
-                if (mainField.Type == ClassificationFieldTypeRm.MultipleSelection)
+                if (mainField.Type == ClassificationFieldTypeRm.MultiSelection)
                 {
                     MultiSelection multiple = new MultiSelection(localRepository, mainField);
                     multiple.OnSelectedIndexChanged += multipickerSelectedIndexChanged;
@@ -95,7 +95,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
                     GenericClassificationsLayout.Children.Add(multiple);
                     UpsertToHandle(parentClassificationViewId, multiple.Id);
                 }
-                if (mainField.Type == ClassificationFieldTypeRm.DecimalNumber)
+                if (mainField.Type == ClassificationFieldTypeRm.Decimal)
                 {
                     DecimalClassification decimalField = new DecimalClassification(localRepository, mainField);
                     if (BindingContext is GenericClassificationsVM bindingContext)
@@ -107,7 +107,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
                     GenericClassificationsLayout.Children.Add(decimalField);
                     UpsertToHandle(parentClassificationViewId, decimalField.Id);
                 }
-                if (mainField.Type == ClassificationFieldTypeRm.IntegerNumber)
+                if (mainField.Type == ClassificationFieldTypeRm.Integral)
                 {
                     IntegralClassification integerField = new IntegralClassification(localRepository, mainField);
                     if (BindingContext is GenericClassificationsVM bindingContext)
@@ -119,7 +119,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
                     GenericClassificationsLayout.Children.Add(integerField);
                     UpsertToHandle(parentClassificationViewId, integerField.Id);
                 }
-                if (mainField.Type == ClassificationFieldTypeRm.FreeText)
+                if (mainField.Type == ClassificationFieldTypeRm.Text)
                 {
                     TextClassification textField = new TextClassification(localRepository, mainField);
                     if (BindingContext is GenericClassificationsVM bindingContext)

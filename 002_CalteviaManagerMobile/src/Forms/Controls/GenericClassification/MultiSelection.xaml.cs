@@ -6,6 +6,7 @@ using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
