@@ -107,12 +107,16 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 			MarkDataAsDirty();
 		}
 
-		protected Task<T> GetData<T>(Func<bool, Task<T>> generator, string forceFailedResourceKey, string getFailedResourceKey, bool forceRefresh) where T : class, ICacheable
+		/// <summary>
+		/// nullDataErrorResId names the message shown when the data can't be loaded, where
+		/// getFailedResourceKey is not given.
+		/// </summary>
+		protected Task<T> GetData<T>(Func<bool, Task<T>> generator, string forceFailedResourceKey = null, string getFailedResourceKey = null, bool forceRefresh = false, string nullDataErrorResId = null) where T : class, ICacheable
 		{
 			return GetData<T>((refresh, cancellationToken) =>
 			{
 				return generator(refresh);
-			}, forceFailedResourceKey, getFailedResourceKey, forceRefresh, CancellationToken.None);
+			}, forceFailedResourceKey, getFailedResourceKey ?? nullDataErrorResId, forceRefresh, CancellationToken.None);
 		}
 
 		/// <summary>
