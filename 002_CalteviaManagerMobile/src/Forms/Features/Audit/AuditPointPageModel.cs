@@ -22,6 +22,7 @@ using Caltevia.Manager.Mobile.Services;
 using Rg.Plugins.Popup.Services;
 using System.Collections.ObjectModel;
 using Caltevia.Manager.Mobile.Extensions;
+using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
 using Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning;
 using Task = System.Threading.Tasks.Task;
