@@ -14,6 +14,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 
         protected override void OnParentSet()
         {
+            base.OnParentSet();
             model = BindingContext as AuditPageModel;
 
             fabBtn.Clicked = (o, args) =>
