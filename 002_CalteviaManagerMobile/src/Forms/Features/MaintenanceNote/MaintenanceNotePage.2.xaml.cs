@@ -125,6 +125,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
         public async override void Init(object initData)
         {
             Task = initData as CodedObjectTaskVM;
+            RaisePropertyChanged(nameof(Task));
             base.Init(initData);
 
             if (Task.Id == 0)

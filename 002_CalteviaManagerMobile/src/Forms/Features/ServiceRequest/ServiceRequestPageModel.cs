@@ -187,6 +187,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 			base.Init(initData);
 
 			Task = initData as CodedObjectTaskVM;
+			RaisePropertyChanged(nameof(Task));
 
 			if (Task.Id == 0)
 			{
@@ -709,6 +710,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 				var newState = await stateChange();
 				// Set task data
 				Task.Status = newState;
+				RaisePropertyChanged(nameof(Task));
 
 				await RefreshServiceRequest(true);
 			}
