@@ -290,6 +290,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
             {
                 AuditPoint = initDataVm.AuditPoint;
                 AuditPointHasValue = true;
+                RaisePropertyChanged(nameof(AuditPoint));
+                RaisePropertyChanged(nameof(AuditPointHasValue));
             }
 
             // Settings drive the pickers, required-reason rule and currency label; when loading
