@@ -22,6 +22,7 @@ using Caltevia.Manager.Mobile.Services;
 using Rg.Plugins.Popup.Services;
 using System.Collections.ObjectModel;
 using Caltevia.Manager.Mobile.Extensions;
+using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
 using Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning;
 using Task = System.Threading.Tasks.Task;
@@ -111,6 +112,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             AuditGroup = initAuditPointPageModelValues.AuditGroup;
             AuditPoint = initAuditPointPageModelValues.AuditPoint;
             NewNote = AuditPoint.Note;
+            RaisePropertyChanged(nameof(Audit));
+            RaisePropertyChanged(nameof(AuditPoint));
             // Pictures are loaded only when the item says it has some; otherwise the image list
             // starts empty.
             if (AuditPoint.HasPicture)
