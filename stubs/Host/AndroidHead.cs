@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Caltevia.Manager.Mobile.Authorization;
 using Caltevia.Manager.Mobile.Droid.Services;
+using Caltevia.Manager.Mobile.Forms.Features.Login;
 using Caltevia.Manager.Mobile.Forms.Services;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
@@ -56,7 +57,13 @@ namespace Caltevia.Manager.Mobile.Host
             }
             Forms.Loop.Invoke(() =>
             {
+                // A new App becomes Application.Current only where none is, as in a new process;
+                // an App started before it in this process no longer hears the login.
+                if (Application.Current != null)
+                    MessagingCenter.Unsubscribe<LoginPageModel>(Application.Current, Messaging.LoginSucceeded);
+                Application.Current = null;
                 App = new App(startup);
+                Forms.FollowedApp = App;
                 App.SendStart();
             });
         }

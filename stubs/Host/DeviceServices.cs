@@ -37,7 +37,8 @@ namespace Caltevia.Manager.Mobile.Host
     public class RuntimeInformation : IRuntimeInformation
     {
         public DateTime PackageUpdateTime => File.GetLastWriteTime(typeof(App).Assembly.Location);
-        public string AssemblyVersion => typeof(App).Assembly.GetName().Version.ToString();
+        // The head's own assembly, as on the phone.
+        public string AssemblyVersion => System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
         public string DeviceVersion => $"Host {System.Runtime.InteropServices.RuntimeInformation.OSDescription} ({Xamarin.Forms.Device.RuntimePlatform})";
         public bool IsMapAvailable => true;
         public string PlatformStoreAddress => "https://play.google.com/store/apps/details?id=mobile.caltevia.manager";

@@ -35,6 +35,9 @@ namespace Caltevia.Manager.Mobile.Host
 
         public event Action<Page> TopPageChanged;
 
+        /// <summary>The app whose pages this head follows and whose alerts it answers.</summary>
+        public Application FollowedApp { get; set; }
+
         private readonly HashSet<object> followed = new HashSet<object>();
 
         public HeadlessForms(TextWriter output, string dataFolder)
@@ -51,9 +54,10 @@ namespace Caltevia.Manager.Mobile.Host
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
                 DependencyService.RegisterSingleton<IDeserializer>(new PropertiesFile(Path.Combine(dataFolder, "properties.xml")));
-                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => a.SetResult(AnswerAlert(a)));
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => a.SetResult(AnswerActionSheet(a)));
-                MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) => a.SetResult(AnswerPrompt(a)));
+                // Answered by the head whose app is running, when several were started.
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => { if (Application.Current == FollowedApp) a.SetResult(AnswerAlert(a)); });
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => { if (Application.Current == FollowedApp) a.SetResult(AnswerActionSheet(a)); });
+                MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) => { if (Application.Current == FollowedApp) a.SetResult(AnswerPrompt(a)); });
             });
         }
 
@@ -93,8 +97,12 @@ namespace Caltevia.Manager.Mobile.Host
         /// </summary>
         private void FollowTopPage()
         {
+            // Only the app started on this loop: an earlier head in the same process leaves a
+            // later one's pages alone.
             var app = Application.Current;
-            if (app != null && followed.Add(app))
+            if (app == null || app != FollowedApp)
+                return;
+            if (followed.Add(app))
             {
                 app.ModalPushed += (s, e) => FollowTopPage();
                 app.ModalPopped += (s, e) => FollowTopPage();

@@ -12,6 +12,10 @@ namespace Caltevia.Manager.Mobile.Host
         {
             var dataFolder = Environment.GetEnvironmentVariable("CALTEVIA_HOST_DATA")
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "caltevia-host");
+            // The stand-ins' caches and secure storage keep their data there too, as a phone keeps
+            // the app's between starts.
+            if (Environment.GetEnvironmentVariable("CALTEVIA_DATA_DIR") == null)
+                Environment.SetEnvironmentVariable("CALTEVIA_DATA_DIR", dataFolder);
             var head = new AndroidHead(Console.Out, dataFolder);
             head.Closed += () => Environment.Exit(0);
             head.Start(args);

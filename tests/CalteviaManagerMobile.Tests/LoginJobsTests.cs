@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading;
+using Akavache;
+using Caltevia.Manager.Mobile.Forms.Features.Login;
+using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
+using Caltevia.Manager.Mobile.Forms.Services;
+using Caltevia.Manager.Mobile.Host;
+using Caltevia.Manager.Mobile.Model;
+using Caltevia.Manager.Mobile.ServerIntegration;
+using Caltevia.Manager.Mobile.Services;
+using Caltevia.Manager.Mobile.Services.Login;
+using FreshMvvm;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Caltevia.Manager.Mobile.Tests
+{
+    /// <summary>
+    /// Jobs 1-4: the app started as the host starts it, driven through its page models' own
+    /// commands, against the stand-in server.
+    /// </summary>
+    public class LoginJobsTests : IClassFixture<ServerFixture>
+    {
+        static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+        readonly ServerFixture server;
+        readonly BackendAddressManager addresses = new BackendAddressManager(new XamarinEssentialsSecureStorage());
+        AndroidHead head;
+
+        public LoginJobsTests(ServerFixture server)
+        {
+            this.server = server;
+            // Signed out, with no stored addresses: Forms, the caches and the device store are
+            // process-wide.
+            BlobCache.Secure.InvalidateAll().Wait();
+            BlobCache.LocalMachine.InvalidateAll().Wait();
+            addresses.SetAddresses(new BackendAddress[0]).Wait();
+            addresses.SetCurrent(null).Wait();
+        }
+
+        string Address => $"{server.Address},{server.Address}/api/v1";
+
+        T Start<T>() where T : Page
+        {
+            head = new AndroidHead(TextWriter.Null, Path.Combine(Path.GetTempPath(), "caltevia-jobs-" + Guid.NewGuid()));
+            head.Start();
+            return head.Forms.WaitForPage<T>(Wait);
+        }
+
+        LoginPageModel StartAtLogin(bool withServer = true)
+        {
+            if (withServer)
+            {
+                var address = new BackendAddress(Address, Guid.NewGuid().ToString());
+                addresses.SetAddresses(new[] { address }).Wait();
+                addresses.SetCurrent(address).Wait();
+            }
+            var model = (LoginPageModel)Start<LoginPage>().BindingContext;
+            Until(() => model.SelectedAddress != null);
+            return model;
+        }
+
+        void Run(Action action) => head.Forms.Loop.Invoke(action);
+
+        static void Until(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow + Wait;
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        FavoritePortfoliosPageModel LogIn(LoginPageModel login, string user, string password)
+        {
+            Run(() => { login.Username = user; login.Password = password; login.Login.Execute(null); });
+            var model = (FavoritePortfoliosPageModel)head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait).BindingContext;
+            Until(() => model.Portfolios.Count > 0 && !model.IsBusy);
+            return model;
+        }
+
+        static string[] Names(FavoritePortfoliosPageModel model) =>
+            model.Portfolios.Cast<PortfolioVM>().SelectMany(p => new[] { p.Name }.Concat(p.FacilitiesAndBuildings.Select(o => o.Name))).ToArray();
+
+        [Fact]
+        public void AdvancedSetupSavesAnAddressThatTheLoginPageShowsAndUses()
+        {
+            var login = StartAtLogin(withServer: false);
+            Assert.Equal("portal.example", login.SelectedAddress);
+
+            Run(() => login.OpenAdvancedSettings.Execute(null));
+            var setup = (AdvancedSetupPageModel)head.Forms.WaitForPage<AdvancedSetupPage>(Wait).BindingContext;
+            Until(() => setup.AddressItems.Count == 2);
+            Run(() =>
+            {
+                setup.AddressItems[0].Address = Address;
+                setup.SaveCommand.Execute(null);
+            });
+
+            head.Forms.WaitForPage<LoginPage>(Wait);
+            Until(() => login.SelectedAddress == Address.Replace(",", "\n"));
+            Assert.True(login.ShouldShowAddressSelect);
+            Assert.Equal(Address, addresses.GetCurrent().Result.AddressString);
+        }
+
+        [Fact]
+        public void PickingAServerOnTheLoginPageMakesItCurrent()
+        {
+            var other = new BackendAddress("other.example", Guid.NewGuid().ToString());
+            addresses.SetAddresses(new[] { new BackendAddress(Address, Guid.NewGuid().ToString()), other }).Wait();
+            addresses.SetCurrent(other).Wait();
+            var login = (LoginPageModel)Start<LoginPage>().BindingContext;
+            Until(() => login.SelectedAddress == "other.example");
+
+            head.Forms.Answers.Enqueue(Address);
+            Run(() => login.SelectAddressCommand.Execute(null));
+            Until(() => login.SelectedAddress == Address.Replace(",", "\n"));
+            Assert.Equal(Address, addresses.GetCurrent().Result.AddressString);
+
+            // The first entry is the default server: picking it clears the stored choice.
+            head.Forms.Answers.Enqueue("portal.example");
+            Run(() => login.SelectAddressCommand.Execute(null));
+            Until(() => login.SelectedAddress == "portal.example");
+            Assert.Null(addresses.GetCurrent().Result);
+        }
+
+        [Fact]
+        public void LoggingInEndsOnTheUsersFavouritePortfoliosInTheirLanguage_AndRefreshReadsThemAgain()
+        {
+            var favourites = LogIn(StartAtLogin(), "anna", "anna-pass");
+
+            Assert.Equal("fi", head.App.SelectedCulture.Name);
+            Assert.Equal("anna", head.App.LoggedInUsername);
+            Until(() => Names(favourites).SequenceEqual(new[] { "Harbour portfolio", "Harbour Centre", "North Depot", "Valley portfolio", "Valley School" }));
+            var harbour = favourites.Portfolios.Cast<PortfolioVM>().First();
+            var api = FreshIOC.Container.Resolve<GMApiClient>();
+            var counts = api.GetOpenServiceRequestCount(harbour.Id, harbour.CustomerId).Result;
+            Assert.True(counts.CountForPortfolio > 0);
+            Until(() => harbour.OpenServiceRequestCount == counts.CountForPortfolio
+                && harbour.FacilitiesAndBuildings.All(o => o.OpenServiceRequestCount == counts.CountForObjects.GetValueOrDefault(o.Id)));
+
+            // A favourite removed on the server is gone after a refresh.
+            var valley = favourites.Portfolios.Cast<PortfolioVM>().Last();
+            api.RemoveFavorite(valley.CustomerId, valley.Id, 301).Wait();
+            Run(() => favourites.Refresh.Execute(null));
+            Until(() => !Names(favourites).Contains("Valley School") && !favourites.IsRefreshing);
+        }
+
+        [Fact]
+        public void AWrongPasswordAndAnEmptyUserNameShowTheLoginPagesOwnMessages()
+        {
+            var login = StartAtLogin();
+
+            Run(() => { login.Username = "ben"; login.Password = "wrong"; login.Login.Execute(null); });
+            Until(() => login.LoginError && !login.IsLoggingIn);
+            Assert.Equal("Wrong user name or password", login.ErrorMessage);
+
+            Run(() => { login.Username = ""; login.Password = "ben-pass"; login.Login.Execute(null); });
+            Until(() => login.ErrorMessage != "Wrong user name or password" && !login.IsLoggingIn);
+            Assert.Equal("Logging in failed", login.ErrorMessage);
+
+            Assert.IsType<LoginPage>(head.Forms.TopPage);
+            Assert.False(FreshIOC.Container.Resolve<ILoginService>().IsLoggedIn());
+        }
+
+        [Fact]
+        public void StartingAgainWithTheTokenKeptSkipsTheLoginPage()
+        {
+            LogIn(StartAtLogin(), "ben", "ben-pass");
+
+            var favourites = (FavoritePortfoliosPageModel)Start<FavoritePortfoliosPage>().BindingContext;
+            Until(() => Names(favourites).SequenceEqual(new[] { "Harbour portfolio", "North Depot" }));
+        }
+    }
+}
