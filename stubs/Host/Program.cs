@@ -1,6 +1,7 @@
 // The host program: runs the app as the Android head would, printing each page that comes to the
-// top, each alert and each toast. Each line read from standard input is the answer to the next
-// alert, action sheet or prompt; the run ends when standard input ends.
+// top, each alert and each toast. Each line read from standard input is a touch (`show`, `tap ID`,
+// `type ID TEXT`; see UserInput) or else the answer to the next alert, action sheet or prompt; the
+// run ends when standard input ends.
 using System;
 using System.IO;
 
@@ -19,9 +20,11 @@ namespace Caltevia.Manager.Mobile.Host
             var head = new AndroidHead(Console.Out, dataFolder);
             head.Closed += () => Environment.Exit(0);
             head.Start(args);
+            var input = new UserInput(head.Forms);
             string line;
             while ((line = Console.In.ReadLine()) != null)
-                head.Forms.Answers.Enqueue(line);
+                if (!input.Handle(line))
+                    head.Forms.Answers.Enqueue(line);
             head.Stop();
         }
     }
