@@ -121,15 +121,14 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
       }
 
       /// <summary>
-      /// Built from an embedded icon (no thumbnail when the assembly has none), marked as loading
-      /// and not removable; it is not added to DocumentFiles here.
+      /// Built from an embedded icon, marked as loading and not removable; it is not added to
+      /// DocumentFiles here.
       /// </summary>
       private DocumentFileVM CreatePlaceholderImage()
       {
          var assembly = this.GetType().GetTypeInfo().Assembly;
-         var icon = assembly.GetResourceName( "icon_lap_photo.png" );
          return new DocumentFileVM() {
-                                        ThumbnailData = icon == null ? null : assembly.ReadResourceFile( icon ),
+                                        ThumbnailData = assembly.ReadResourceFile( assembly.GetResourceName( "icon_lap_photo.png" ) ),
                                         FileName = "placeholder_image",
                                         FileType = "image/png",
                                         CanRemoveDocumentFile = false,
