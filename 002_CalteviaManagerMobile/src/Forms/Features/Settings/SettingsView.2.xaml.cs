@@ -158,9 +158,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
             if (newCulture != null) { SelectedCulture = newCulture; }
 
             await cache.ClearCache();
-            // The secure storage is cleared as well, except the sign-in token, so a language change
-            // wipes more than the normal object cache but keeps the user signed in.
-            await secureCache.ClearCache(persistAuthToken: true);
+            // The secure storage is cleared as well, the sign-in token with it, so a language change
+            // wipes more than the normal object cache.
+            await secureCache.ClearCache(persistAuthToken: false);
             await App.CurrentApp.ChangeCulture(SelectedCulture, true);
 
         }, _ => !IsBusy);
@@ -403,7 +403,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
                     if (action)
                     {
                         await cache.ClearCache();
-                        await secureCache.ClearCache(persistAuthToken: true);
+                        await secureCache.ClearCache(persistAuthToken: false);
                         toaster.ShowToast("Caches cleared!");
                     }
                 }
