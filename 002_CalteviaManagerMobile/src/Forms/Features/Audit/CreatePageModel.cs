@@ -220,7 +220,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 
             // A null result means the settings could not be loaded. Save stays reachable, so the
             // validation below does not depend on IsSettingsAvailable.
-            var settings = await GetData(_ => repo.GetAuditSettings(CodedObject.Id, CodedObject.CustomerId), null, null, false);
+            var settings = await GetData(_ => repo.GetAuditSettings(CodedObject.Id, CodedObject.CustomerId), getFailedResourceKey: "Audit_Create_SettingsNotAvailable");
             IsSettingsAvailable = settings != null;
             if (IsSettingsAvailable)
             {
