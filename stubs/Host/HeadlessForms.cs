@@ -124,9 +124,12 @@ namespace Caltevia.Manager.Mobile.Host
             if (top != null)
                 Print($"page: {top.GetType().Name}" + (string.IsNullOrEmpty(top.Title) ? "" : $" \"{top.Title}\""));
             TopPageChanged?.Invoke(top);
-            // The events come last: a page may navigate again while it appears.
-            previous?.SendDisappearing();
-            top?.SendAppearing();
+            // The events come last: a page may navigate again while it appears. A popup lies over
+            // the page beneath it, which neither disappears under it nor appears again after it.
+            if (!(top is Rg.Plugins.Popup.Pages.PopupPage))
+                previous?.SendDisappearing();
+            if (!(previous is Rg.Plugins.Popup.Pages.PopupPage))
+                top?.SendAppearing();
         }
 
         private static Page FindTopPage(Page root, out List<Page> chain)
