@@ -20,8 +20,9 @@ namespace FreshMvvm
             var page = (Page)FreshIOC.Container.Resolve(pageTypes.GetOrAdd(pageModel.GetType(), FindPageType));
             pageModel.Attach(page);
             pageModel.CoreMethods = new PageModelCoreMethods(page, pageModel);
-            page.BindingContext = pageModel;
+            // Init comes before the binding, so the page first reads what Init has set.
             pageModel.Init(initData);
+            page.BindingContext = pageModel;
             return page;
         }
 

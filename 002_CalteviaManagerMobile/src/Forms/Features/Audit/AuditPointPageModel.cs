@@ -112,8 +112,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             AuditGroup = initAuditPointPageModelValues.AuditGroup;
             AuditPoint = initAuditPointPageModelValues.AuditPoint;
             NewNote = AuditPoint.Note;
-            RaisePropertyChanged(nameof(Audit));
-            RaisePropertyChanged(nameof(AuditPoint));
             // Pictures are loaded only when the item says it has some; otherwise the image list
             // starts empty.
             if (AuditPoint.HasPicture)

@@ -211,7 +211,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 
             var createAuditPageModel = initData as CreateAuditActionPageVM;
             CodedObject = createAuditPageModel.CodedObject;
-            RaisePropertyChanged(nameof(CodedObject));
         }
 
         protected override async Task ViewIsAppearingAsync(object sender, EventArgs e)

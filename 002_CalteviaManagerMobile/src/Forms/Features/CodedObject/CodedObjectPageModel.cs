@@ -22,8 +22,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
     /// </summary>
     public override void Init(object initData) {
       CodedObject = initData as CodedObjectVM;
-      // The page is bound before Init, so its bindings hear of the object here.
-      RaisePropertyChanged(nameof(CodedObject));
       base.Init(initData);
     }
 

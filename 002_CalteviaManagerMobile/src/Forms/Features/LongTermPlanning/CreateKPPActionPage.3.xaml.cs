@@ -290,8 +290,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
             {
                 AuditPoint = initDataVm.AuditPoint;
                 AuditPointHasValue = true;
-                RaisePropertyChanged(nameof(AuditPoint));
-                RaisePropertyChanged(nameof(AuditPointHasValue));
             }
 
             // Settings drive the pickers, required-reason rule and currency label; when loading

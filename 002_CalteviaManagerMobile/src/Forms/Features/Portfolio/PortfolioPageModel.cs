@@ -37,8 +37,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
             // Portfolio is null when initData is not a PortfolioVM; derived pages guard against
             // this with null checks.
             Portfolio = initData as PortfolioVM;
-            // The page is bound before Init, so its bindings hear of the portfolio here.
-            RaisePropertyChanged(nameof(Portfolio));
         }
         #endregion
     }

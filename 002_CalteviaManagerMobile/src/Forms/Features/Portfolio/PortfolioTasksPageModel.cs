@@ -83,14 +83,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
 
         public double LoadingProgress
         {
-            // Fraction from 0 to 1, e.g. 12 loaded of 40 items gives 0.3. An empty Items list, or
-            // none before Init sets the portfolio, divides by zero and yields NaN.
-            get { return LoadingProgressCount / (double)(Portfolio?.Items.Count ?? 0); }
+            // Fraction from 0 to 1, e.g. 12 loaded of 40 items gives 0.3. An empty Items list
+            // divides by zero and yields NaN.
+            get { return LoadingProgressCount / (double)Portfolio.Items.Count; }
         }
 
         public string LoadingProgressText
         {
-            get { return $"{LoadingProgressCount} / {Portfolio?.Items.Count}"; }
+            get { return $"{LoadingProgressCount} / {Portfolio.Items.Count}"; }
         }
 
         public bool CanShowData
