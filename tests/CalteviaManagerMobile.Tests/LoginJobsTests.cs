@@ -23,65 +23,10 @@ namespace Caltevia.Manager.Mobile.Tests
     /// Jobs 1-4: the app started as the host starts it, driven through its page models' own
     /// commands, against the stand-in server.
     /// </summary>
-    public class LoginJobsTests : IClassFixture<ServerFixture>
+    public class LoginJobsTests : AppTestBase
     {
-        static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
-
-        readonly ServerFixture server;
-        readonly BackendAddressManager addresses = new BackendAddressManager(new XamarinEssentialsSecureStorage());
-        AndroidHead head;
-
-        public LoginJobsTests(ServerFixture server)
+        public LoginJobsTests(ServerFixture server) : base(server)
         {
-            this.server = server;
-            // Signed out, with no stored addresses: Forms, the caches and the device store are
-            // process-wide.
-            BlobCache.Secure.InvalidateAll().Wait();
-            BlobCache.LocalMachine.InvalidateAll().Wait();
-            addresses.SetAddresses(new BackendAddress[0]).Wait();
-            addresses.SetCurrent(null).Wait();
-        }
-
-        string Address => $"{server.Address},{server.Address}/api/v1";
-
-        T Start<T>() where T : Page
-        {
-            head = new AndroidHead(TextWriter.Null, Path.Combine(Path.GetTempPath(), "caltevia-jobs-" + Guid.NewGuid()));
-            head.Start();
-            return head.Forms.WaitForPage<T>(Wait);
-        }
-
-        LoginPageModel StartAtLogin(bool withServer = true)
-        {
-            if (withServer)
-            {
-                var address = new BackendAddress(Address, Guid.NewGuid().ToString());
-                addresses.SetAddresses(new[] { address }).Wait();
-                addresses.SetCurrent(address).Wait();
-            }
-            var model = (LoginPageModel)Start<LoginPage>().BindingContext;
-            Until(() => model.SelectedAddress != null);
-            return model;
-        }
-
-        void Run(Action action) => head.Forms.Loop.Invoke(action);
-
-        static void Until(Func<bool> condition)
-        {
-            var end = DateTime.UtcNow + Wait;
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Thread.Sleep(50);
-            }
-        }
-
-        FavoritePortfoliosPageModel LogIn(LoginPageModel login, string user, string password)
-        {
-            Run(() => { login.Username = user; login.Password = password; login.Login.Execute(null); });
-            var model = (FavoritePortfoliosPageModel)head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait).BindingContext;
-            Until(() => model.Portfolios.Count > 0 && !model.IsBusy);
-            return model;
         }
 
         static string[] Names(FavoritePortfoliosPageModel model) =>
