@@ -102,5 +102,104 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => Stack().Length == 3);
             Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage", "CodedObjectGraphPage" }, Stack());
         }
+
+        [Fact]
+        public void AnObjectsTasksAreTheServers_AndPlusOffersTheCreateActions()
+        {
+            var tasks = OpenObject("Harbour Centre");
+            var api = FreshIOC.Container.Resolve<GMApiClient>();
+            var held = api.GetObjectTasks(CancellationToken.None, new[] { tasks.CodedObject.Id }, tasks.CodedObject.CustomerId).Result.Tasks;
+            Until(() => tasks.Tasks.Count > 0);
+            Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
+
+            head.Forms.Answers.Enqueue(head.App.Translations.GetText("CreateNewMenu_MaintenanceNote"));
+            Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
+            var create = Top<Forms.Features.MaintenanceNote.CreatePage, Forms.Features.MaintenanceNote.CreatePageModel>();
+        }
+
+        [Fact]
+        public void APortfolioListsTheTasksOfItsObjects()
+        {
+            var home = SignedIn();
+            var harbour = home.Portfolios.Cast<PortfolioVM>().First();
+            Run(() => harbour.Tapped());
+            var tasks = Top<PortfolioTasksPage, PortfolioTasksPageModel>();
+            var api = FreshIOC.Container.Resolve<GMApiClient>();
+            var held = api.GetObjectTasks(CancellationToken.None, harbour.FacilitiesAndBuildings.Select(o => o.Id).ToArray(), harbour.CustomerId).Result.Tasks;
+            Until(() => !tasks.IsLoadingInProgress && tasks.Tasks.Count > 0);
+            Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
+            Assert.Contains(tasks.Tasks, t => t.CodedObjectName != tasks.Tasks[0].CodedObjectName);
+        }
+
+        [Fact]
+        public void AnObjectsGraphsShowItsSummaries()
+        {
+            OpenObject("Harbour Centre");
+            Tab("tabGraphs");
+            var graphs = Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
+            // Harbour allows service requests, maintenance plans and long-term planning: a chart each.
+            Until(() => graphs.Requests.Count == 3 && graphs.Tasks.Count == 3 && graphs.LongTermPlan.Count == 4);
+            Assert.False(graphs.IsPPPMissing || graphs.IsPJPMissing || graphs.IsKPPMissing);
+        }
+
+        [Fact]
+        public void OwnTasksAreTheUsersOpenTasks()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToOwnTasks.Execute(null));
+            var own = Top<OwnTasksPage, OwnTasksPageModel>();
+            var held = FreshIOC.Container.Resolve<GMApiClient>().GetOwnTasks().Result.Tasks;
+            // The list opens on the new ones.
+            Until(() => own.FilteredTasks.Count > 0);
+            Assert.Equal(held.Where(t => t.Status == TaskStatus.New).Select(t => t.ProjectId), own.FilteredTasks.Select(t => t.Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void TheMapPinsTheObjects_AndAPinsInfoWindowOpensItsTasks()
+        {
+            var home = SignedIn();
+            var page = head.Forms.TopPage;
+            Run(() => ((IButtonController)page.FindByName<TabButton>("btnNearby")).SendClicked());
+            var mapPage = head.Forms.WaitForPage<MapPage>(Wait);
+            Map map = null;
+            Until(() => (map = mapPage.FindByName<StackLayout>("mapContainer").Children.OfType<Map>().FirstOrDefault()) != null);
+            Until(() => map.Pins.Count == 3);
+            Assert.Equal(new[] { "Harbour Centre", "North Depot", "Valley School" }, map.Pins.Select(p => p.Label).OrderBy(n => n));
+
+            var pin = map.Pins.First(p => p.Label == "Valley School");
+            Run(() => map.SendInfoWindowClicked(pin));
+            var tasks = Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Assert.Same(pin.Tag, tasks.CodedObject);
+        }
+
+        [Fact]
+        public void AMeterReadingIsSaved_AndASecondOnTheSameDayIsWarnedAndOverwrites()
+        {
+            OpenObject("Office A");
+            Tab("tabEnergy");
+            var energy = Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>();
+            Until(() => energy.Meters.Count == 3);
+            var water = energy.Meters.Single(m => m.Name == "Water");
+
+            void Save(string reading)
+            {
+                Run(() => water.Add.Execute(null));
+                head.Forms.WaitForPage<MeterReadingPopup>(Wait);
+                Run(() => { water.NewReadingBind = reading; water.SaveMeterReading.Execute(null); });
+            }
+            Save("1234");
+            Until(() => water.LastReading == 1234 && !water.IsAddingNew);
+            Save("1240");
+            Until(() => water.HasReadingWarning);
+            head.Forms.WaitForPage<MeterReadingPopup>(Wait);
+            Run(() => water.SaveMeterReading.Execute(null));
+            Until(() => water.LastReading == 1240 && !water.IsAddingNew);
+            // Read back: the day's reading was replaced, not added.
+            Run(() => energy.Refresh.Execute(null));
+            Until(() => energy.Meters.Single(m => m.Name == "Water") != water);
+            var held = energy.Meters.Single(m => m.Name == "Water");
+            Assert.Equal(1240, held.LastReading);
+            Assert.DoesNotContain(held.History, h => h.Reading == 1234);
+        }
     }
 }
