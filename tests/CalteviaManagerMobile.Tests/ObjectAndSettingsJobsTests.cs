@@ -3,7 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using Akavache;
+using Caltevia.Manager.Mobile;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
 using Caltevia.Manager.Mobile.Forms.Features.EditFavorites;
@@ -18,8 +22,10 @@ using Caltevia.Manager.Mobile.Host;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.ServerIntegration;
 using Caltevia.Manager.Mobile.Services;
+using Caltevia.Manager.Mobile.Services.Login;
 using FreshMvvm;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
@@ -31,12 +37,48 @@ namespace Caltevia.Manager.Mobile.Tests
     /// Jobs 5, 7-10, 12, 13, 21, 31-34, 38: an object's views, task lists and meters, the map,
     /// notifications, favourites and settings, driven from the favourites page as a user would.
     /// </summary>
-    public class ObjectAndSettingsJobsTests : AppTestBase
+    public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>, IDisposable
     {
-        readonly StringWriter log = new StringWriter();
-
-        public ObjectAndSettingsJobsTests(ServerFixture server) : base(server)
+        /// <summary>A server from the seed data with a newer release, that records the usage logs posted to it.</summary>
+        public sealed class OwnServer : IAsyncLifetime
         {
+            public WebApplication App;
+            public readonly List<string> UsageLogs = new List<string>();
+
+            public async Task InitializeAsync()
+            {
+                var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+                data["MobileVersion"]["MobileReleaseVersion"] = "9.9.9.9";
+                var file = Path.GetTempFileName();
+                File.WriteAllText(file, data.ToString());
+                App = server::StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }, file);
+                App.Use(async (ctx, next) =>
+                {
+                    if (ctx.Request.Path.Value.EndsWith("/usage-logs"))
+                    {
+                        ctx.Request.EnableBuffering();
+                        var body = await new StreamReader(ctx.Request.Body, leaveOpen: true).ReadToEndAsync();
+                        ctx.Request.Body.Position = 0;
+                        lock (UsageLogs) UsageLogs.Add(body);
+                    }
+                    await next();
+                });
+                await App.StartAsync();
+            }
+
+            public async Task DisposeAsync() => await App.DisposeAsync();
+        }
+
+        readonly StringWriter log = new StringWriter();
+        readonly OwnServer own;
+
+        public ObjectAndSettingsJobsTests(ServerFixture server, OwnServer own) : base(server) => this.own = own;
+
+        // Signed out again for the tests after, which share the process-wide device store.
+        public void Dispose()
+        {
+            head?.Forms.WaitUntilIdle(TimeSpan.FromMilliseconds(200));
+            BlobCache.Secure.InvalidateAll().Wait();
         }
 
         string Log { get { lock (log) return log.ToString(); } }
@@ -56,24 +98,6 @@ namespace Caltevia.Manager.Mobile.Tests
         void Tab(string name) => Run(() => ((IButtonController)head.Forms.TopPage.FindByName<CodedObjectNavigationPanel>("codedObjectNavigation").FindByName<TabButton>(name)).SendClicked());
 
         string[] Stack() => head.Forms.TopPage.Navigation.NavigationStack.Select(p => p.GetType().Name).ToArray();
-
-        /// <summary>A server of this test's own, from the seed data changed by the test, that records the usage logs posted to it.</summary>
-        WebApplication OwnServer(Action<JObject> change, List<string> usageLogs)
-        {
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            change(data);
-            var file = Path.GetTempFileName();
-            File.WriteAllText(file, data.ToString());
-            var app = server::StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }, file);
-            app.Use(async (ctx, next) =>
-            {
-                if (ctx.Request.Path.Value.EndsWith("/usage-logs"))
-                    lock (usageLogs) usageLogs.Add(new StreamReader(ctx.Request.Body).ReadToEndAsync().Result);
-                await next();
-            });
-            app.StartAsync().Wait();
-            return app;
-        }
 
         FavoritePortfoliosPageModel SignedInAt(string url)
         {
@@ -151,7 +175,7 @@ namespace Caltevia.Manager.Mobile.Tests
             var held = FreshIOC.Container.Resolve<GMApiClient>().GetOwnTasks().Result.Tasks;
             // The list opens on the new ones.
             Until(() => own.FilteredTasks.Count > 0);
-            Assert.Equal(held.Where(t => t.Status == TaskStatus.New).Select(t => t.ProjectId), own.FilteredTasks.Select(t => t.Id).OrderBy(i => i));
+            Assert.Equal(held.Where(t => t.Status == Model.TaskStatus.New).Select(t => t.ProjectId), own.FilteredTasks.Select(t => t.Id).OrderBy(i => i));
         }
 
         [Fact]
@@ -200,6 +224,109 @@ namespace Caltevia.Manager.Mobile.Tests
             var held = energy.Meters.Single(m => m.Name == "Water");
             Assert.Equal(1240, held.LastReading);
             Assert.DoesNotContain(held.History, h => h.Reading == 1234);
+        }
+
+        [Fact]
+        public void AReceivedNotificationShows_AndMarkAllReadReadsIt()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToNotifications.Execute(null));
+            var page = Top<NotificationsPage, NotificationsPageModel>();
+            var notification = new GMNotification { Id = Guid.NewGuid(), Message = "Leak in Office A", CodedObjectName = "Office A", ReceivedAt = DateTime.UtcNow };
+            Run(() => FreshIOC.Container.Resolve<LocalNotificationService>().ReceiveNotification(notification));
+            Until(() => page.Notifications.Any(n => n.Id == notification.Id));
+            Assert.False(page.Notifications.Single().IsRead);
+
+            Run(() => page.MarkAllAsRead.Execute(null));
+            Until(() => page.Notifications.Single().IsRead);
+            var repo = FreshIOC.Container.Resolve<LocalRepository>();
+            Assert.NotNull(repo.GetNotifications().Result.Single().ReadAt);
+        }
+
+        [Fact]
+        public void AFavouriteSetInTheEditorShowsOnTheHomePage()
+        {
+            var home = SignedIn("ben", "ben-pass");
+            Run(() => home.NavigateToEditFavorites.Execute(null));
+            var edit = Top<EditFavoritesPage, EditFavoritesPageModel>();
+            Until(() => edit.Items.Count == 1 && !edit.IsBusy);
+            Run(() => edit.ItemToggledCommand.Execute(edit.Items[0]));
+            Until(() => edit.Items.Count > 1);
+            var centre = edit.Items.Single(i => i.Title.Contains("Harbour Centre"));
+            Assert.False(centre.IsIncluded);
+            Run(() => edit.FavoriteToggledCommand.Execute(centre));
+            Until(() => centre.IsIncluded);
+
+            Run(() => edit.CoreMethods.PopPageModel());
+            Until(() => head.Forms.Loop.Invoke(() => home.Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings).Any(o => o.Name == "Harbour Centre")));
+        }
+
+        [Fact]
+        public void ChangingTheLanguageInTheSettings()
+        {
+            var home = SignedIn();
+            Assert.Equal("fi", head.App.SelectedCulture.Name);
+            Run(() => home.NavigateToSettings.Execute(null));
+            var settings = Top<SettingsPage, SettingsPageModel>();
+            Run(() => { settings.SelectedObject = settings.SelectableCultures.Single(c => c.Id == (int)Localization.SupportedLanguages.English); settings.AcceptCultureChange.Execute(null); });
+            Until(() => head.App.SelectedCulture.Name == "en-GB");
+            // The app starts over on the favourites, in the new language.
+            var again = Top<FavoritePortfoliosPage, FavoritePortfoliosPageModel>();
+            Until(() => again != home && again.Portfolios.Count > 0 && !again.IsBusy && !again.IsRefreshing);
+            Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage" }, Stack());
+            Assert.Equal("en-GB", System.Globalization.CultureInfo.CurrentUICulture.Name);
+        }
+
+        [Fact]
+        public void LoggingOutLeadsBackToTheLoginPage()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToSettings.Execute(null));
+            var settings = Top<SettingsPage, SettingsPageModel>();
+            Run(() => settings.Logout.Execute(null));
+            Top<LoginPage, LoginPageModel>();
+            Until(() => !settings.IsBusy);
+            Assert.False(FreshIOC.Container.Resolve<ILoginService>().IsLoggedIn());
+        }
+
+        [Fact]
+        public void ANewerReleaseOnTheServerIsOfferedOnce()
+        {
+            var home = SignedInAt(own.App.Urls.First());
+            var prompt = head.App.Translations.GetText("Update_App_Message");
+            Until(() => Log.Contains(prompt) && !home.IsRefreshing);
+            Assert.Equal("checked", head.App.Properties["VersionIsChecked"]);
+
+            // Skipped once, it is not offered again when the page shows next.
+            var checks = 0;
+            home.PropertyChanged += (o, e) => { if (e.PropertyName == nameof(home.IsRefreshing) && !home.IsRefreshing) checks++; };
+            Run(() => Object(home, "Harbour Centre").Tapped());
+            Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Run(() => head.Forms.TopPage.Navigation.PopAsync());
+            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
+            Until(() => checks > 0);
+            Assert.Single(Log.Split('\n'), l => l.Contains(prompt));
+        }
+
+        [Fact]
+        public void UsageLogsReachTheServer()
+        {
+            var home = SignedInAt(own.App.Urls.First());
+            Until(() => FreshIOC.Container.Resolve<ICurrentUserProvider>().UserId != null);
+            var sent = own.UsageLogs.Count;
+            for (var i = 0; i < 6 && own.UsageLogs.Count == sent; i++)
+            {
+                Run(() => Object(home, "Harbour Centre").Tapped());
+                Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+                Run(() => head.Forms.TopPage.Navigation.PopAsync());
+                head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
+            }
+            // Sent in batches of ten, with the user and the page that was opened.
+            Until(() => own.UsageLogs.Count > sent);
+            var batch = JArray.Parse(own.UsageLogs[sent]);
+            Assert.Equal(10, batch.Count);
+            Assert.Contains(batch, e => (string)e["UserGUID"] == "a0000000-0000-4000-8000-00000000000a"
+                && ((string)e["Data"]).Contains("\"Name\":\"Harbour Centre\"") && ((string)e["Data"]).Contains("CodedObjectTasksPage"));
         }
     }
 }
