@@ -128,6 +128,30 @@ namespace Caltevia.Manager.Mobile.Tests
         }
 
         [Fact]
+        public void AnObjectOpensOnTheLastViewWhereItsPortfolioAllowsIt_ElseOnItsTasks()
+        {
+            var home = SignedIn();
+            TabButton Button(string name) => head.Forms.TopPage.FindByName<CodedObjectNavigationPanel>("codedObjectNavigation").FindByName<TabButton>(name);
+            Run(() => Object(home, "Harbour Centre").Tapped());
+            Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Tab("tabAudit");
+            Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
+            Run(() => head.Forms.TopPage.Navigation.PopAsync());
+            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
+
+            Run(() => Object(home, "North Depot").Tapped());
+            Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
+            Run(() => head.Forms.TopPage.Navigation.PopAsync());
+            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
+
+            // Valley's portfolio has no audits: its tasks open, and its tabs offer no audit.
+            Run(() => Object(home, "Valley School").Tapped());
+            Assert.Equal("Valley School", Top<CodedObjectTasksPage, CodedObjectTasksPageModel>().CodedObject.Name);
+            Assert.False(Button("tabAudit").IsVisible);
+            Assert.True(Button("tabEnergy").IsVisible && Button("tabLongterm").IsVisible && Button("tabGraphs").IsVisible);
+        }
+
+        [Fact]
         public void AnObjectsTasksAreTheServers_AndPlusOffersTheCreateActions()
         {
             var tasks = OpenObject("Harbour Centre");
@@ -138,7 +162,7 @@ namespace Caltevia.Manager.Mobile.Tests
 
             head.Forms.Answers.Enqueue(head.App.Translations.GetText("CreateNewMenu_MaintenanceNote"));
             Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
-            var create = Top<Forms.Features.MaintenanceNote.CreatePage, Forms.Features.MaintenanceNote.CreatePageModel>();
+            Top<Forms.Features.MaintenanceNote.CreatePage, Forms.Features.MaintenanceNote.CreatePageModel>();
         }
 
         [Fact]
