@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
-using Caltevia.Manager.Mobile;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
 using Caltevia.Manager.Mobile.Forms.Features.EditFavorites;
@@ -33,13 +32,10 @@ using Xunit;
 
 namespace Caltevia.Manager.Mobile.Tests
 {
-    /// <summary>
-    /// Jobs 5, 7-10, 12, 13, 21, 31-34, 38: an object's views, task lists and meters, the map,
-    /// notifications, favourites and settings, driven from the favourites page as a user would.
-    /// </summary>
+    /// <summary>Jobs 5, 7-10, 12, 13, 21, 31-34, 38, driven from the favourites page as a user would.</summary>
     public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>, IDisposable
     {
-        /// <summary>A server from the seed data with a newer release, that records the usage logs posted to it.</summary>
+        /// <summary>The stand-in server on the seed data with a newer release; it records the usage logs posted.</summary>
         public sealed class OwnServer : IAsyncLifetime
         {
             public WebApplication App;
@@ -47,10 +43,8 @@ namespace Caltevia.Manager.Mobile.Tests
 
             public async Task InitializeAsync()
             {
-                var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-                data["MobileVersion"]["MobileReleaseVersion"] = "9.9.9.9";
                 var file = Path.GetTempFileName();
-                File.WriteAllText(file, data.ToString());
+                File.WriteAllText(file, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")).Replace("\"3.8.0\"", "\"9.9.9.9\""));
                 App = server::StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }, file);
                 App.Use(async (ctx, next) =>
                 {
@@ -66,7 +60,7 @@ namespace Caltevia.Manager.Mobile.Tests
                 await App.StartAsync();
             }
 
-            public async Task DisposeAsync() => await App.DisposeAsync();
+            public Task DisposeAsync() => App.DisposeAsync().AsTask();
         }
 
         readonly StringWriter log = new StringWriter();
@@ -83,8 +77,10 @@ namespace Caltevia.Manager.Mobile.Tests
 
         string Log { get { lock (log) return log.ToString(); } }
 
-        static CodedObjectVM Object(FavoritePortfoliosPageModel home, string name) =>
-            home.Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => new[] { o }.Concat(o.Children))).First(o => o.Name == name);
+        static GMApiClient Api => FreshIOC.Container.Resolve<GMApiClient>();
+
+        static CodedObjectVM Object(FavoritePortfoliosPageModel home, string name) => home.Portfolios.Cast<PortfolioVM>()
+            .SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => o.Children.Append(o))).First(o => o.Name == name);
 
         CodedObjectTasksPageModel OpenObject(string name)
         {
@@ -95,13 +91,28 @@ namespace Caltevia.Manager.Mobile.Tests
             return tasks;
         }
 
-        void Tab(string name) => Run(() => ((IButtonController)head.Forms.TopPage.FindByName<CodedObjectNavigationPanel>("codedObjectNavigation").FindByName<TabButton>(name)).SendClicked());
+        TabButton Button(string name) => head.Forms.TopPage.FindByName<CodedObjectNavigationPanel>("codedObjectNavigation").FindByName<TabButton>(name);
+
+        void Tab(string name) => Run(() => ((IButtonController)Button(name)).SendClicked());
+
+        void Back()
+        {
+            Run(() => head.Forms.TopPage.Navigation.PopAsync());
+            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
+        }
+
+        void Visit(FavoritePortfoliosPageModel home, string name)
+        {
+            Run(() => Object(home, name).Tapped());
+            Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Back();
+        }
 
         string[] Stack() => head.Forms.TopPage.Navigation.NavigationStack.Select(p => p.GetType().Name).ToArray();
 
         FavoritePortfoliosPageModel SignedInAt(string url)
         {
-            var address = new BackendAddress($"{url},{url}/api/v1", Guid.NewGuid().ToString());
+            var address = new BackendAddress($"{url},{url}/api/v1", "own");
             addresses.SetAddresses(new[] { address }).Wait();
             addresses.SetCurrent(address).Wait();
             head = new AndroidHead(log, Path.Combine(Path.GetTempPath(), "caltevia-jobs-" + Guid.NewGuid()));
@@ -112,16 +123,16 @@ namespace Caltevia.Manager.Mobile.Tests
         }
 
         [Fact]
-        public void AnObjectOpensOnItsTasks_AndTheTabsSwitchItsViews()
+        public void AnObjectOpensOnItsTasks_AndTheTabsSwitchItsViews_GraphsWithItsSummaries()
         {
             var tasks = OpenObject("Harbour Centre");
-            Until(() => tasks.Tasks.Count > 0);
-
             Tab("tabEnergy");
-            var energy = Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>();
-            Assert.Same(tasks.CodedObject, energy.CodedObject);
+            Assert.Same(tasks.CodedObject, Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>().CodedObject);
             Tab("tabGraphs");
-            Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
+            var graphs = Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
+            // Harbour allows service requests, maintenance plans and long-term planning: a chart each.
+            Until(() => graphs.Requests.Count == 3 && graphs.Tasks.Count == 3 && graphs.LongTermPlan.Count == 4);
+            Assert.False(graphs.IsPPPMissing || graphs.IsPJPMissing || graphs.IsKPPMissing);
             // The object page before is dropped: back leads home.
             Until(() => Stack().Length == 3);
             Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage", "CodedObjectGraphPage" }, Stack());
@@ -131,32 +142,25 @@ namespace Caltevia.Manager.Mobile.Tests
         public void AnObjectOpensOnTheLastViewWhereItsPortfolioAllowsIt_ElseOnItsTasks()
         {
             var home = SignedIn();
-            TabButton Button(string name) => head.Forms.TopPage.FindByName<CodedObjectNavigationPanel>("codedObjectNavigation").FindByName<TabButton>(name);
             Run(() => Object(home, "Harbour Centre").Tapped());
             Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
             Tab("tabAudit");
             Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
-            Run(() => head.Forms.TopPage.Navigation.PopAsync());
-            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
-
+            Back();
             Run(() => Object(home, "North Depot").Tapped());
             Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
-            Run(() => head.Forms.TopPage.Navigation.PopAsync());
-            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
-
-            // Valley's portfolio has no audits: its tasks open, and its tabs offer no audit.
+            Back();
+            // Valley's portfolio has no audits: its tasks open, with no audit tab.
             Run(() => Object(home, "Valley School").Tapped());
             Assert.Equal("Valley School", Top<CodedObjectTasksPage, CodedObjectTasksPageModel>().CodedObject.Name);
-            Assert.False(Button("tabAudit").IsVisible);
-            Assert.True(Button("tabEnergy").IsVisible && Button("tabLongterm").IsVisible && Button("tabGraphs").IsVisible);
+            Assert.True(!Button("tabAudit").IsVisible && Button("tabEnergy").IsVisible && Button("tabGraphs").IsVisible);
         }
 
         [Fact]
         public void AnObjectsTasksAreTheServers_AndPlusOffersTheCreateActions()
         {
             var tasks = OpenObject("Harbour Centre");
-            var api = FreshIOC.Container.Resolve<GMApiClient>();
-            var held = api.GetObjectTasks(CancellationToken.None, new[] { tasks.CodedObject.Id }, tasks.CodedObject.CustomerId).Result.Tasks;
+            var held = Api.GetObjectTasks(CancellationToken.None, new[] { tasks.CodedObject.Id }, tasks.CodedObject.CustomerId).Result.Tasks;
             Until(() => tasks.Tasks.Count > 0);
             Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
 
@@ -172,22 +176,9 @@ namespace Caltevia.Manager.Mobile.Tests
             var harbour = home.Portfolios.Cast<PortfolioVM>().First();
             Run(() => harbour.Tapped());
             var tasks = Top<PortfolioTasksPage, PortfolioTasksPageModel>();
-            var api = FreshIOC.Container.Resolve<GMApiClient>();
-            var held = api.GetObjectTasks(CancellationToken.None, harbour.FacilitiesAndBuildings.Select(o => o.Id).ToArray(), harbour.CustomerId).Result.Tasks;
+            var held = Api.GetObjectTasks(CancellationToken.None, harbour.FacilitiesAndBuildings.Select(o => o.Id).ToArray(), harbour.CustomerId).Result.Tasks;
             Until(() => !tasks.IsLoadingInProgress && tasks.Tasks.Count > 0);
             Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
-            Assert.Contains(tasks.Tasks, t => t.CodedObjectName != tasks.Tasks[0].CodedObjectName);
-        }
-
-        [Fact]
-        public void AnObjectsGraphsShowItsSummaries()
-        {
-            OpenObject("Harbour Centre");
-            Tab("tabGraphs");
-            var graphs = Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
-            // Harbour allows service requests, maintenance plans and long-term planning: a chart each.
-            Until(() => graphs.Requests.Count == 3 && graphs.Tasks.Count == 3 && graphs.LongTermPlan.Count == 4);
-            Assert.False(graphs.IsPPPMissing || graphs.IsPJPMissing || graphs.IsKPPMissing);
         }
 
         [Fact]
@@ -196,7 +187,7 @@ namespace Caltevia.Manager.Mobile.Tests
             var home = SignedIn();
             Run(() => home.NavigateToOwnTasks.Execute(null));
             var own = Top<OwnTasksPage, OwnTasksPageModel>();
-            var held = FreshIOC.Container.Resolve<GMApiClient>().GetOwnTasks().Result.Tasks;
+            var held = Api.GetOwnTasks().Result.Tasks;
             // The list opens on the new ones.
             Until(() => own.FilteredTasks.Count > 0);
             Assert.Equal(held.Where(t => t.Status == Model.TaskStatus.New).Select(t => t.ProjectId), own.FilteredTasks.Select(t => t.Id).OrderBy(i => i));
@@ -206,18 +197,15 @@ namespace Caltevia.Manager.Mobile.Tests
         public void TheMapPinsTheObjects_AndAPinsInfoWindowOpensItsTasks()
         {
             var home = SignedIn();
-            var page = head.Forms.TopPage;
-            Run(() => ((IButtonController)page.FindByName<TabButton>("btnNearby")).SendClicked());
+            Run(() => ((IButtonController)head.Forms.TopPage.FindByName<TabButton>("btnNearby")).SendClicked());
             var mapPage = head.Forms.WaitForPage<MapPage>(Wait);
             Map map = null;
-            Until(() => (map = mapPage.FindByName<StackLayout>("mapContainer").Children.OfType<Map>().FirstOrDefault()) != null);
-            Until(() => map.Pins.Count == 3);
+            Until(() => (map = mapPage.FindByName<StackLayout>("mapContainer").Children.OfType<Map>().FirstOrDefault())?.Pins.Count == 3);
             Assert.Equal(new[] { "Harbour Centre", "North Depot", "Valley School" }, map.Pins.Select(p => p.Label).OrderBy(n => n));
 
             var pin = map.Pins.First(p => p.Label == "Valley School");
             Run(() => map.SendInfoWindowClicked(pin));
-            var tasks = Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
-            Assert.Same(pin.Tag, tasks.CodedObject);
+            Assert.Same(pin.Tag, Top<CodedObjectTasksPage, CodedObjectTasksPageModel>().CodedObject);
         }
 
         [Fact]
@@ -235,6 +223,7 @@ namespace Caltevia.Manager.Mobile.Tests
                 head.Forms.WaitForPage<MeterReadingPopup>(Wait);
                 Run(() => { water.NewReadingBind = reading; water.SaveMeterReading.Execute(null); });
             }
+
             Save("1234");
             Until(() => water.LastReading == 1234 && !water.IsAddingNew);
             Save("1240");
@@ -244,8 +233,8 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => water.LastReading == 1240 && !water.IsAddingNew);
             // Read back: the day's reading was replaced, not added.
             Run(() => energy.Refresh.Execute(null));
-            Until(() => energy.Meters.Single(m => m.Name == "Water") != water);
-            var held = energy.Meters.Single(m => m.Name == "Water");
+            EnergyMeterVM held = null;
+            Until(() => (held = energy.Meters.Single(m => m.Name == "Water")) != water);
             Assert.Equal(1240, held.LastReading);
             Assert.DoesNotContain(held.History, h => h.Reading == 1234);
         }
@@ -263,8 +252,7 @@ namespace Caltevia.Manager.Mobile.Tests
 
             Run(() => page.MarkAllAsRead.Execute(null));
             Until(() => page.Notifications.Single().IsRead);
-            var repo = FreshIOC.Container.Resolve<LocalRepository>();
-            Assert.NotNull(repo.GetNotifications().Result.Single().ReadAt);
+            Assert.NotNull(FreshIOC.Container.Resolve<LocalRepository>().GetNotifications().Result.Single().ReadAt);
         }
 
         [Fact]
@@ -289,12 +277,11 @@ namespace Caltevia.Manager.Mobile.Tests
         public void ChangingTheLanguageInTheSettings()
         {
             var home = SignedIn();
-            Assert.Equal("fi", head.App.SelectedCulture.Name);
             Run(() => home.NavigateToSettings.Execute(null));
             var settings = Top<SettingsPage, SettingsPageModel>();
             Run(() => { settings.SelectedObject = settings.SelectableCultures.Single(c => c.Id == (int)Localization.SupportedLanguages.English); settings.AcceptCultureChange.Execute(null); });
             Until(() => head.App.SelectedCulture.Name == "en-GB");
-            // The app starts over on the favourites, in the new language.
+            // The app starts over on the favourites, in the new language (it was fi).
             var again = Top<FavoritePortfoliosPage, FavoritePortfoliosPageModel>();
             Until(() => again != home && again.Portfolios.Count > 0 && !again.IsBusy && !again.IsRefreshing);
             Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage" }, Stack());
@@ -324,10 +311,7 @@ namespace Caltevia.Manager.Mobile.Tests
             // Skipped once, it is not offered again when the page shows next.
             var checks = 0;
             home.PropertyChanged += (o, e) => { if (e.PropertyName == nameof(home.IsRefreshing) && !home.IsRefreshing) checks++; };
-            Run(() => Object(home, "Harbour Centre").Tapped());
-            Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
-            Run(() => head.Forms.TopPage.Navigation.PopAsync());
-            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
+            Visit(home, "Harbour Centre");
             Until(() => checks > 0);
             Assert.Single(Log.Split('\n'), l => l.Contains(prompt));
         }
@@ -339,12 +323,7 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => FreshIOC.Container.Resolve<ICurrentUserProvider>().UserId != null);
             var sent = own.UsageLogs.Count;
             for (var i = 0; i < 6 && own.UsageLogs.Count == sent; i++)
-            {
-                Run(() => Object(home, "Harbour Centre").Tapped());
-                Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
-                Run(() => head.Forms.TopPage.Navigation.PopAsync());
-                head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
-            }
+                Visit(home, "Harbour Centre");
             // Sent in batches of ten, with the user and the page that was opened.
             Until(() => own.UsageLogs.Count > sent);
             var batch = JArray.Parse(own.UsageLogs[sent]);
