@@ -1,0 +1,335 @@
+extern alias server;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Akavache;
+using Caltevia.Manager.Mobile.Forms.Controls;
+using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
+using Caltevia.Manager.Mobile.Forms.Features.EditFavorites;
+using Caltevia.Manager.Mobile.Forms.Features.Login;
+using Caltevia.Manager.Mobile.Forms.Features.Notifications;
+using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
+using Caltevia.Manager.Mobile.Forms.Features.OwnTasks;
+using Caltevia.Manager.Mobile.Forms.Features.Portfolio;
+using Caltevia.Manager.Mobile.Forms.Features.Settings;
+using Caltevia.Manager.Mobile.Forms.Services;
+using Caltevia.Manager.Mobile.Host;
+using Caltevia.Manager.Mobile.Model;
+using Caltevia.Manager.Mobile.ServerIntegration;
+using Caltevia.Manager.Mobile.Services;
+using Caltevia.Manager.Mobile.Services.Login;
+using FreshMvvm;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
+using Xunit;
+
+namespace Caltevia.Manager.Mobile.Tests
+{
+    /// <summary>Jobs 5, 7-10, 12, 13, 21, 31-34, 38, driven from the favourites page as a user would.</summary>
+    public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>, IDisposable
+    {
+        /// <summary>The stand-in server on the seed data with a newer release; it records the usage logs posted.</summary>
+        public sealed class OwnServer : IAsyncLifetime
+        {
+            public WebApplication App;
+            public readonly List<string> UsageLogs = new List<string>();
+
+            public async Task InitializeAsync()
+            {
+                var file = Path.GetTempFileName();
+                File.WriteAllText(file, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")).Replace("\"3.8.0\"", "\"9.9.9.9\""));
+                App = server::StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }, file);
+                App.Use(async (ctx, next) =>
+                {
+                    if (ctx.Request.Path.Value.EndsWith("/usage-logs"))
+                    {
+                        ctx.Request.EnableBuffering();
+                        var body = await new StreamReader(ctx.Request.Body, leaveOpen: true).ReadToEndAsync();
+                        ctx.Request.Body.Position = 0;
+                        lock (UsageLogs) UsageLogs.Add(body);
+                    }
+                    await next();
+                });
+                await App.StartAsync();
+            }
+
+            public Task DisposeAsync() => App.DisposeAsync().AsTask();
+        }
+
+        readonly StringWriter log = new StringWriter();
+        readonly OwnServer own;
+
+        public ObjectAndSettingsJobsTests(ServerFixture server, OwnServer own) : base(server) => this.own = own;
+
+        // Signed out again for the tests after, which share the process-wide device store.
+        public void Dispose()
+        {
+            head?.Forms.WaitUntilIdle(TimeSpan.FromMilliseconds(200));
+            BlobCache.Secure.InvalidateAll().Wait();
+        }
+
+        string Log { get { lock (log) return log.ToString(); } }
+
+        static GMApiClient Api => FreshIOC.Container.Resolve<GMApiClient>();
+
+        static CodedObjectVM Object(FavoritePortfoliosPageModel home, string name) => home.Portfolios.Cast<PortfolioVM>()
+            .SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => o.Children.Append(o))).First(o => o.Name == name);
+
+        CodedObjectTasksPageModel OpenObject(string name)
+        {
+            var home = SignedIn();
+            Run(() => Object(home, name).Tapped());
+            var tasks = Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Until(() => tasks.LoadingComplete);
+            return tasks;
+        }
+
+        TabButton Button(string name) => head.Forms.TopPage.FindByName<CodedObjectNavigationPanel>("codedObjectNavigation").FindByName<TabButton>(name);
+
+        void Tab(string name) => Run(() => ((IButtonController)Button(name)).SendClicked());
+
+        void Back()
+        {
+            Run(() => head.Forms.TopPage.Navigation.PopAsync());
+            head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait);
+        }
+
+        void Visit(FavoritePortfoliosPageModel home, string name)
+        {
+            Run(() => Object(home, name).Tapped());
+            Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Back();
+        }
+
+        string[] Stack() => head.Forms.TopPage.Navigation.NavigationStack.Select(p => p.GetType().Name).ToArray();
+
+        FavoritePortfoliosPageModel SignedInAt(string url)
+        {
+            var address = new BackendAddress($"{url},{url}/api/v1", "own");
+            addresses.SetAddresses(new[] { address }).Wait();
+            addresses.SetCurrent(address).Wait();
+            head = new AndroidHead(log, Path.Combine(Path.GetTempPath(), "caltevia-jobs-" + Guid.NewGuid()));
+            head.Start();
+            var login = (LoginPageModel)head.Forms.WaitForPage<LoginPage>(Wait).BindingContext;
+            Until(() => login.SelectedAddress != null);
+            return LogIn(login, "anna", "anna-pass");
+        }
+
+        [Fact]
+        public void AnObjectOpensOnItsTasks_AndTheTabsSwitchItsViews_GraphsWithItsSummaries()
+        {
+            var tasks = OpenObject("Harbour Centre");
+            Tab("tabEnergy");
+            Assert.Same(tasks.CodedObject, Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>().CodedObject);
+            Tab("tabGraphs");
+            var graphs = Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
+            // Harbour allows service requests, maintenance plans and long-term planning: a chart each.
+            Until(() => graphs.Requests.Count == 3 && graphs.Tasks.Count == 3 && graphs.LongTermPlan.Count == 4);
+            Assert.False(graphs.IsPPPMissing || graphs.IsPJPMissing || graphs.IsKPPMissing);
+            // The object page before is dropped: back leads home.
+            Until(() => Stack().Length == 3);
+            Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage", "CodedObjectGraphPage" }, Stack());
+        }
+
+        [Fact]
+        public void AnObjectOpensOnTheLastViewWhereItsPortfolioAllowsIt_ElseOnItsTasks()
+        {
+            var home = SignedIn();
+            Run(() => Object(home, "Harbour Centre").Tapped());
+            Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Tab("tabAudit");
+            Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
+            Back();
+            Run(() => Object(home, "North Depot").Tapped());
+            Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
+            Back();
+            // Valley's portfolio has no audits: its tasks open, with no audit tab.
+            Run(() => Object(home, "Valley School").Tapped());
+            Assert.Equal("Valley School", Top<CodedObjectTasksPage, CodedObjectTasksPageModel>().CodedObject.Name);
+            Assert.True(!Button("tabAudit").IsVisible && Button("tabEnergy").IsVisible && Button("tabGraphs").IsVisible);
+        }
+
+        [Fact]
+        public void AnObjectsTasksAreTheServers_AndPlusOffersTheCreateActions()
+        {
+            var tasks = OpenObject("Harbour Centre");
+            var held = Api.GetObjectTasks(CancellationToken.None, new[] { tasks.CodedObject.Id }, tasks.CodedObject.CustomerId).Result.Tasks;
+            Until(() => tasks.Tasks.Count > 0);
+            Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
+
+            head.Forms.Answers.Enqueue(head.App.Translations.GetText("CreateNewMenu_MaintenanceNote"));
+            Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
+            Top<Forms.Features.MaintenanceNote.CreatePage, Forms.Features.MaintenanceNote.CreatePageModel>();
+        }
+
+        [Fact]
+        public void APortfolioListsTheTasksOfItsObjects()
+        {
+            var home = SignedIn();
+            var harbour = home.Portfolios.Cast<PortfolioVM>().First();
+            Run(() => harbour.Tapped());
+            var tasks = Top<PortfolioTasksPage, PortfolioTasksPageModel>();
+            var held = Api.GetObjectTasks(CancellationToken.None, harbour.FacilitiesAndBuildings.Select(o => o.Id).ToArray(), harbour.CustomerId).Result.Tasks;
+            Until(() => !tasks.IsLoadingInProgress && tasks.Tasks.Count > 0);
+            Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void OwnTasksAreTheUsersOpenTasks()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToOwnTasks.Execute(null));
+            var own = Top<OwnTasksPage, OwnTasksPageModel>();
+            var held = Api.GetOwnTasks().Result.Tasks;
+            // The list opens on the new ones.
+            Until(() => own.FilteredTasks.Count > 0);
+            Assert.Equal(held.Where(t => t.Status == Model.TaskStatus.New).Select(t => t.ProjectId), own.FilteredTasks.Select(t => t.Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void TheMapPinsTheObjects_AndAPinsInfoWindowOpensItsTasks()
+        {
+            var home = SignedIn();
+            Run(() => ((IButtonController)head.Forms.TopPage.FindByName<TabButton>("btnNearby")).SendClicked());
+            var mapPage = head.Forms.WaitForPage<MapPage>(Wait);
+            Map map = null;
+            Until(() => (map = mapPage.FindByName<StackLayout>("mapContainer").Children.OfType<Map>().FirstOrDefault())?.Pins.Count == 3);
+            Assert.Equal(new[] { "Harbour Centre", "North Depot", "Valley School" }, map.Pins.Select(p => p.Label).OrderBy(n => n));
+
+            var pin = map.Pins.First(p => p.Label == "Valley School");
+            Run(() => map.SendInfoWindowClicked(pin));
+            Assert.Same(pin.Tag, Top<CodedObjectTasksPage, CodedObjectTasksPageModel>().CodedObject);
+        }
+
+        [Fact]
+        public void AMeterReadingIsSaved_AndASecondOnTheSameDayIsWarnedAndOverwrites()
+        {
+            OpenObject("Office A");
+            Tab("tabEnergy");
+            var energy = Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>();
+            Until(() => energy.Meters.Count == 3);
+            var water = energy.Meters.Single(m => m.Name == "Water");
+
+            void Save(string reading)
+            {
+                Run(() => water.Add.Execute(null));
+                head.Forms.WaitForPage<MeterReadingPopup>(Wait);
+                Run(() => { water.NewReadingBind = reading; water.SaveMeterReading.Execute(null); });
+            }
+
+            Save("1234");
+            Until(() => water.LastReading == 1234 && !water.IsAddingNew);
+            Save("1240");
+            Until(() => water.HasReadingWarning);
+            head.Forms.WaitForPage<MeterReadingPopup>(Wait);
+            Run(() => water.SaveMeterReading.Execute(null));
+            Until(() => water.LastReading == 1240 && !water.IsAddingNew);
+            // Read back: the day's reading was replaced, not added.
+            Run(() => energy.Refresh.Execute(null));
+            EnergyMeterVM held = null;
+            Until(() => (held = energy.Meters.Single(m => m.Name == "Water")) != water);
+            Assert.Equal(1240, held.LastReading);
+            Assert.DoesNotContain(held.History, h => h.Reading == 1234);
+        }
+
+        [Fact]
+        public void AReceivedNotificationShows_AndMarkAllReadReadsIt()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToNotifications.Execute(null));
+            var page = Top<NotificationsPage, NotificationsPageModel>();
+            var notification = new GMNotification { Id = Guid.NewGuid(), Message = "Leak in Office A", CodedObjectName = "Office A", ReceivedAt = DateTime.UtcNow };
+            Run(() => FreshIOC.Container.Resolve<LocalNotificationService>().ReceiveNotification(notification));
+            Until(() => page.Notifications.Any(n => n.Id == notification.Id));
+            Assert.False(page.Notifications.Single().IsRead);
+
+            Run(() => page.MarkAllAsRead.Execute(null));
+            Until(() => page.Notifications.Single().IsRead);
+            Assert.NotNull(FreshIOC.Container.Resolve<LocalRepository>().GetNotifications().Result.Single().ReadAt);
+        }
+
+        [Fact]
+        public void AFavouriteSetInTheEditorShowsOnTheHomePage()
+        {
+            var home = SignedIn("ben", "ben-pass");
+            Run(() => home.NavigateToEditFavorites.Execute(null));
+            var edit = Top<EditFavoritesPage, EditFavoritesPageModel>();
+            Until(() => edit.Items.Count == 1 && !edit.IsBusy);
+            Run(() => edit.ItemToggledCommand.Execute(edit.Items[0]));
+            Until(() => edit.Items.Count > 1);
+            var centre = edit.Items.Single(i => i.Title.Contains("Harbour Centre"));
+            Assert.False(centre.IsIncluded);
+            Run(() => edit.FavoriteToggledCommand.Execute(centre));
+            Until(() => centre.IsIncluded);
+
+            Run(() => edit.CoreMethods.PopPageModel());
+            Until(() => head.Forms.Loop.Invoke(() => home.Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings).Any(o => o.Name == "Harbour Centre")));
+        }
+
+        [Fact]
+        public void ChangingTheLanguageInTheSettings()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToSettings.Execute(null));
+            var settings = Top<SettingsPage, SettingsPageModel>();
+            Run(() => { settings.SelectedObject = settings.SelectableCultures.Single(c => c.Id == (int)Localization.SupportedLanguages.English); settings.AcceptCultureChange.Execute(null); });
+            Until(() => head.App.SelectedCulture.Name == "en-GB");
+            // The app starts over on the favourites, in the new language (it was fi).
+            var again = Top<FavoritePortfoliosPage, FavoritePortfoliosPageModel>();
+            Until(() => again != home && again.Portfolios.Count > 0 && !again.IsBusy && !again.IsRefreshing);
+            Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage" }, Stack());
+            Assert.Equal("en-GB", System.Globalization.CultureInfo.CurrentUICulture.Name);
+        }
+
+        [Fact]
+        public void LoggingOutLeadsBackToTheLoginPage()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToSettings.Execute(null));
+            var settings = Top<SettingsPage, SettingsPageModel>();
+            Run(() => settings.Logout.Execute(null));
+            Top<LoginPage, LoginPageModel>();
+            Until(() => !settings.IsBusy);
+            Assert.False(FreshIOC.Container.Resolve<ILoginService>().IsLoggedIn());
+        }
+
+        [Fact]
+        public void ANewerReleaseOnTheServerIsOfferedOnce()
+        {
+            var home = SignedInAt(own.App.Urls.First());
+            var prompt = head.App.Translations.GetText("Update_App_Message");
+            Until(() => Log.Contains(prompt) && !home.IsRefreshing);
+            Assert.Equal("checked", head.App.Properties["VersionIsChecked"]);
+
+            // Skipped once, it is not offered again when the page shows next.
+            var checks = 0;
+            home.PropertyChanged += (o, e) => { if (e.PropertyName == nameof(home.IsRefreshing) && !home.IsRefreshing) checks++; };
+            Visit(home, "Harbour Centre");
+            Until(() => checks > 0);
+            Assert.Single(Log.Split('\n'), l => l.Contains(prompt));
+        }
+
+        [Fact]
+        public void UsageLogsReachTheServer()
+        {
+            var home = SignedInAt(own.App.Urls.First());
+            Until(() => FreshIOC.Container.Resolve<ICurrentUserProvider>().UserId != null);
+            var sent = own.UsageLogs.Count;
+            for (var i = 0; i < 6 && own.UsageLogs.Count == sent; i++)
+                Visit(home, "Harbour Centre");
+            // Sent in batches of ten, with the user and the page that was opened.
+            Until(() => own.UsageLogs.Count > sent);
+            var batch = JArray.Parse(own.UsageLogs[sent]);
+            Assert.Equal(10, batch.Count);
+            Assert.Contains(batch, e => (string)e["UserGUID"] == "a0000000-0000-4000-8000-00000000000a"
+                && ((string)e["Data"]).Contains("\"Name\":\"Harbour Centre\"") && ((string)e["Data"]).Contains("CodedObjectTasksPage"));
+        }
+    }
+}
