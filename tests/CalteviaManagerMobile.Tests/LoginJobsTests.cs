@@ -29,8 +29,9 @@ namespace Caltevia.Manager.Mobile.Tests
         {
         }
 
-        static string[] Names(FavoritePortfoliosPageModel model) =>
-            model.Portfolios.Cast<PortfolioVM>().SelectMany(p => new[] { p.Name }.Concat(p.FacilitiesAndBuildings.Select(o => o.Name))).ToArray();
+        // Read on the app's main loop, where the list changes.
+        string[] Names(FavoritePortfoliosPageModel model) => head.Forms.Loop.Invoke(() =>
+            model.Portfolios.Cast<PortfolioVM>().SelectMany(p => new[] { p.Name }.Concat(p.FacilitiesAndBuildings.Select(o => o.Name))).ToArray());
 
         [Fact]
         public void AdvancedSetupSavesAnAddressThatTheLoginPageShowsAndUses()
