@@ -631,7 +631,7 @@ namespace StubServer
                 }
                 var a = new AuditRec { CustomerId = c.Customer, ObjectId = o.Id, Rm = new AuditDetailsRm
                 {
-                    Id = s.NewId(), Name = template.Template.Name, StartDate = m.StartDate, EndDate = period?.EndDate ?? m.StartDate.AddMonths(1), AuditorGuid = auditor.UserGuid, Status = TaskStatusRm.New,
+                    Id = s.NewId(), Name = template.Template.Name, StartDate = m.StartDate, EndDate = period?.EndDate ?? m.StartDate.AddMonths(1), AuditorGuid = auditor.UserGuid, Status = TaskStatusRm.Draft,
                     ServiceAreas = (m.ServiceAreaIds ?? new List<long>()).Select(id => Find(customer.AuditServiceAreas, x => x.Id == id, "Service area", id)).ToList(), AuditGroups = groups
                 } };
                 s.Audits.Add(a);
