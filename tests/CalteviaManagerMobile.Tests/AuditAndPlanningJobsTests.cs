@@ -3,8 +3,12 @@ using System.IO;
 using System.Linq;
 using Caltevia.Manager.Mobile.Forms.Features.Audit;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
+using Caltevia.Manager.Mobile.Features.ImageViewer;
+using Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
+using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Host;
+using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.ServerIntegration;
 using FreshMvvm;
 using Xamarin.Forms;
@@ -150,6 +154,117 @@ namespace Caltevia.Manager.Mobile.Tests
 
             Run(() => point.IsNotInUseToggled.Execute(null));
             Until(() => !Api.GetAuditData(581, Harbour).Result.Groups.SelectMany(g => g.Points).Single(p => p.Id == 590).IsInUse);
+        }
+        System.Collections.Generic.List<DocumentFileVM> Files(AuditPointPageModel point) =>
+            head.Forms.Loop.Invoke(() => point.Images.DocumentFiles.Where(f => f.FileName != "placeholder_image").ToList());
+
+        [Fact]
+        public void APictureIsAddedFromTheGalleryViewedFullAndDeleted()
+        {
+            var png = Path.Combine(Path.GetTempPath(), "caltevia-point-" + Guid.NewGuid() + ".png");
+            File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+            Environment.SetEnvironmentVariable("CALTEVIA_MEDIA_FILE", png);
+            try
+            {
+                var point = OpenPoint(583);
+                head.Forms.Answers.Enqueue("Gallery");
+                Run(() => point.Images.AddDocumentFileCommand.Execute(null));
+                Until(() => Files(point).Count == 1);
+                var file = Files(point)[0];
+                Assert.Equal(file.FileId, Api.GetAuditPointPictures(583, Harbour).Result.Single().FileId);
+                Assert.True(point.AuditPoint.HasPicture);
+
+                Run(() => file.ThumbnailTappedCommand.Execute(null));
+                var viewer = Pushed<ImageViewerPageModel>(point);
+                Assert.Equal(Api.GetAuditPointPictureData(Harbour, 583, file.FileId).Result.Data, viewer.ImageSource);
+                Run(() => viewer.CoreMethods.PopPageModel());
+
+                head.Forms.Answers.Enqueue("Remove");
+                Run(() => file.RemoveDocumentFileCommand.Execute(null));
+                Until(() => Files(point).Count == 0);
+                Assert.Empty(Api.GetAuditPointPictures(583, Harbour).Result);
+                Assert.False(point.AuditPoint.HasPicture);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CALTEVIA_MEDIA_FILE", null);
+            }
+        }
+
+        [Fact]
+        public void APointIsCopiedAndAnActionMadeFromItIsAmongItsTasks()
+        {
+            var point = OpenPoint(586);
+            head.Forms.Answers.Enqueue("Copy audit point");
+            Run(() => point.CreateActionsheet.Execute(null));
+            var copy = Pushed<AuditPointPageModel>(point);
+            Assert.NotEqual(586, copy.AuditPoint.Id);
+            var exits = Api.GetAuditData(581, Harbour).Result.Groups.First().Points.Select(p => p.Id).ToList();
+            Assert.Equal(exits.IndexOf(586) + 1, exits.IndexOf(copy.AuditPoint.Id));
+
+            head.Forms.Answers.Enqueue("Long-term planning action");
+            Run(() => copy.CreateActionsheet.Execute(null));
+            var create = Pushed<CreateKPPActionPageModel>(copy);
+            Fill(create, "Replace stair B sign");
+            Until(() => head.Forms.TopPage.BindingContext == copy && copy.Tasks.Any(t => t.Description == "Replace stair B sign"));
+        }
+
+        void Fill(CreateKPPActionPageModel create, string name)
+        {
+            Until(() => create.Settings != null);
+            head.Forms.Answers.Enqueue((DateTime.Now.Year + 1).ToString());
+            Run(() => create.SelectScheduledYear.Execute(null));
+            Until(() => create.ScheduledYear != null);
+            Run(() =>
+            {
+                create.Name = name;
+                create.CostEstimate = "1200";
+                create.SelectedClass = create.Settings.Classes[0];
+                create.Save.Execute(null);
+            });
+        }
+
+        [Fact]
+        public void TheLtpTabListsTheObjectsActions()
+        {
+            var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
+            Until(() => ltp.LoadedAndProceduresFound);
+            var roof = ltp.ProjectsAndActions.Single(a => a.Id == 561);
+            Assert.Equal(("Office A", Harbour), (roof.CodedObjectName, roof.CustomerId));
+            Assert.Contains("Roof renewal", roof.FullTitle);
+            Assert.DoesNotContain(ltp.ProjectsAndActions, a => a.Id == 571);
+        }
+
+        [Fact]
+        public void AnActionCreatedFromTheLtpTabIsStoredAndListed()
+        {
+            var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
+            head.Forms.Answers.Enqueue("Yes");
+            Run(() => ltp.ShowCreateActions.Execute(ltp.CodedObject));
+            Fill(Pushed<CreateKPPActionPageModel>(ltp), "Repaint the lobby");
+
+            var stored = Api.GetActions(102, Harbour).Result.Actions.Single(a => a.Name == "Repaint the lobby");
+            Assert.Equal(1200m, stored.CostEstimate);
+            Until(() => head.Forms.TopPage.BindingContext == ltp && ltp.ProjectsAndActions.Any(a => a.Id == stored.Id));
+        }
+
+        [Fact]
+        public void TheApproverApprovesWithAComment()
+        {
+            var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
+            Until(() => ltp.ProjectsAndActions.Any(a => a.Id == 561));
+            Run(() => ltp.ProjectsAndActions.Single(a => a.Id == 561).Tapped());
+            var action = Pushed<LongTermPlanningActionPageModel>(ltp);
+            Until(() => action.CanApprove && action.Documents.Count == 1);
+            Assert.Contains("Roof renewal", action.Title);
+
+            Run(() => action.Approve.Execute(null));
+            Until(() => head.Forms.TopPage.BindingContext == action && head.Forms.TopPage is AddCommentPopup);
+            Assert.Equal("Approve", action.SelectedActionText);
+            Run(() => { action.ActionComment = "Within budget"; action.SaveAction.Execute(null); });
+            Until(() => action.NeededAction == NeededActionState.NoActionsNeeded && !action.IsBusy);
+            var anna = Api.GetActionParticipants(561, Harbour).Result.Participants.Single(p => p.Role == ActionParticipantRole.Approver);
+            Assert.Equal((ActionAnswerType.Approved, "Within budget"), (anna.Answer, anna.Reason));
         }
     }
 }

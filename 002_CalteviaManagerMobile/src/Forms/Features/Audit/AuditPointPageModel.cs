@@ -183,21 +183,18 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
                     var created = await _auditRepository.AddAuditPointPicture(Audit.CustomerId, Audit.CodedObjectId, Audit.Id, AuditPoint.Id, newImage.FileName, newImage.DocumentData, newImage.ThumbnailData);
                     newImage.FileId = created.FileId;
                     newImage.ThumbnailData = created.ThumbnailImage;
-                    // HasPicture is recomputed from the list rather than set to true, but the new
-                    // image has not been added to Images yet; it only counts if the list already
-                    // had files.
-                    AuditPoint.HasPicture = Images.DocumentFiles.Any();
+                    AuditPoint.HasPicture = true;
                     image = newImage;
                 });
 
             // The indicator scope is ended on the main thread even when no photo was chosen or the
             // upload failed, so the progress indicator does not stay open.
-            MainThread.BeginInvokeOnMainThread(() =>
+            MainThread.BeginInvokeOnMainThread(async () =>
             {
-                // Result is read only after the picker has run, when the scope task was stored
-                // through the callback; before any photo action the field is null and nothing is
-                // ended.
-                newPhotoIndicatorScope?.Result?.EndScope();
+                // Awaited, not waited on: the indicator's task completes on this main thread, after
+                // its delay. Before any photo action the field is null and nothing is ended.
+                if (newPhotoIndicatorScope != null)
+                    (await newPhotoIndicatorScope)?.EndScope();
             });
 
             return image;
@@ -473,7 +470,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
                                                                 AuditPoint.SetAnswer(selectedOptionVM);
                                                             });
 
-            await LoadAuditTasks();
+            // A page pushed from here (e.g. a new action) marks the data dirty: its tasks are fetched again.
+            await LoadAuditTasks(IsDataDirty);
+            ResetDataDirtyBit();
 
             RaisePropertyChanged(nameof(CanNavigateToTasks));
 
