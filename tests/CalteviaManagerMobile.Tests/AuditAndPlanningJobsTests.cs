@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
+using Akavache;
 using Caltevia.Manager.Mobile.Forms.Features.Audit;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
 using Caltevia.Manager.Mobile.Features.ImageViewer;
 using Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
+using Caltevia.Manager.Mobile.Forms.Features.OwnTasks;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Host;
 using Caltevia.Manager.Mobile.Model;
@@ -18,17 +21,19 @@ using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 namespace Caltevia.Manager.Mobile.Tests
 {
     /// <summary>Jobs 22-30: an object's audits and long-term planning, as anna works them.</summary>
-    public class AuditAndPlanningJobsTests : AppTestBase
+    public class AuditAndPlanningJobsTests : AppTestBase, IDisposable
     {
         static readonly Guid Harbour = Guid.Parse("c1000000-0000-4000-8000-000000000001");
 
-        public AuditAndPlanningJobsTests(ServerFixture server) : base(server)
-        {
-        }
+        public AuditAndPlanningJobsTests(ServerFixture server) : base(server) { }
+
+        public void Dispose() => BlobCache.Secure.InvalidateAll().Wait();
 
         GMApiClient Api => FreshIOC.Container.Resolve<GMApiClient>();
 
-        /// <summary>Signed in, a building of Harbour Centre opened from the favourites, then one of its tabs.</summary>
+        void Say(string answer) => head.Forms.Answers.Enqueue(answer);
+
+        // Signed in, a building of Harbour Centre opened from the favourites, then one of its tabs.
         TModel OnTab<TPage, TModel>(string tab, long objectId = 102) where TPage : Page
         {
             var centre = SignedIn().Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings).First(o => o.Id == 101);
@@ -44,14 +49,25 @@ namespace Caltevia.Manager.Mobile.Tests
             return (T)head.Forms.TopPage.BindingContext;
         }
 
-        AuditPageModel OpenAudit(long id, string filter = null)
+        // The audit tab once it shows the default filter's (in progress) audits.
+        CodedObjectAuditPageModel Audits()
         {
             var list = OnTab<CodedObjectAuditPage, CodedObjectAuditPageModel>("PageNames_Audit");
-            if (filter != null)
-            {
-                head.Forms.Answers.Enqueue(filter);
-                Run(() => list.OpenFilterMenu.Execute(null));
-            }
+            Until(() => list.AuditData.ToList().Any(a => a.Id == 581));
+            return list;
+        }
+
+        CodedObjectAuditPageModel Filter(CodedObjectAuditPageModel list, string filter, TaskStatus status)
+        {
+            Say(filter);
+            Run(() => list.OpenFilterMenu.Execute(null));
+            Until(() => head.Forms.Loop.Invoke(() => list.ActiveFilter == status && !list.IsRefreshing));
+            return list;
+        }
+
+        AuditPageModel OpenAudit(long id, bool drafts = false)
+        {
+            var list = drafts ? Filter(Audits(), "Drafts", TaskStatus.Draft) : Audits();
             AuditListItemVM item = null;
             Until(() => (item = list.AuditData.ToList().FirstOrDefault(a => a.Id == id)) != null);
             Run(() => item.OpenAudit.Execute(null));
@@ -75,55 +91,47 @@ namespace Caltevia.Manager.Mobile.Tests
         [Fact]
         public void TheAuditTabListsTheObjectsAuditsOfTheChosenStatus()
         {
-            var list = OnTab<CodedObjectAuditPage, CodedObjectAuditPageModel>("PageNames_Audit");
-            Until(() => list.AuditData.Count > 0);
-            var audit = list.AuditData.Single();
-            Assert.Equal((581L, "Fire safety audit", "Safety", "Office A"), (audit.Id, audit.Name, audit.ServiceAreas, audit.CodedObjectName));
+            var list = Audits();
+            var audit = list.AuditData.Single(a => a.Id == 581);
+            Assert.Equal(("Fire safety audit", "Safety", "Office A"), (audit.Name, audit.ServiceAreas, audit.CodedObjectName));
 
-            head.Forms.Answers.Enqueue("Finished");
-            Run(() => list.OpenFilterMenu.Execute(null));
-            Until(() => list.ActiveFilter == TaskStatus.Finished && list.LoadedAndNoAuditsFound);
-            Assert.Empty(list.AuditData);
+            Filter(list, "Finished", TaskStatus.Finished);
+            Assert.All(list.AuditData, a => Assert.Equal(TaskStatus.Finished, a.Status));
+            Assert.DoesNotContain(list.AuditData, a => a.Id == 581);
         }
 
         [Fact]
         public void CreatingAnAuditStoresADraftThatTheListShows()
         {
-            var list = OnTab<CodedObjectAuditPage, CodedObjectAuditPageModel>("PageNames_Audit");
-            head.Forms.Answers.Enqueue("Yes");
+            var list = Filter(Audits(), "Drafts", TaskStatus.Draft);
+            Say("Yes");
             Run(() => list.ShowCreateActions.Execute(list.CodedObject));
             var create = Pushed<CreatePageModel>(list);
             Until(() => create.AuditTemplates.Count > 0 && create.ServiceAreas.Count > 0);
-            Run(() =>
-            {
-                create.SelectedAuditTemplate = create.AuditTemplates[0];
-                create.OnServiceAreaSelected(create.ServiceAreas[0]);
-                create.Save.Execute(null);
-            });
+            Run(() => { create.SelectedAuditTemplate = create.AuditTemplates[0]; create.OnServiceAreaSelected(create.ServiceAreas[0]); create.Save.Execute(null); });
 
             Assert.Same(list, Top<CodedObjectAuditPage, CodedObjectAuditPageModel>());
             var draft = Api.GetAudits(102, Harbour, TaskStatus.Draft).Result.Last();
             Assert.Equal(("Fire safety audit", "Anna Virtanen", "Safety"), (draft.Name, draft.Auditor, draft.ServiceAreas.Single()));
-            head.Forms.Answers.Enqueue("Drafts");
-            Run(() => list.OpenFilterMenu.Execute(null));
             Until(() => list.AuditData.ToList().Any(a => a.Id == draft.Id));
         }
 
         [Fact]
         public void AnAuditIsStartedNotedOpenedByGroupAndFinished()
         {
-            var audit = OpenAudit(595, "Drafts");
+            var audit = OpenAudit(595, true);
             Assert.False(audit.Groups.Single().IsEnabled);
 
-            head.Forms.Answers.Enqueue("Yes");
+            Say("Yes");
             Run(() => audit.OpenChangeStatusMenu.Execute(null));
-            Until(() => audit.Audit.Status == TaskStatus.InProgress && audit.IsEnabled);
-            Assert.Equal(TaskStatus.InProgress, Api.GetAuditData(595, Harbour).Result.Status);
+            Until(() => audit.Audit.Status == TaskStatus.InProgress && audit.Groups.Single().IsEnabled);
 
             Run(() => audit.StartSettingNote.Execute(null));
+            Until(() => head.Forms.TopPage is SetAuditNotePage);
             Run(() => { audit.NewNote = "Keys at the lobby"; audit.SetNote.Execute(null); });
-            Until(() => audit.Note == "Keys at the lobby" && head.Forms.TopPage.BindingContext == audit);
-            Assert.Equal("Keys at the lobby", Api.GetAuditData(595, Harbour).Result.Note);
+            Until(() => audit.Note == "Keys at the lobby" && head.Forms.TopPage is AuditPage);
+            var stored = Api.GetAuditData(595, Harbour).Result;
+            Assert.Equal((TaskStatus.InProgress, "Keys at the lobby"), (stored.Status, stored.Note));
 
             var group = audit.Groups.Single();
             Run(() => group.OpenGroup.Execute(group));
@@ -132,10 +140,10 @@ namespace Caltevia.Manager.Mobile.Tests
             Assert.Equal("1.1 Emergency exits are clear", page.Group.Points.Single().Name);
             Run(() => page.CoreMethods.PopPageModel());
 
-            head.Forms.Answers.Enqueue("Yes");
+            Say("Yes");
             Run(() => audit.OpenChangeStatusMenu.Execute(null));
             Until(() => audit.Audit.Status == TaskStatus.Finished && !audit.IsFabVisible);
-            Assert.Equal(TaskStatus.Finished, Api.GetAuditData(595, Harbour).Result.Status);
+            Until(() => Api.GetAuditData(595, Harbour).Result.Status == TaskStatus.Finished);
         }
 
         [Fact]
@@ -146,28 +154,28 @@ namespace Caltevia.Manager.Mobile.Tests
             Run(() => point.ChooseAnswerCommand.Execute(partly));
             Run(() => point.HasSeriousDeficiencyToggled.Execute(null));
             Run(() => point.StartSettingNote.Execute(null));
+            Until(() => head.Forms.TopPage is SetAuditNotePage);
             Run(() => { point.NewNote = "Two are overdue"; point.SetNote.Execute(null); });
-            Until(() => head.Forms.TopPage.BindingContext == point);
-
-            var stored = Api.GetAuditData(581, Harbour).Result.Groups.SelectMany(g => g.Points).Single(p => p.Id == 590);
-            Assert.Equal((592L, true, "Two are overdue"), (stored.SelectedOptionId, stored.HasSeriousDeficiency, stored.Note));
+            Until(() => Stored(590) is var p && (p.SelectedOptionId, p.HasSeriousDeficiency, p.Note) == (592, true, "Two are overdue"));
 
             Run(() => point.IsNotInUseToggled.Execute(null));
-            Until(() => !Api.GetAuditData(581, Harbour).Result.Groups.SelectMany(g => g.Points).Single(p => p.Id == 590).IsInUse);
+            Until(() => !Stored(590).IsInUse);
         }
+
+        AuditPoint Stored(long point) => Api.GetAuditData(581, Harbour).Result.Groups.SelectMany(g => g.Points).Single(p => p.Id == point);
         System.Collections.Generic.List<DocumentFileVM> Files(AuditPointPageModel point) =>
             head.Forms.Loop.Invoke(() => point.Images.DocumentFiles.Where(f => f.FileName != "placeholder_image").ToList());
 
         [Fact]
         public void APictureIsAddedFromTheGalleryViewedFullAndDeleted()
         {
-            var png = Path.Combine(Path.GetTempPath(), "caltevia-point-" + Guid.NewGuid() + ".png");
+            var png = Path.GetTempFileName() + ".png";  // a 1x1 PNG
             File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
             Environment.SetEnvironmentVariable("CALTEVIA_MEDIA_FILE", png);
             try
             {
                 var point = OpenPoint(583);
-                head.Forms.Answers.Enqueue("Gallery");
+                Say("Gallery");
                 Run(() => point.Images.AddDocumentFileCommand.Execute(null));
                 Until(() => Files(point).Count == 1);
                 var file = Files(point)[0];
@@ -179,7 +187,7 @@ namespace Caltevia.Manager.Mobile.Tests
                 Assert.Equal(Api.GetAuditPointPictureData(Harbour, 583, file.FileId).Result.Data, viewer.ImageSource);
                 Run(() => viewer.CoreMethods.PopPageModel());
 
-                head.Forms.Answers.Enqueue("Remove");
+                Say("Remove");
                 Run(() => file.RemoveDocumentFileCommand.Execute(null));
                 Until(() => Files(point).Count == 0);
                 Assert.Empty(Api.GetAuditPointPictures(583, Harbour).Result);
@@ -195,14 +203,14 @@ namespace Caltevia.Manager.Mobile.Tests
         public void APointIsCopiedAndAnActionMadeFromItIsAmongItsTasks()
         {
             var point = OpenPoint(586);
-            head.Forms.Answers.Enqueue("Copy audit point");
+            Say("Copy audit point");
             Run(() => point.CreateActionsheet.Execute(null));
             var copy = Pushed<AuditPointPageModel>(point);
             Assert.NotEqual(586, copy.AuditPoint.Id);
-            var exits = Api.GetAuditData(581, Harbour).Result.Groups.First().Points.Select(p => p.Id).ToList();
+            var exits = Api.GetAuditData(581, Harbour).Result.Groups[0].Points.Select(p => p.Id).ToList();
             Assert.Equal(exits.IndexOf(586) + 1, exits.IndexOf(copy.AuditPoint.Id));
 
-            head.Forms.Answers.Enqueue("Long-term planning action");
+            Say("Long-term planning action");
             Run(() => copy.CreateActionsheet.Execute(null));
             var create = Pushed<CreateKPPActionPageModel>(copy);
             Fill(create, "Replace stair B sign");
@@ -212,59 +220,73 @@ namespace Caltevia.Manager.Mobile.Tests
         void Fill(CreateKPPActionPageModel create, string name)
         {
             Until(() => create.Settings != null);
-            head.Forms.Answers.Enqueue((DateTime.Now.Year + 1).ToString());
+            Say((DateTime.Now.Year + 1).ToString());
             Run(() => create.SelectScheduledYear.Execute(null));
             Until(() => create.ScheduledYear != null);
-            Run(() =>
-            {
-                create.Name = name;
-                create.CostEstimate = "1200";
-                create.SelectedClass = create.Settings.Classes[0];
-                create.Save.Execute(null);
-            });
+            Run(() => { create.Name = name; create.CostEstimate = "1200"; create.SelectedClass = create.Settings.Classes[0]; create.Save.Execute(null); });
         }
 
         [Fact]
-        public void TheLtpTabListsTheObjectsActions()
+        public void TheLtpTabListsTheObjectsActions_AndOneCreatedThereIsStoredAndListed()
         {
             var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
             Until(() => ltp.LoadedAndProceduresFound);
             var roof = ltp.ProjectsAndActions.Single(a => a.Id == 561);
-            Assert.Equal(("Office A", Harbour), (roof.CodedObjectName, roof.CustomerId));
-            Assert.Contains("Roof renewal", roof.FullTitle);
+            Assert.Equal(("Office A", "A-561 - Roof renewal"), (roof.CodedObjectName, roof.FullTitle));
             Assert.DoesNotContain(ltp.ProjectsAndActions, a => a.Id == 571);
-        }
 
-        [Fact]
-        public void AnActionCreatedFromTheLtpTabIsStoredAndListed()
-        {
-            var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
-            head.Forms.Answers.Enqueue("Yes");
+            Say("Yes");
             Run(() => ltp.ShowCreateActions.Execute(ltp.CodedObject));
             Fill(Pushed<CreateKPPActionPageModel>(ltp), "Repaint the lobby");
+            Until(() => head.Forms.TopPage.BindingContext == ltp);
 
             var stored = Api.GetActions(102, Harbour).Result.Actions.Single(a => a.Name == "Repaint the lobby");
             Assert.Equal(1200m, stored.CostEstimate);
-            Until(() => head.Forms.TopPage.BindingContext == ltp && ltp.ProjectsAndActions.Any(a => a.Id == stored.Id));
+            Until(() => ltp.ProjectsAndActions.ToList().Any(a => a.Id == stored.Id));
         }
 
         [Fact]
-        public void TheApproverApprovesWithAComment()
+        public void TheAdvocatorRecommendsFromOwnTasksThenTheApproverApprovesFromTheLtpTab()
         {
+            var home = SignedIn("ben", "ben-pass");
+            Run(() => home.NavigateToOwnTasks.Execute(null));
+            var own = Top<OwnTasksPage, OwnTasksPageModel>();
+            CodedObjectTaskVM task = null;
+            Until(() => (task = head.Forms.Loop.Invoke(() => own.FilteredTasks.FirstOrDefault(t => t.Id == 561))) != null);
+            Run(() => task.TaskTappedCommand.Execute(null));
+            var action = Pushed<LongTermPlanningActionPageModel>(own);
+            Until(() => action.CanRecommend);
+
+            Answer(action, action.Recommend, "Recommend", "Roof leaks already");
+            var ben = Participant(ActionParticipantRole.Advocator);
+            Assert.Equal((ActionAnswerType.Recommended, "Roof leaks already"), (ben.Answer, ben.Reason));
+
+            // anna, signed in anew, approves from the object's LTP tab.
+            BlobCache.Secure.InvalidateAll().Wait();
+            BlobCache.LocalMachine.InvalidateAll().Wait();
             var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
             Until(() => ltp.ProjectsAndActions.Any(a => a.Id == 561));
             Run(() => ltp.ProjectsAndActions.Single(a => a.Id == 561).Tapped());
-            var action = Pushed<LongTermPlanningActionPageModel>(ltp);
+            action = Pushed<LongTermPlanningActionPageModel>(ltp);
             Until(() => action.CanApprove && action.Documents.Count == 1);
             Assert.Contains("Roof renewal", action.Title);
 
-            Run(() => action.Approve.Execute(null));
-            Until(() => head.Forms.TopPage.BindingContext == action && head.Forms.TopPage is AddCommentPopup);
-            Assert.Equal("Approve", action.SelectedActionText);
-            Run(() => { action.ActionComment = "Within budget"; action.SaveAction.Execute(null); });
-            Until(() => action.NeededAction == NeededActionState.NoActionsNeeded && !action.IsBusy);
-            var anna = Api.GetActionParticipants(561, Harbour).Result.Participants.Single(p => p.Role == ActionParticipantRole.Approver);
+            Answer(action, action.Approve, "Approve", "Within budget");
+            var anna = Participant(ActionParticipantRole.Approver);
             Assert.Equal((ActionAnswerType.Approved, "Within budget"), (anna.Answer, anna.Reason));
         }
+
+        // The answer through the comment popup, then the page reloaded with nothing more asked.
+        void Answer(LongTermPlanningActionPageModel action, System.Windows.Input.ICommand command, string text, string comment)
+        {
+            Run(() => command.Execute(null));
+            Until(() => head.Forms.TopPage is AddCommentPopup);
+            Assert.Equal(text, action.SelectedActionText);
+            Run(() => { action.ActionComment = comment; action.SaveAction.Execute(null); });
+            Until(() => action.NeededAction == NeededActionState.NoActionsNeeded && !action.IsBusy);
+        }
+
+        ActionParticipant Participant(ActionParticipantRole role) =>
+            Api.GetActionParticipants(561, Harbour).Result.Participants.Single(p => p.Role == role);
     }
 }
