@@ -53,7 +53,7 @@ namespace Caltevia.Manager.Mobile.Tests
         CodedObjectAuditPageModel Audits()
         {
             var list = OnTab<CodedObjectAuditPage, CodedObjectAuditPageModel>("PageNames_Audit");
-            Until(() => list.AuditData.ToList().Any(a => a.Id == 581));
+            Until(() => head.Forms.Loop.Invoke(() => !list.IsBusy && list.AuditData.Any(a => a.Id == 581)));
             return list;
         }
 
@@ -61,7 +61,7 @@ namespace Caltevia.Manager.Mobile.Tests
         {
             Say(filter);
             Run(() => list.OpenFilterMenu.Execute(null));
-            Until(() => head.Forms.Loop.Invoke(() => list.ActiveFilter == status && !list.IsRefreshing));
+            Until(() => head.Forms.Loop.Invoke(() => list.ActiveFilter == status && !list.IsRefreshing && !list.IsBusy));
             return list;
         }
 
@@ -92,7 +92,7 @@ namespace Caltevia.Manager.Mobile.Tests
         public void TheAuditTabListsTheObjectsAuditsOfTheChosenStatus()
         {
             var list = Audits();
-            var audit = list.AuditData.Single(a => a.Id == 581);
+            var audit = head.Forms.Loop.Invoke(() => list.AuditData.Single(a => a.Id == 581));
             Assert.Equal(("Fire safety audit", "Safety", "Office A"), (audit.Name, audit.ServiceAreas, audit.CodedObjectName));
 
             Filter(list, "Finished", TaskStatus.Finished);
