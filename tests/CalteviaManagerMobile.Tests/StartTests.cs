@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
+using Akavache;
 using Caltevia.Manager.Mobile.Forms.Features.Login;
 using Caltevia.Manager.Mobile.Host;
 using Xamarin.Forms;
@@ -14,6 +16,8 @@ namespace Caltevia.Manager.Mobile.Tests
         [Fact]
         public void AppStartsOnTheStartPageThenTheLoginPageWithItsTexts()
         {
+            // Signed out, whatever a test before this one left in the process-wide store.
+            BlobCache.Secure.InvalidateAll().Wait();
             var output = new StringWriter();
             var head = new AndroidHead(output, Path.Combine(Path.GetTempPath(), "caltevia-start-" + Guid.NewGuid()));
             head.Start();
