@@ -418,7 +418,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
 
             // Ends the new-photo indicator even when no file was chosen, so the indicator does not
             // stay on after a cancel.
-            newPhotoIndicatorScope?.Result?.EndScope();
+            // Awaited, not waited on: the scope is made on this thread once its delay has passed.
+            if (newPhotoIndicatorScope != null)
+                (await newPhotoIndicatorScope)?.EndScope();
 
             return documentFileVM;
         }

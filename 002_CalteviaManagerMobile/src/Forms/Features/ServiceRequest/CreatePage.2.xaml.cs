@@ -650,7 +650,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                 imageVm = await image.ConvertToDocumentFileVM("image/jpeg", true, true);
                 image.Dispose();
             }
-            newPhotoIndicatorScope?.Result?.EndScope();
+            // Awaited, not waited on: the scope is made on this thread once its delay has passed.
+            if (newPhotoIndicatorScope != null)
+                (await newPhotoIndicatorScope)?.EndScope();
             return imageVm;
         }
 
