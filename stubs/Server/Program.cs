@@ -439,7 +439,12 @@ namespace StubServer
                 var o = s.Obj(c.Customer, m.ObjectId);
                 var settings = s.Customer(c.Customer).NoteSettings;
                 if (settings.IsServiceAreaRequired && m.ServiceAreaId == null) throw Bad("ServiceAreaId is required");
-                var values = m.SelectedClassifications ?? new List<GenericClassificationValueRm>();
+                // A chosen option comes as its own id with true, beside its field's id with true: it
+                // stands as the field's value.
+                var options = settings.Classifications.SelectMany(x => (x.Children ?? new List<ClassificationSettingRm>()).Select(o => (Field: x.Id, Option: o.Id))).ToList();
+                var values = (m.SelectedClassifications ?? new List<GenericClassificationValueRm>())
+                    .Select(v => options.FirstOrDefault(o => o.Option == v.Id) is var o && o.Field != Guid.Empty ? new GenericClassificationValueRm { Id = o.Field, Value = v.Id.ToString() } : v).ToList();
+                values.RemoveAll(v => v.Value is true && options.Any(o => o.Field == v.Id));
                 var missing = settings.Classifications.FirstOrDefault(x => x.IsRequired && !values.Any(v => v.Id == x.Id && !string.IsNullOrEmpty(v.Value?.ToString())));
                 if (missing != null) throw Bad($"{missing.Name} is required");
                 var instance = Guid.NewGuid();
