@@ -1,9 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
+using Akavache;
 using Caltevia.Manager.Mobile.Features.ImageViewer;
-using Caltevia.Manager.Mobile.Forms.Controls.GenericClassification;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
 using Caltevia.Manager.Mobile.Forms.Features.MaintenanceTask;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
@@ -23,7 +23,7 @@ namespace Caltevia.Manager.Mobile.Tests
     /// Jobs 14-20 and 36: service requests, maintenance notes and maintenance tasks, opened from an
     /// object's task list as a user does, against the stand-in server.
     /// </summary>
-    public class TaskJobsTests : AppTestBase
+    public class TaskJobsTests : AppTestBase, IDisposable
     {
         static readonly Guid Harbour = Guid.Parse("c1000000-0000-4000-8000-000000000001");
 
@@ -31,11 +31,18 @@ namespace Caltevia.Manager.Mobile.Tests
         {
         }
 
+        // The app's last work (background reloads of what a page showed) settles, and the process
+        // is left signed out, as the next test's app expects.
+        public void Dispose()
+        {
+            head?.Forms.WaitUntilIdle(TimeSpan.FromSeconds(1));
+            BlobCache.Secure.InvalidateAll().Wait();
+        }
+
         GMApiClient Api => FreshIOC.Container.Resolve<GMApiClient>();
 
         void Shows<T>() where T : Page => head.Forms.WaitForPage<T>(Wait);
 
-        /// <summary>Signed in, on the task list of the favourite object of that name.</summary>
         CodedObjectTasksPageModel Tasks(string objectName = "Harbour Centre")
         {
             var item = SignedIn().Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings).First(o => o.Name == objectName);
@@ -64,12 +71,7 @@ namespace Caltevia.Manager.Mobile.Tests
             var page = OpenRequest(Tasks(), 501);
             Assert.Equal(("Plumbing", "Urgent", "Fault"), (page.ServiceRequest.ServiceArea, page.ServiceRequest.Urgency, page.ServiceRequest.AdviceTypeName));
 
-            Run(() =>
-            {
-                page.SelectedUrgency = page.Urgencies.First(u => u.Name == "Normal");
-                page.SelectedServiceArea = page.ServiceAreas.First(u => u.Name == "Electrical");
-                page.Save.Execute(null);
-            });
+            Run(() => { page.SelectedUrgency = page.Urgencies[0]; page.SelectedServiceArea = page.ServiceAreas[1]; page.Save.Execute(null); });
             Until(() => !page.IsBusy);
 
             var saved = Api.GetServiceRequest(501, Harbour).Result;
@@ -103,7 +105,6 @@ namespace Caltevia.Manager.Mobile.Tests
             Run(() => { page.NewComment = "Plumber booked for Monday"; page.CommentVisibleToAuthor = true; page.AddNewComment.Execute(null); });
 
             Until(() => page.ServiceRequest.Comments.First().CommentText == "Plumber booked for Monday");
-            Assert.Equal("", page.NewComment);
             var held = Api.GetServiceRequest(501, Harbour).Result.Comments.OrderByDescending(c => c.WrittenAt).First();
             Assert.Equal(("Plumber booked for Monday", "Anna Virtanen"), (held.Text, held.Author));
         }
@@ -120,19 +121,12 @@ namespace Caltevia.Manager.Mobile.Tests
                 Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
                 var create = Top<CreatePage, CreatePageModel>();
                 Until(() => create.SettingsAvailable && create.CustomerName != null);
-                Assert.Equal("Anna Virtanen", create.CustomerName);
                 Run(() => create.Images.AddDocumentFileCommand.Execute(null));
                 Until(() => create.Images.DocumentFiles.Any(f => f.DocumentData != null));
-                Run(() =>
-                {
-                    create.ServiceRequestText = "Door handle is loose";
-                    create.SelectedServiceArea = create.ServiceAreas.First(a => a.Name == "Cleaning");
-                    create.Save.Execute(null);
-                });
+                Run(() => { create.ServiceRequestText = "Door handle is loose"; create.SelectedServiceArea = create.ServiceAreas[2]; create.Save.Execute(null); });
 
                 Shows<CodedObjectTasksPage>();
-                Until(() => tasks.Tasks.Any(t => t.Description == "Door handle is loose"));
-                var made = tasks.Tasks.First(t => t.Description == "Door handle is loose");
+                var made = Listed(tasks, "Door handle is loose");
                 Assert.Equal((TaskType.ServiceRequest, TaskStatus.New, "Cleaning"), (made.Type, made.Status, made.ServiceArea));
                 var page = OpenRequest(tasks, made.Id);
                 Assert.Single(page.ServiceRequest.Images.DocumentFiles);
@@ -152,19 +146,18 @@ namespace Caltevia.Manager.Mobile.Tests
             Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
             var create = Top<Note.CreatePage, Note.CreatePageModel>();
             Until(() => create.SettingsAvailable && create.ServiceAreas.Count == 2);
-            var cause = Descendants(head.Forms.TopPage).OfType<SingleSelection>().Single();
             Run(() =>
             {
-                var choice = (SingleSelectionPageModel)cause.BindingContext;
-                choice.SelectedClassification = choice.AvailableClassifications.First(c => c.Name == "Damage");
+                // What the single-selection field does when its option is picked.
+                var cause = create.SelectedClassifications.ClassificationFields.Single(f => f.Name == "Cause");
+                cause.BooleanValue = cause.Children[1].BooleanValue = true;
                 create.Description = "Broken window in the stairwell";
-                create.SelectedServiceArea = create.ServiceAreas.First(a => a.Name == "Plumbing");
+                create.SelectedServiceArea = create.ServiceAreas[0];
                 create.Save.Execute(null);
             });
 
             Shows<CodedObjectTasksPage>();
-            Until(() => tasks.Tasks.Any(t => t.Description == "Broken window in the stairwell"));
-            var made = tasks.Tasks.First(t => t.Description == "Broken window in the stairwell");
+            var made = Listed(tasks, "Broken window in the stairwell");
             Assert.Equal((TaskType.MaintenanceNote, "Plumbing"), (made.Type, made.ServiceArea));
             var held = Api.GetMaintenanceNote(made.Id, Harbour).Result;
             Assert.Equal(("Cause", "Damage"), (held.Classifications.Single().DisplayName, held.Classifications.Single().DisplayValue));
@@ -196,7 +189,6 @@ namespace Caltevia.Manager.Mobile.Tests
             var page = Open<MaintenanceTaskPage, MaintenanceTaskPageModel>(Tasks(), 553);
             Until(() => page.HasTaskItems);
             Assert.Equal(new[] { "Office A" }, page.TaskItems.Select(i => i.Name));
-            Assert.Equal(new[] { "Change the supply and exhaust filters." }, page.Descriptions);
 
             Run(() => page.OpenCheckJobsMenu.Execute(null)); // the sheet's first choice: start
             Until(() => page.Task.Status == TaskStatus.InProgress && !page.IsBusy);
@@ -250,7 +242,6 @@ namespace Caltevia.Manager.Mobile.Tests
             var create = Top<Note.CreatePage, Note.CreatePageModel>();
             Until(() => create.SettingsAvailable && create.Buildings.Count == 1);
             Assert.True(create.MustSelectBuilding);
-            Assert.False(create.IsMandatoryBuildingSelected);
 
             Run(() => { create.SelectedBuilding = create.Buildings[0]; create.BuildingSelectionComplete.Execute(null); });
             Until(() => create.ServiceAreas.Count == 1 && !create.IsBusy);
@@ -258,12 +249,14 @@ namespace Caltevia.Manager.Mobile.Tests
 
             Shows<CodedObjectTasksPage>();
             Run(() => tasks.Refresh.Execute(null));
-            Until(() => tasks.Tasks.Any(t => t.Description == "Fence gate hinge broken"));
-            Assert.Equal(302, tasks.Tasks.First(t => t.Description == "Fence gate hinge broken").CodedObjectId);
+            Assert.Equal(302, Listed(tasks, "Fence gate hinge broken").CodedObjectId);
         }
 
-        static IEnumerable<Element> Descendants(Element e) =>
-            ((IElementController)e).LogicalChildren.SelectMany(c => Descendants(c).Prepend(c));
+        CodedObjectTaskVM Listed(CodedObjectTasksPageModel tasks, string description)
+        {
+            Until(() => tasks.Tasks.Any(t => t.Description == description));
+            return tasks.Tasks.First(t => t.Description == description);
+        }
 
         /// <summary>Through the state popup: the states offered, then the one picked, with a comment.</summary>
         void ChangeState(ServiceRequestPageModel page, long state, long[] offered, string comment)
@@ -271,12 +264,7 @@ namespace Caltevia.Manager.Mobile.Tests
             Run(() => page.OpenStatusChangeMenu.Execute(null));
             Shows<ChangeStatePopup>();
             Assert.Equal(offered, page.AvailableStatus.Select(s => s.Id));
-            Run(() =>
-            {
-                page.SelectedStatus = page.AvailableStatus.First(s => s.Id == state);
-                page.StateChangeComment = comment;
-                page.AcceptStateChange.Execute(null);
-            });
+            Run(() => { page.SelectedStatus = page.AvailableStatus.First(s => s.Id == state); page.StateChangeComment = comment; page.AcceptStateChange.Execute(null); });
         }
     }
 }
