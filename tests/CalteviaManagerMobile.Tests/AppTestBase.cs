@@ -23,7 +23,7 @@ namespace Caltevia.Manager.Mobile.Tests
     /// The app started as the host starts it, signed out, against the stand-in server on a free
     /// loopback port; the jobs' tests drive it through the page models' own commands.
     /// </summary>
-    public abstract class AppTestBase : IClassFixture<ServerFixture>
+    public abstract class AppTestBase : IClassFixture<ServerFixture>, IDisposable
     {
         protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
@@ -40,6 +40,14 @@ namespace Caltevia.Manager.Mobile.Tests
             BlobCache.LocalMachine.InvalidateAll().Wait();
             addresses.SetAddresses(new BackendAddress[0]).Wait();
             addresses.SetCurrent(null).Wait();
+        }
+
+        // The app's last work (background reloads of what a page showed) settles, and the process
+        // is left signed out, as the next test's app expects.
+        public void Dispose()
+        {
+            head?.Forms.WaitUntilIdle(TimeSpan.FromSeconds(1));
+            BlobCache.Secure.InvalidateAll().Wait();
         }
 
         protected string Address => $"{server.Address},{server.Address}/api/v1";

@@ -21,13 +21,11 @@ using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 namespace Caltevia.Manager.Mobile.Tests
 {
     /// <summary>Jobs 22-30: an object's audits and long-term planning, as anna works them.</summary>
-    public class AuditAndPlanningJobsTests : AppTestBase, IDisposable
+    public class AuditAndPlanningJobsTests : AppTestBase
     {
         static readonly Guid Harbour = Guid.Parse("c1000000-0000-4000-8000-000000000001");
 
         public AuditAndPlanningJobsTests(ServerFixture server) : base(server) { }
-
-        public void Dispose() => BlobCache.Secure.InvalidateAll().Wait();
 
         GMApiClient Api => FreshIOC.Container.Resolve<GMApiClient>();
 

@@ -33,7 +33,7 @@ using Xunit;
 namespace Caltevia.Manager.Mobile.Tests
 {
     /// <summary>Jobs 5, 7-10, 12, 13, 21, 31-34, 38, driven from the favourites page as a user would.</summary>
-    public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>, IDisposable
+    public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>
     {
         /// <summary>The stand-in server on the seed data with a newer release; it records the usage logs posted.</summary>
         public sealed class OwnServer : IAsyncLifetime
@@ -67,13 +67,6 @@ namespace Caltevia.Manager.Mobile.Tests
         readonly OwnServer own;
 
         public ObjectAndSettingsJobsTests(ServerFixture server, OwnServer own) : base(server) => this.own = own;
-
-        // Signed out again for the tests after, which share the process-wide device store.
-        public void Dispose()
-        {
-            head?.Forms.WaitUntilIdle(TimeSpan.FromMilliseconds(200));
-            BlobCache.Secure.InvalidateAll().Wait();
-        }
 
         string Log { get { lock (log) return log.ToString(); } }
 

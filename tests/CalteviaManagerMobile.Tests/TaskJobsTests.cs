@@ -23,20 +23,12 @@ namespace Caltevia.Manager.Mobile.Tests
     /// Jobs 14-20 and 36: service requests, maintenance notes and maintenance tasks, opened from an
     /// object's task list as a user does, against the stand-in server.
     /// </summary>
-    public class TaskJobsTests : AppTestBase, IDisposable
+    public class TaskJobsTests : AppTestBase
     {
         static readonly Guid Harbour = Guid.Parse("c1000000-0000-4000-8000-000000000001");
 
         public TaskJobsTests(ServerFixture server) : base(server)
         {
-        }
-
-        // The app's last work (background reloads of what a page showed) settles, and the process
-        // is left signed out, as the next test's app expects.
-        public void Dispose()
-        {
-            head?.Forms.WaitUntilIdle(TimeSpan.FromSeconds(1));
-            BlobCache.Secure.InvalidateAll().Wait();
         }
 
         GMApiClient Api => FreshIOC.Container.Resolve<GMApiClient>();
