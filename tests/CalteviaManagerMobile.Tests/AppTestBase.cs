@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using Akavache;
@@ -10,10 +8,7 @@ using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
 using Caltevia.Manager.Mobile.Forms.Services;
 using Caltevia.Manager.Mobile.Host;
 using Caltevia.Manager.Mobile.Model;
-using Caltevia.Manager.Mobile.ServerIntegration;
 using Caltevia.Manager.Mobile.Services;
-using Caltevia.Manager.Mobile.Services.Login;
-using FreshMvvm;
 using Xamarin.Forms;
 using Xunit;
 
