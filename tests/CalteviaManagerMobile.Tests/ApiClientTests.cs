@@ -1,4 +1,3 @@
-extern alias server;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,7 +28,7 @@ namespace Caltevia.Manager.Mobile.Tests
 
         public async Task InitializeAsync()
         {
-            App = server::StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            App = StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" });
             await App.StartAsync();
             Address = App.Urls.First();
         }

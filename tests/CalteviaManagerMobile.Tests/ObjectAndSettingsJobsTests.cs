@@ -1,4 +1,3 @@
-extern alias server;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,7 +44,7 @@ namespace Caltevia.Manager.Mobile.Tests
             {
                 var file = Path.GetTempFileName();
                 File.WriteAllText(file, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")).Replace("\"3.8.0\"", "\"9.9.9.9\""));
-                App = server::StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }, file);
+                App = StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }, file);
                 App.Use(async (ctx, next) =>
                 {
                     if (ctx.Request.Path.Value.EndsWith("/usage-logs"))
