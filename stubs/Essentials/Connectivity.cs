@@ -1,27 +1,16 @@
 // Stand-in for Xamarin.Essentials' Connectivity (a device): the network access comes from the host
-// setting CALTEVIA_NETWORK_ACCESS (a NetworkAccess name, default Internet) and changes through
-// SetNetworkAccess, which raises ConnectivityChanged.
+// setting CALTEVIA_NETWORK_ACCESS (a NetworkAccess name, default Internet) and stays as it is, so the
+// change event is never raised and keeps no handler.
 using System;
 
 namespace Xamarin.Essentials
 {
     public static class Connectivity
     {
-        static NetworkAccess access =
+        public static NetworkAccess NetworkAccess { get; } =
             Enum.TryParse(Environment.GetEnvironmentVariable("CALTEVIA_NETWORK_ACCESS"), true, out NetworkAccess a) ? a : NetworkAccess.Internet;
 
-        public static NetworkAccess NetworkAccess => access;
-
-        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
-
-        /// <summary>For the host and the tests: the network comes or goes.</summary>
-        public static void SetNetworkAccess(NetworkAccess networkAccess)
-        {
-            if (access == networkAccess)
-                return;
-            access = networkAccess;
-            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(networkAccess));
-        }
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
     }
 
     // Values as the package's, since the app is compiled against it.
@@ -36,11 +25,6 @@ namespace Xamarin.Essentials
 
     public class ConnectivityChangedEventArgs : EventArgs
     {
-        public ConnectivityChangedEventArgs(NetworkAccess access)
-        {
-            NetworkAccess = access;
-        }
-
         public NetworkAccess NetworkAccess { get; }
     }
 }

@@ -13,8 +13,5 @@ namespace Xamarin.Essentials
 
     public class PermissionException : UnauthorizedAccessException
     {
-        public PermissionException(string message) : base(message)
-        {
-        }
     }
 }

@@ -45,11 +45,6 @@ namespace Xamarin.Essentials
     // Values as the package's, since the app is compiled against it.
     public enum GeolocationAccuracy
     {
-        Default = 0,
-        Lowest = 1,
-        Low = 2,
-        Medium = 3,
-        High = 4,
         Best = 5
     }
 }

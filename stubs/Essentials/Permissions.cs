@@ -34,10 +34,6 @@ namespace Xamarin.Essentials
     // Values as the package's, since the app is compiled against it.
     public enum PermissionStatus
     {
-        Unknown = 0,
-        Denied = 1,
-        Disabled = 2,
-        Granted = 3,
-        Restricted = 4
+        Granted = 3
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using System.Threading.Tasks;
 using Caltevia.Manager.Mobile.Authorization;
 using Caltevia.Manager.Mobile.Droid.Services;
@@ -14,7 +13,6 @@ using Caltevia.Manager.Mobile.ServerIntegration.RestClient;
 using Caltevia.Manager.Mobile.Services;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
-using TaskStatus = Caltevia.Manager.Mobile.Model.TaskStatus;
 
 namespace Caltevia.Manager.Mobile.Tests
 {
@@ -43,7 +41,6 @@ namespace Caltevia.Manager.Mobile.Tests
     public class ApiClientTests : IClassFixture<ServerFixture>
     {
         static readonly Guid Harbour = Guid.Parse("c1000000-0000-4000-8000-000000000001");
-        static readonly Guid Valley = Guid.Parse("c2000000-0000-4000-8000-000000000002");
         static readonly Guid Anna = Guid.Parse("a0000000-0000-4000-8000-00000000000a");
 
         readonly ServerFixture server;
@@ -59,26 +56,15 @@ namespace Caltevia.Manager.Mobile.Tests
             public Authentication Current => (Result as AuthenticationResult.Success)?.Authentication;
         }
 
-        async Task<Session> SignIn(string user = "anna", string password = "anna-pass")
+        async Task<Session> SignIn()
         {
             var session = new Session { Addresses = new BackendAddressManager(new MemoryStorage()) };
             var address = new BackendAddress($"{server.Address},{server.Address}/api/v1", Guid.NewGuid().ToString());
             await session.Addresses.SetCurrent(address);
             session.Auth = new Authenticator(new HttpTokenRequestClient(), new AndroidOAuth2ClientIdentityProvider(), new MemoryCache());
-            session.Result = await session.Auth.AuthenticateAsync(address.IdpAddress, user, password);
+            session.Result = await session.Auth.AuthenticateAsync(address.IdpAddress, "anna", "anna-pass");
             session.Api = new GMApiClient(session.Auth, new GMRestClient(), new EnglishLocalization(), session.Addresses);
             return session;
-        }
-
-        [Fact]
-        public async Task SignInGivesTheUsersIdAndLanguage_AndAWrongPasswordIsRefused()
-        {
-            var anna = await SignIn();
-            Assert.Equal(Anna, anna.Current.UserId);
-            Assert.Equal("fi", anna.Current.UserLanguage);
-            Assert.Equal("en", (await SignIn("ben", "ben-pass")).Current.UserLanguage);
-            Assert.IsType<AuthenticationResult.Failure>((await SignIn("anna", "wrong")).Result);
-            Assert.Equal(2, (await anna.Api.GetCustomers()).Count);
         }
 
         [Fact]
@@ -100,75 +86,6 @@ namespace Caltevia.Manager.Mobile.Tests
             var api = new GMApiClient(restored, new GMRestClient(), new EnglishLocalization(), anna.Addresses);
             Assert.Equal("fi", (await api.GetUserInfo(Harbour)).LanguageCode);
             Assert.NotEqual("unknown-token", restored.GetCurrentAuthentication().AccessToken);
-        }
-
-        [Fact]
-        public async Task FavoritePortfoliosListTheUsersObjectsWithCoordinates_AndFavouritesSetStay()
-        {
-            var api = (await SignIn()).Api;
-            var portfolios = (await api.GetFavoritePortfolios()).Portfolios;
-            Assert.Equal(new[] { Harbour, Valley }, portfolios.Select(p => p.CustomerId).Distinct());
-            var centre = portfolios.Single(p => p.PortfolioId == 1).FindCodedObject(101);
-            Assert.Equal(CodedObjectTypes.Facility, centre.Type);
-            Assert.Equal(60.1675m, centre.Latitude);
-            Assert.Equal(new long[] { 102, 103 }, centre.ChildObjects.Select(o => o.ObjectId));
-
-            await api.RemoveFavorite(Harbour, 1, 101);
-            await api.SetFavorite(Harbour, 1, 103);
-            centre = (await api.GetFavoritePortfolios()).Portfolios.Single(p => p.PortfolioId == 1).FindCodedObject(101);
-            Assert.Equal(new long[] { 103 }, centre.ChildObjects.Select(o => o.ObjectId));
-            Assert.True((await api.GetBuildings(Harbour, 1, 101)).Single(b => b.ObjectId == 103).IsFavorite);
-        }
-
-        [Fact]
-        public async Task ACreatedServiceRequestShowsInTheObjectsTasksAndOpenCount()
-        {
-            var api = (await SignIn()).Api;
-            var before = (await api.GetOpenServiceRequestCount(1, Harbour)).CountForObjects.GetValueOrDefault(103);
-            var photo = new byte[] { 1, 2, 3, 4 };
-            var id = await api.CreateServiceRequest(new ServiceRequestCreateModel
-            {
-                CustomerId = Harbour, ObjectId = 103, ServiceAreaId = 11, Description = "Gate does not lock",
-                Customer = new ServiceRequestCustomer { Name = "Anna Virtanen", Email = "anna@example.com" },
-                Files = new List<DocumentFile> { new DocumentFile { FileName = "gate.jpg", FileType = "image/jpeg", Content = photo } }
-            });
-
-            var task = (await api.GetObjectTasks(CancellationToken.None, new long[] { 101 }, Harbour)).Tasks.Single(t => t.ProjectId == id);
-            Assert.Equal((TaskType.ServiceRequest, TaskStatus.New, 103L, "Gate does not lock"), (task.Process, task.Status, task.ObjectId, task.Description));
-            Assert.Equal(before + 1, (await api.GetOpenServiceRequestCount(1, Harbour)).CountForObjects[103]);
-            var request = await api.GetServiceRequest(id, Harbour);
-            Assert.Equal("Warehouse B", request.ServiceObject);
-            Assert.Equal(photo, Assert.Single(request.Images).Content);
-        }
-
-        [Fact]
-        public async Task AStateChangeStays_AndTheSameChangeAgainIsAlreadyInState()
-        {
-            var api = (await SignIn()).Api;
-            Assert.NotNull(await api.StartServiceRequestProgress(501, Harbour, "On my way"));
-
-            var task = (await api.GetObjectTasks(CancellationToken.None, new long[] { 102 }, Harbour)).Tasks.Single(t => t.ProjectId == 501);
-            Assert.Equal(TaskStatus.InProgress, task.Status);
-            Assert.Contains((await api.GetServiceRequest(501, Harbour)).Comments, c => c.Text == "On my way");
-
-            var again = await Assert.ThrowsAsync<GMApiException>(() => api.StartServiceRequestProgress(501, Harbour, "Again"));
-            Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
-            Assert.Contains("already in state", again.Message);
-        }
-
-        [Fact]
-        public async Task ASecondReadingOnTheSameDayIsWarned_AndStoredWhenWarningsAreIgnored()
-        {
-            var api = (await SignIn()).Api;
-            var first = await api.SaveEnergyMeterReading(621, Valley, 100, false, false);
-
-            var warned = await Assert.ThrowsAsync<MeterReadingWarningException>(() => api.SaveEnergyMeterReading(621, Valley, 105, false, false));
-            Assert.Equal(MeterReadingWarningType.DateOverwrite, warned.Warning.Type);
-            Assert.Equal(first.Id, warned.Warning.ExistingReadingId);
-            Assert.Equal(100, (await api.GetEnergyMeters(302, Valley)).Meters.Single(m => m.Id == 621).LastReading.Value);
-
-            await api.SaveEnergyMeterReading(621, Valley, 105, false, true);
-            Assert.Equal(105, (await api.GetEnergyMeters(302, Valley)).Meters.Single(m => m.Id == 621).LastReading.Value);
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using Caltevia.Manager.Mobile.Forms.Services;
 using Caltevia.Manager.Mobile.Host;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
+using FreshMvvm;
 using Xamarin.Forms;
 using Xunit;
 
@@ -35,6 +36,9 @@ namespace Caltevia.Manager.Mobile.Tests
             BlobCache.LocalMachine.InvalidateAll().Wait();
             addresses.SetAddresses(new BackendAddress[0]).Wait();
             addresses.SetCurrent(null).Wait();
+            // The program makes one App a process; each test's App builds its own usage log on its
+            // own services, not the one an earlier App registered.
+            FreshIOC.Container.Register<UsageLogMessages, UsageLogMessages>();
         }
 
         // The app's last work (background reloads of what a page showed) settles, and the process

@@ -7,6 +7,7 @@ using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.ServerIntegration;
 using Caltevia.Manager.Mobile.Services.Login;
 using FreshMvvm;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Caltevia.Manager.Mobile.Tests
@@ -90,10 +91,17 @@ namespace Caltevia.Manager.Mobile.Tests
         }
 
         [Fact]
-        public void AWrongPasswordAndAnEmptyUserNameShowTheLoginPagesOwnMessages()
+        public void TheLoginPageComesAfterTheStartPageWithItsTexts_AndShowsItsOwnMessages()
         {
             var login = StartAtLogin();
+            var page = head.Forms.TopPage;
+            var texts = head.Forms.Loop.Invoke(() => Texts(page).Where(t => !string.IsNullOrEmpty(t)).ToList());
+            Assert.Equal("StartupPage", head.Forms.Loop.Invoke(() => page.Navigation.NavigationStack[0].GetType().Name));
+            Assert.Contains("Log in", texts);
+            Assert.Contains("User name", texts);
+            Assert.DoesNotContain(texts, t => t.Contains("[Missing resourcekey"));
 
+            // A wrong password and an empty user name.
             Run(() => { login.Username = "ben"; login.Password = "wrong"; login.Login.Execute(null); });
             Until(() => login.LoginError && !login.IsLoggingIn);
             Assert.Equal("Wrong user name or password", login.ErrorMessage);
@@ -113,6 +121,24 @@ namespace Caltevia.Manager.Mobile.Tests
 
             var favourites = (FavoritePortfoliosPageModel)Start<FavoritePortfoliosPage>().BindingContext;
             Until(() => Names(favourites).SequenceEqual(new[] { "Harbour portfolio", "North Depot" }));
+        }
+
+        static IEnumerable<string> Texts(Element element)
+        {
+            switch (element)
+            {
+                case Page p: yield return p.Title; break;
+                case Button b: yield return b.Text; break;
+                case Entry e: yield return e.Placeholder; break;
+                case Label l:
+                    yield return l.Text;
+                    foreach (var span in l.FormattedText?.Spans ?? Enumerable.Empty<Span>())
+                        yield return span.Text;
+                    break;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                foreach (var text in Texts(child))
+                    yield return text;
         }
     }
 }

@@ -79,6 +79,8 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => page.Task.Status == TaskStatus.New && !page.IsBusy);
             ChangeState(page, 1, new[] { 1L, 2L }, "Started again");
             Until(() => page.Task.Status == TaskStatus.InProgress && !page.IsBusy);
+            // Each change carries a comment, counted on the task.
+            Assert.Equal(2, page.Task.Comments);
             // Finishing leaves the page; the reloaded list shows it finished.
             ChangeState(page, 2, new[] { 0L, 2L }, "Bulb changed");
             Shows<CodedObjectTasksPage>();

@@ -34,9 +34,9 @@ namespace Akavache
             cache.GetOrFetchObject(key, () => Task.FromResult(create()));
 
         /// <summary>The stored object, else the fetched one, which is then stored.</summary>
-        public static IObservable<T> GetOrFetchObject<T>(this IBlobCache cache, string key, Func<Task<T>> fetch, DateTimeOffset? absoluteExpiration = null) =>
+        public static IObservable<T> GetOrFetchObject<T>(this IBlobCache cache, string key, Func<Task<T>> fetch) =>
             cache.GetObject<T>(key).Catch<T, KeyNotFoundException>(_ =>
-                Observable.FromAsync(fetch).SelectMany(value => cache.InsertObject(key, value, absoluteExpiration).Select(__ => value)));
+                Observable.FromAsync(fetch).SelectMany(value => cache.InsertObject(key, value).Select(__ => value)));
 
         /// <summary>
         /// The stored object first, if any; then, when nothing is stored or fetchPredicate says so

@@ -1,6 +1,4 @@
 // Stand-in for Xamarin.Forms.GoogleMaps' Position, Distance and MapSpan (package not served).
-using System;
-
 namespace Xamarin.Forms.GoogleMaps
 {
     public readonly struct Position
@@ -16,42 +14,15 @@ namespace Xamarin.Forms.GoogleMaps
         public double Longitude { get; }
     }
 
+    /// <summary>A length; the stand-in draws no map, so it keeps nothing of it.</summary>
     public readonly struct Distance
     {
-        Distance(double kilometers)
-        {
-            Kilometers = kilometers;
-        }
-
-        public double Kilometers { get; }
-
-        public static Distance FromKilometers(double kilometers) => new Distance(kilometers);
+        public static Distance FromKilometers(double kilometers) => new Distance();
     }
 
-    /// <summary>A region given by its center and its latitude and longitude extents in degrees.</summary>
+    /// <summary>A region of the map; the stand-in draws no map, so it keeps nothing of it.</summary>
     public class MapSpan
     {
-        const double EarthRadiusKm = 6371;
-
-        MapSpan(Position center, double latitudeDegrees, double longitudeDegrees)
-        {
-            Center = center;
-            LatitudeDegrees = Math.Min(latitudeDegrees, 90);
-            LongitudeDegrees = Math.Min(longitudeDegrees, 180);
-        }
-
-        public Position Center { get; }
-
-        public double LatitudeDegrees { get; }
-
-        public double LongitudeDegrees { get; }
-
-        /// <summary>The region reaching the radius from the center to the north, south, east and west.</summary>
-        public static MapSpan FromCenterAndRadius(Position center, Distance radius)
-        {
-            var latitudeDegrees = 2 * radius.Kilometers / EarthRadiusKm * 180 / Math.PI;
-            var longitudeDegrees = latitudeDegrees / Math.Max(Math.Cos(center.Latitude * Math.PI / 180), 1e-9);
-            return new MapSpan(center, latitudeDegrees, longitudeDegrees);
-        }
+        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan();
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Forms.GoogleMaps' Map (package not served): a plain view that keeps its pins
-// and the region it was moved to; nothing is drawn.
+// Stand-in for Xamarin.Forms.GoogleMaps' Map (package not served): a plain view that keeps its pins;
+// nothing is drawn, so moving to a region changes nothing.
 using System;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
@@ -16,12 +16,11 @@ namespace Xamarin.Forms.GoogleMaps
 
         public ObservableCollection<Pin> Pins { get; } = new ObservableCollection<Pin>();
 
-        /// <summary>The region last moved to, or null.</summary>
-        public MapSpan VisibleRegion { get; private set; }
-
         public event EventHandler<InfoWindowClickedEventArgs> InfoWindowClicked;
 
-        public void MoveToRegion(MapSpan mapSpan, bool animate = true) => VisibleRegion = mapSpan;
+        public void MoveToRegion(MapSpan mapSpan, bool animate = true)
+        {
+        }
 
         /// <summary>What a tap on a pin's info window does: the host calls it in place of the user.</summary>
         public void SendInfoWindowClicked(Pin pin)

@@ -8,7 +8,7 @@ using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
 using Caltevia.Manager.Mobile.Services.Login;
 using Caltevia.Manager.Mobile.ServerIntegration;
-using static Caltevia.Manager.Mobile.ServerIntegration.Models.DeviceRegistration;
+using Caltevia.Manager.Mobile.ServerIntegration.Models.DeviceRegistration;
 
 namespace Caltevia.Manager.Mobile.Droid.Services
 {
@@ -123,7 +123,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
         {
             try
             {
-                return await api.CreateOrUpdateRegistrationAsync(token, NotificationPlatform.Fcm);
+                return await api.CreateOrUpdateRegistrationAsync(token, NotificationPlatform.FCM);
             }
             catch (Exception exception)
             {
@@ -138,7 +138,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
         {
             try
             {
-                return await api.DeregistrationAsync(serverId,NotificationPlatform.Fcm);
+                return await api.DeregistrationAsync(serverId,NotificationPlatform.FCM);
             }
             catch (Exception exception)
             {

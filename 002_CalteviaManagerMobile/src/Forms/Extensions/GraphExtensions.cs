@@ -13,9 +13,9 @@ namespace Caltevia.Manager.Mobile.Forms.Extensions
     /// </summary>
     public class GraphExtensions
     {
-        private readonly Resources resources;
+        private readonly Localization.Resources resources;
 
-        public GraphExtensions(Resources resources)
+        public GraphExtensions(Localization.Resources resources)
         {
             this.resources = resources;
         }

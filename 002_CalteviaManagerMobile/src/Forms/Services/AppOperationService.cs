@@ -45,7 +45,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
         /// The semaphore allows one sync run at a time. A second call waits until the current run's
         /// observable completes or errors.
         /// </summary>
-        public void ExecutePendingOperations(Resources resources)
+        public void ExecutePendingOperations(Localization.Resources resources)
         {
             var userNotificationProvider = new UserNotificationProvider(_localRepository, _cache, resources);
             IOperationService operationService = new OperationService(_localRepository, _operationManagerAdmin, userNotificationProvider, _userNotifier);

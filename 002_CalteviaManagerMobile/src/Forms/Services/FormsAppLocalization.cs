@@ -8,7 +8,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
     /// </summary>
     public class FormsAppLocalization : ILocalization
     {
-        public Resources LocalizedResources => App.CurrentApp.Translations;
+        public Localization.Resources LocalizedResources => App.CurrentApp.Translations;
 
         public CultureInfo Culture => App.CurrentApp.SelectedCulture;
     }

@@ -16,7 +16,7 @@ namespace Caltevia.Manager.Mobile.Forms.Services
         /**
          * Displays message provided by Resources using COMMON_ErrorMsgKey, if anything went wrong
          */
-        public static GMTry WithErrorMessage(this GMTry self, IToast toast, Resources resources)
+        public static GMTry WithErrorMessage(this GMTry self, IToast toast, Localization.Resources resources)
         {
             // A null toast or null resources leaves the GMTry unchanged, so no error message is
             // attached.

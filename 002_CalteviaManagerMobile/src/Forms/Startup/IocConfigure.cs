@@ -137,9 +137,8 @@ namespace Caltevia.Manager.Mobile.Forms.Startup
             FreshIOC.Container.Register<IOperationManagerAdmin>(operationManager);
             
             FreshIOC.Container.Register(new TimeService(TimeSpan.Zero));
-            // Builds a new UsageLogMessages on this app's services and registers it, so later
-            // resolves return that one instance, not one an earlier App in the process made.
-            FreshIOC.Container.Register<UsageLogMessages, UsageLogMessages>();
+            // Resolves UsageLogMessages from the container and registers the result, so later
+            // resolves return that one instance.
             FreshIOC.Container.Register(FreshIOC.Container.Resolve<UsageLogMessages>());
 
             FreshIOC.Container.Register(new LocalNotificationService(repo, loggerService));

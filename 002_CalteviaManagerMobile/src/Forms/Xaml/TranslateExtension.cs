@@ -11,7 +11,7 @@ namespace Caltevia.Manager.Mobile.Forms.Xaml
     [ContentProperty("Text")]
     public class TranslateExtension : IMarkupExtension
     {
-        protected readonly Resources resources = App.CurrentApp.Translations;
+        protected readonly Localization.Resources resources = App.CurrentApp.Translations;
 
         public string Text { get; set; }
 

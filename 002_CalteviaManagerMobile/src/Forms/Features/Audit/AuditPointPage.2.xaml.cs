@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using Caltevia.Manager.Mobile.Core.Services.Interfaces;
+using Caltevia.Manager.Mobile.Core.ViewModels;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Xamarin.Forms;

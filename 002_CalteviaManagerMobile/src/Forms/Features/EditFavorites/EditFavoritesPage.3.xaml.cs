@@ -1,4 +1,6 @@
+using Caltevia.Manager.Mobile.Forms.Helpers;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
+using Caltevia.Manager.Mobile.Forms.ViewModels.Favorites;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,3 +1,4 @@
+using Caltevia.Manager.Mobile.Forms.Framework.FreshMVVM;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Xamarin.Forms.Xaml;
 

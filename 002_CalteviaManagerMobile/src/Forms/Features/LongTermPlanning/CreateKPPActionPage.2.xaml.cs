@@ -1,6 +1,13 @@
 using System;
 using System.Threading.Tasks;
+using Caltevia.Manager.Mobile.Core.Extensions;
+using Caltevia.Manager.Mobile.Core.RestApi;
+using Caltevia.Manager.Mobile.Core.Services;
 using Caltevia.Manager.Mobile.Forms.Extensions;
+using Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning.ViewModels;
+using Caltevia.Manager.Mobile.Forms.FreshMvvm;
+using Caltevia.Manager.Mobile.Forms.Localization;
+using Caltevia.Manager.Model.RestModel.LongTermPlanAction.Create;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -295,7 +295,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
             // Settings drive the pickers, required-reason rule and currency label; when loading
             // fails the model stays without settings and InitFromSettings is skipped, leaving
             // reasons empty and no default account.
-            Settings = await GetData<LongTermPlanSettings>(_ => repo.GetLongTermPlanSettings(CodedObject.CustomerId), null, "LongTermPlanAction_Create_SettingsNotAvailable", false);
+            Settings = await GetData<LongTermPlanSettings>(_ => repo.GetLongTermPlanSettings(CodedObject.CustomerId), null, "LongTermPlanAction_Create_SettingsNotAvailable");
             if (Settings != null)
             {
                 InitFromSettings(Settings);

@@ -1,4 +1,6 @@
 using Rg.Plugins.Popup.Pages;
+using Caltevia.Manager.Mobile.Core.Features.Scan.PopupModel;
+using Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning.CustomControl;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -183,7 +183,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                             // Settings are fetched again for the chosen building, so
                             // classifications and service areas follow the building rather than
                             // the facility opened first.
-                            var settings = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(SelectedBuilding.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable", false);
+                            var settings = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(SelectedBuilding.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable");
                             if (settings != null) {
                                 // This replaces the visible settings, clearing the chosen service
                                 // area; the options field still holds the ones loaded in Init, and
@@ -307,7 +307,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
 
             // Settings are loaded for the coded object first; a null result means they could not
             // be loaded.
-            options = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(CodedObject.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable", false);
+            options = await GetData(_ => repo.GetMaintenanceNoteCreationOptions(CodedObject.Id, CodedObject.CustomerId), null, "MaintenanceNoteCreate_SettingsNotAvailable");
 
             // The predicates close over the field, so they see options as it stands when they are
             // called.

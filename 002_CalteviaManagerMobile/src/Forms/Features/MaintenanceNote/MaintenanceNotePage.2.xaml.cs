@@ -125,7 +125,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
         public async override void Init(object initData)
         {
             Task = initData as CodedObjectTaskVM;
-            RaisePropertyChanged(nameof(Task));
             base.Init(initData);
 
             if (Task.Id == 0)
@@ -142,7 +141,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                 UpdateFab();
 
                 maintenanceNoteCreationOptions = await GetData<MaintenanceNoteCreationOptions>(_ => repo.GetMaintenanceNoteCreationOptions(Task.CodedObjectId, Task.CustomerId),
-                                                                                               null, "MaintenanceNotePageModel_SettingsNotAvailable",
+                                                                                               nullDataErrorResId: "MaintenanceNotePageModel_SettingsNotAvailable",
                                                                                                forceRefresh: false);
 
                 SettingsAvailable = (maintenanceNoteCreationOptions != null);
@@ -166,7 +165,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
         private async Task RefreshNote(bool forceRefresh = false)
         {
             var noteListItem = await GetData<Caltevia.Manager.Mobile.Model.MaintenanceNote>(_ => repo.GetMaintenanceNote(Task.Id, Task.CodedObjectId, Task.CustomerId),
-                                                      null, "MaintenanceNotePageModel_NoDataAvailable",
+                                                      nullDataErrorResId: "MaintenanceNotePageModel_NoDataAvailable",
                                                       forceRefresh: forceRefresh);
 
             if (noteListItem == null)

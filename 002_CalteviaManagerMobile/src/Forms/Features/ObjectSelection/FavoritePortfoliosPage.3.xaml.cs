@@ -3,12 +3,19 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Caltevia.Manager.Mobile.Core;
+using Caltevia.Manager.Mobile.Core.ViewModels;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
+using Caltevia.Manager.Model.RestModels.Base;
+using Caltevia.Manager.Model.RestModels.Caching;
 using System.Timers;
+using Caltevia.Manager.Mobile.Forms.Managers;
+using Syncfusion.SfChart.XForms;
 using FreshMvvm;
 using Plugin.CurrentActivity;
+using Caltevia.Manager.Mobile.Forms.Controls.SyncCharts;
+using Caltevia.Manager.Mobile.Forms.Pages.Favorites;
 
 namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
 {

@@ -3,6 +3,7 @@ using Caltevia.Manager.Mobile.Forms.Extensions;
 using Caltevia.Manager.Mobile.Forms.Features.Audit;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
 using Caltevia.Manager.Mobile.Forms.Pages.Shared;
+using Caltevia.Manager.Mobile.Forms.Resources.Languages;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Model;
 using Caltevia.Manager.Mobile.Services;
@@ -47,7 +48,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         {
             if (string.IsNullOrWhiteSpace(ServiceRequestText))
             {
-                toaster.ShowToast(R("ServiceRequest_Create_ServiceRequestTextRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_ServiceRequestTextRequired));
                 return;
             }
 
@@ -55,49 +56,49 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
             // object is a facility. Otherwise a missing building is accepted.
             if (MustSelectBuilding && SelectedBuilding is null)
             {
-                toaster.ShowToast(R("ServiceRequest_Create_BuildingRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_BuildingRequired));
                 return;
             }
 
             if (ServiceAreaRequired && SelectedServiceArea is null)
             {
-                toaster.ShowToast(R("ServiceRequest_Create_ServiceAreaRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_ServiceAreaRequired));
                 return;
             }
 
             if (AdviceTypeRequired && SelectedAdviceType is null)
             {
-                toaster.ShowToast(R("ServiceRequest_Create_AdviceTypeRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_AdviceTypeRequired));
                 return;
             }
 
             if (UrgencyRequired && SelectedUrgency is null)
             {
-                toaster.ShowToast(R("ServiceRequest_Create_UrgencyRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_UrgencyRequired));
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(CustomerName))
             {
-                toaster.ShowToast(R("ServiceRequest_Create_CustomerNameRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CustomerNameRequired));
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(CustomerEmail))
             {
-                toaster.ShowToast(R("ServiceRequest_Create_CustomerEmailRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CustomerEmailRequired));
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(CustomerPhone))
             {
-                toaster.ShowToast(R("ServiceRequest_Create_CustomerPhoneRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CustomerPhoneRequired));
                 return;
             }
 
             if (CostCenterRequired && SelectedCostCenter is null)
             {
-                toaster.ShowToast(R("ServiceRequest_Create_CostCenterRequired"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CostCenterRequired));
                 return;
             }
 
@@ -134,7 +135,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                     AuditPointId = AuditPoint?.Id,
                     AuditId = AuditPoint?.AuditId
                 });
-                toaster.ShowToast(R("ServiceRequest_Create_CreateOK"));
+                toaster.ShowToast(R(StringResources.ServiceRequest_Create_CreateOK));
                 // The refresh is queued before popping, so the previous page can reload and show
                 // the new request.
                 QueueRefreshFromPreviousPage(false);
@@ -184,7 +185,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
             // SettingsAvailable false, which disables every input and hides Save.
             var settings = await GetData(
                 _ => repo.GetServiceRequestSettings(CodedObject.Id, CodedObject.CustomerId),
-                null, "ServiceRequestCreate_SettingsNotAvailable", false
+                null, StringResources.ServiceRequestCreate_SettingsNotAvailable
                 );
             SettingsAvailable = settings != null;
             if (settings != null)
@@ -215,9 +216,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                 CodedObject.Type == CodedObjectVMType.Building)
             {
                 await CoreMethods.DisplayAlert(
-                    R("ServiceRequestCreate_FacilityOnly_Title"),
-                    R("ServiceRequestCreate_FacilityOnly_Message"),
-                    R("ServiceRequestCreate_FacilityOnly_Cancel"));
+                    R(StringResources.ServiceRequestCreate_FacilityOnly_Title),
+                    R(StringResources.ServiceRequestCreate_FacilityOnly_Message),
+                    R(StringResources.ServiceRequestCreate_FacilityOnly_Cancel));
                 await CoreMethods.PopPageModel(false, true);
             }
 
@@ -588,7 +589,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                 {
                     var settings = await GetData(
                         _ => repo.GetServiceRequestSettings(SelectedBuilding.Id, CodedObject.CustomerId),
-                        null, "ServiceRequestCreate_SettingsNotAvailable", false
+                        null, StringResources.ServiceRequestCreate_SettingsNotAvailable
                         );
 
                     if (settings != null)
@@ -596,7 +597,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                         // skipPickerItems is false here, so the picker lists are filled from the
                         // building's settings and earlier selections are dropped.
                         UpdateSettings(settings);
-                        toaster.ShowToast(R("ServiceRequest_Create_BuildingSettingsUpdated"));
+                        toaster.ShowToast(R(StringResources.ServiceRequest_Create_BuildingSettingsUpdated));
                     }
                     else
                     {
@@ -621,14 +622,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         /// predicates.
         /// </summary>
         private CommandMenu<MediaFile> ChoosePhotoAction => new CommandMenu<MediaFile>(
-            R("ServiceRequest_Create_SelectPhotoSource_Title"),
-            R("ServiceRequest_Create_SelectPhotoSource_Cancel"),
+            R(StringResources.ServiceRequest_Create_SelectPhotoSource_Title),
+            R(StringResources.ServiceRequest_Create_SelectPhotoSource_Cancel),
             new CommandMenuItem<MediaFile>(
-                R("ServiceRequest_Create_SelectPhotoSource_CameraSource"),
+                R(StringResources.ServiceRequest_Create_SelectPhotoSource_CameraSource),
                 TakePhoto,
                 CanTakePhoto),
             new CommandMenuItem<MediaFile>(
-                R("ServiceRequest_Create_SelectPhotoSource_GallerySource"),
+                R(StringResources.ServiceRequest_Create_SelectPhotoSource_GallerySource),
                 PickPhoto,
                 CanPickPhoto));
 
@@ -662,10 +663,10 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
         /// </summary>
         public Task<bool> RemoveDocumentFile(DocumentFileListViewVM sender, DocumentFileVM imageVM) =>
             CoreMethods.DisplayAlert(
-                R("ServiceRequest_Create_ConfirmRemoveImageTitle"),
-                R("ServiceRequest_Create_ConfirmRemoveImageQuestion"),
-                R("ServiceRequest_Create_ConfirmRemoveImageOK"),
-                R("ServiceRequest_Create_ConfirmRemoveImageCancel"));
+                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageTitle),
+                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageQuestion),
+                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageOK),
+                R(StringResources.ServiceRequest_Create_ConfirmRemoveImageCancel));
 
         /// <summary>
         /// Always returns null. Photos taken here already hold their bytes in DocumentData.

@@ -12,7 +12,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ServiceRequestPage : CalteviaContentPage
 	{
-		readonly Resources resources;
+		readonly Localization.Resources resources;
 
 		ServiceRequestPageModel model;
 

@@ -187,7 +187,6 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 			base.Init(initData);
 
 			Task = initData as CodedObjectTaskVM;
-			RaisePropertyChanged(nameof(Task));
 
 			if (Task.Id == 0)
 			{
@@ -208,7 +207,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 				// even if the request fails to load.
 				UpdateFab();
 
-				settings = await this.GetData(_ => repo.GetServiceRequestSettings(Task.CodedObjectId, Task.CustomerId), null, "ServiceRequestPageModel_SettingsNotAvailable", false);
+				settings = await this.GetData(_ => repo.GetServiceRequestSettings(Task.CodedObjectId, Task.CustomerId), null, "ServiceRequestPageModel_SettingsNotAvailable");
 				SettingsAvailable = settings != null;
 
 				await RefreshServiceRequest(initData.FromPushNotification());
@@ -700,8 +699,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 
 		/// <summary>
 		/// The local Task is updated only after the repository call returns. If that call throws,
-		/// Status stays unchanged. The refresh is forced so that the page shows the server's new
-		/// state.
+		/// Status and the comment count stay unchanged. The count goes up by one because every
+		/// status change carries a comment, which may be empty. The refresh is forced so that the
+		/// page shows the server's new state.
 		/// </summary>
 		private async Task ExecuteChangeActionStatus(string comment, Func<Task<Model.TaskStatus>> stateChange)
 		{
@@ -710,6 +710,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
 				var newState = await stateChange();
 				// Set task data
 				Task.Status = newState;
+				Task.Comments++;
 				RaisePropertyChanged(nameof(Task));
 
 				await RefreshServiceRequest(true);
