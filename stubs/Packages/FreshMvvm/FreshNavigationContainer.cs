@@ -1,5 +1,5 @@
 // Stand-in for FreshMvvm's FreshNavigationContainer (package not served): the NavigationPage that
-// holds the app's page stack.
+// holds a page stack; its pages' models push and pop through it.
 using Xamarin.Forms;
 
 namespace FreshMvvm
@@ -8,6 +8,9 @@ namespace FreshMvvm
     {
         public FreshNavigationContainer(Page rootPage) : base(rootPage)
         {
+            // The root page's model navigates through this container.
+            if (rootPage.BindingContext is FreshBasePageModel { CoreMethods: PageModelCoreMethods methods })
+                methods.Container = this;
         }
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for FreshMvvm's PageModelCoreMethods (package not served): pushes, pops and alerts
-// through the Xamarin.Forms navigation of the page model's own page.
+// Stand-in for FreshMvvm's PageModelCoreMethods (package not served): pushes and pops through the
+// navigation container the page was put in, as FreshMvvm does (so a page model whose page is off
+// the stack still navigates), and alerts on the page model's own page.
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -15,6 +16,11 @@ namespace FreshMvvm
             this.page = page;
             this.pageModel = pageModel;
         }
+
+        /// <summary>The container the page was put in: the app's, or the one of a modal push.</summary>
+        internal NavigationPage Container { get; set; }
+
+        INavigation Navigation => (Container ?? page).Navigation;
 
         public Task DisplayAlert(string title, string message, string cancel) => page.DisplayAlert(title, message, cancel);
 
@@ -37,16 +43,19 @@ namespace FreshMvvm
             var newPage = FreshPageModelResolver.ResolvePageModel(data, model);
             if (isModal)
                 // A modal page gets its own navigation bar and stack.
-                await page.Navigation.PushModalAsync(new FreshNavigationContainer(newPage), animate);
+                await Navigation.PushModalAsync(new FreshNavigationContainer(newPage), animate);
             else
-                await page.Navigation.PushAsync(newPage, animate);
+            {
+                ((PageModelCoreMethods)model.CoreMethods).Container = Container;
+                await Navigation.PushAsync(newPage, animate);
+            }
         }
 
         public Task PopPageModel(bool animate = true) => PopPageModel(false, animate);
 
         public Task PopPageModel(bool modal, bool animate) =>
-            modal ? page.Navigation.PopModalAsync(animate) : page.Navigation.PopAsync(animate);
+            modal ? Navigation.PopModalAsync(animate) : Navigation.PopAsync(animate);
 
-        public Task PopToRoot(bool animate) => page.Navigation.PopToRootAsync(animate);
+        public Task PopToRoot(bool animate) => Navigation.PopToRootAsync(animate);
     }
 }

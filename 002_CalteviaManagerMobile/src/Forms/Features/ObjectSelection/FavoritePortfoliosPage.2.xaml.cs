@@ -105,6 +105,10 @@ public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCusto
 		menuItem.SetBinding (MenuItem.CommandProperty, "ShowMenuActionsheet");
 		ToolbarItems.Add (menuItem);
 
+		var searchItem = new ToolbarItem { Text = Translate ("ToolbarItem_Search"), AutomationId = "SearchButton" };
+		searchItem.SetBinding (MenuItem.CommandProperty, "OpenSearchCommand");
+		ToolbarItems.Add (searchItem);
+
 		var layout = new StackLayout {
 			Orientation = StackOrientation.Vertical,
 			VerticalOptions = LayoutOptions.FillAndExpand,
