@@ -18,7 +18,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             codedObjectNavigation.SelectedIndex = 2;
             // Yields null unless the binding context is a CodedObjectPageModel.
             codedObjectNavigation.CodedObject = (BindingContext as CodedObjectPageModel)?.CodedObject;
-            App.CurrentApp.LastVisitedView = CodedObjectView.Audit;
+            if (Parent != null)
+                App.CurrentApp.LastVisitedView = CodedObjectView.Audit;
 
             var model = BindingContext as CodedObjectAuditPageModel;
 

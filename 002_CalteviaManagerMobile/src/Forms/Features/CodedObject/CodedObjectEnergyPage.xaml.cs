@@ -18,7 +18,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             codedObjectNavigation.SelectedIndex = 1;
             // Gets null when the binding context is not a CodedObjectPageModel.
             codedObjectNavigation.CodedObject = (BindingContext as CodedObjectPageModel)?.CodedObject;
-            App.CurrentApp.LastVisitedView = CodedObjectView.Energy;
+            if (Parent != null)
+                App.CurrentApp.LastVisitedView = CodedObjectView.Energy;
         }
     }
 }

@@ -13,7 +13,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
         }
 
         /// <summary>
-        /// Also runs when the page is detached, so these steps run again then.
+        /// Also runs when the page is detached, so these steps run again then; only an attach
+        /// records the view.
         /// </summary>
         protected override void OnParentSet()
         {
@@ -24,7 +25,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             // object.
             codedObjectNavigation.CodedObject = (this.BindingContext as CodedObjectPageModel)?.CodedObject;
 
-            App.CurrentApp.LastVisitedView = CodedObjectView.Graphs;
+            if (Parent != null)
+                App.CurrentApp.LastVisitedView = CodedObjectView.Graphs;
         }
     }
 }

@@ -23,7 +23,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 
             codedObjectNavigation.SelectedIndex = 3;
             codedObjectNavigation.CodedObject = (BindingContext as CodedObjectPageModel)?.CodedObject;
-            App.CurrentApp.LastVisitedView = CodedObjectView.LongtermPlanning;
+            if (Parent != null)
+                App.CurrentApp.LastVisitedView = CodedObjectView.LongtermPlanning;
 
             CodedObjectLTPPageModel model = BindingContext as CodedObjectLTPPageModel;
             // Assigned rather than added, so each parent change replaces the handler instead of

@@ -25,7 +25,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 
             codedObjectNavigation.SelectedIndex = 0;
             codedObjectNavigation.CodedObject = model?.CodedObject;
-            App.CurrentApp.LastVisitedView = CodedObjectView.Tasks;
+            if (Parent != null)
+                App.CurrentApp.LastVisitedView = CodedObjectView.Tasks;
 
             // Assigned rather than added, so a repeated parent change replaces the handler instead
             // of stacking another one.
