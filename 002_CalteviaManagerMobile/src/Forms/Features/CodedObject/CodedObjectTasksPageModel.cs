@@ -119,6 +119,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
             get => new Command(async () =>
             {
                 var newFilter = await this.GetStatusFilter(true);
+                if (newFilter == TaskStatus.Unknown)
+                    return;
 
                 ActiveFilter = newFilter;
 
