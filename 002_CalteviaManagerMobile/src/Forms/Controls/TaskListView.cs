@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Forms.Xaml;
 using Caltevia.Manager.Mobile.Model;
@@ -78,12 +79,20 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
         }
 
         /// <summary>
-        /// Unknown (a cancelled filter menu) keeps the group shown.
+        /// Unknown (a cancelled filter menu) keeps the group shown. The shown group's open
+        /// subgroups open again, as a tap on their headers would, so that the rows queued while
+        /// the group was hidden are built.
         /// </summary>
         void ShowFilter()
         {
-            if (majorGroupVMs != null && ActiveFilter != TaskStatus.Unknown)
-                ShowMajorView(MajorOf(ActiveFilter));
+            if (majorGroupVMs == null || ActiveFilter == TaskStatus.Unknown)
+                return;
+            ShowMajorView(MajorOf(ActiveFilter));
+            foreach (var group in MajorViews[MajorOf(ActiveFilter)].Children.OfType<CollapsibleItemContainer>().Where(g => g.IsOpen))
+            {
+                group.IsOpen = false;
+                group.IsOpen = true;
+            }
         }
 
         static string Translate(string key) => (string)new TranslateExtension { Text = key }.ProvideValue(null);
