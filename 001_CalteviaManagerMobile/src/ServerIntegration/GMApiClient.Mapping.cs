@@ -87,17 +87,21 @@ namespace Caltevia.Manager.Mobile.ServerIntegration
                 ChildObjects = new List<CodedObject>()
             };
 
-        private static CodedObjectTaskList TaskList(IEnumerable<TaskRm> tasks, Guid customerId)
+        private static CodedObjectTaskList TaskList(IEnumerable<TaskRm> tasks, Guid customerId, long[] listedFor = null)
             => new CodedObjectTaskList
             {
                 Tasks = Many(tasks).Select(t => new CodedObjectTask
                 {
                     ProjectId = t.Id, Status = (TaskStatus)t.Status, Description = t.Description, AdditionalDescription = t.AdditionalDescription,
                     Process = ToTaskType(t.Process), ServiceArea = t.ServiceArea?.Name, CustomerId = customerId,
-                    ObjectId = t.Objects?.FirstOrDefault()?.Id ?? 0, CodedObject = t.Objects?.FirstOrDefault()?.Name,
+                    ObjectId = Listed(t, listedFor)?.Id ?? 0, CodedObject = Listed(t, listedFor)?.Name,
                     Deadline = t.Deadline ?? default, EstimatedStartsAt = t.EstimatedStartsAt, FinishedAt = t.FinishedAt
                 }).ToList()
             };
+
+        // A task of several objects that is listed for one of them keeps that object, else its first.
+        private static CodedObjectNameRm Listed(TaskRm t, long[] listedFor)
+            => t.Objects?.FirstOrDefault(o => listedFor?.Contains(o.Id) == true) ?? t.Objects?.FirstOrDefault();
 
         private static TaskType ToTaskType(ProcessesRm process)
         {

@@ -227,7 +227,7 @@ namespace Caltevia.Manager.Mobile.ServerIntegration
         #region Tasks
 
         public async Task<CodedObjectTaskList> GetObjectTasks(CancellationToken ct, long[] codedObjectIds, Guid customerId)
-            => TaskList(await Get<List<TaskRm>>(Routes.Tasks, customerId, new { ids = codedObjectIds }, ct), customerId);
+            => TaskList(await Get<List<TaskRm>>(Routes.Tasks, customerId, new { ids = codedObjectIds }, ct), customerId, codedObjectIds);
 
         public async Task<CodedObjectTaskList> GetOwnTasks()
             => new CodedObjectTaskList
