@@ -127,9 +127,13 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
                         node.IsOpen = !node.IsOpen;
                 }) });
 
-                // The open/close arrow of a row opens and closes it, whatever the row's tap does.
+                // The open/close arrow of a row opens and closes it, whatever the row's tap does,
+                // in place of its own toggle (a row's arrow may follow IsOpen one way only).
                 foreach (var arrow in row.Descendants().OfType<OpenCloseButton>())
+                {
+                    arrow.GestureRecognizers.Clear();
                     arrow.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => node.IsOpen = !node.IsOpen) });
+                }
             }
 
             rows.Children.Add(row);

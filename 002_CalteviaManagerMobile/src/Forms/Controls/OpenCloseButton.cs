@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace Caltevia.Manager.Mobile.Forms.Controls
 {
     /// <summary>
-    /// An arrow that points down while closed and up while IsToggled; whoever holds it opens and closes.
+    /// An arrow that points down while closed and up while IsToggled; a tap on it toggles IsToggled.
     /// </summary>
     public class OpenCloseButton : ContentView
     {
@@ -13,6 +13,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
         public OpenCloseButton()
         {
             Content = new Label { Text = "\u25BE", TextColor = CalteviaMobileTheme.PrimaryColor, VerticalOptions = LayoutOptions.Center };
+            GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => IsToggled = !IsToggled) });
         }
 
         public bool IsToggled
