@@ -31,7 +31,7 @@ using Xunit;
 
 namespace Caltevia.Manager.Mobile.Tests
 {
-    /// <summary>Jobs 5, 7-10, 12, 13, 21, 31-34, 38, driven from the favourites page as a user would.</summary>
+    /// <summary>Jobs 5-10, 12, 13, 21, 31-34, 38, driven from the favourites page as a user would.</summary>
     public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>
     {
         /// <summary>The stand-in server on the seed data with a newer release; it records the usage logs posted.</summary>
@@ -138,6 +138,9 @@ namespace Caltevia.Manager.Mobile.Tests
             Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
             Tab("tabAudit");
             Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
+            // The tasks page taken off the stack records nothing.
+            Until(() => Stack().Length == 3);
+            Assert.Equal(CodedObjectView.Audit, head.App.LastVisitedView);
             Back();
             Run(() => Object(home, "North Depot").Tapped());
             Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
@@ -156,6 +159,12 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => tasks.Tasks.Count > 0);
             Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
 
+            // A cancelled filter sheet keeps the filter and the list.
+            head.Forms.Answers.Enqueue(head.App.Translations.GetText("TaskStatusMenu_Cancel"));
+            Run(() => tasks.OpenFilterMenu.Execute(null));
+            head.Forms.WaitUntilIdle(TimeSpan.FromMilliseconds(300));
+            Assert.True(tasks.ActiveFilter == Model.TaskStatus.New && !tasks.NoTasksFound);
+
             head.Forms.Answers.Enqueue(head.App.Translations.GetText("CreateNewMenu_MaintenanceNote"));
             Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
             Top<Forms.Features.MaintenanceNote.CreatePage, Forms.Features.MaintenanceNote.CreatePageModel>();
@@ -171,6 +180,13 @@ namespace Caltevia.Manager.Mobile.Tests
             var held = Api.GetObjectTasks(CancellationToken.None, harbour.FacilitiesAndBuildings.Select(o => o.Id).ToArray(), harbour.CustomerId).Result.Tasks;
             Until(() => !tasks.IsLoadingInProgress && tasks.Tasks.Count > 0);
             Assert.Equal(held.Select(t => t.ProjectId).OrderBy(i => i), tasks.Tasks.Select(t => t.Id).OrderBy(i => i));
+
+            // "In progress" shows its group's rows at once.
+            head.Forms.Answers.Enqueue(head.App.Translations.GetText("TaskStatusMenu_InProgress"));
+            Run(() => tasks.OpenFilterMenu.Execute(null));
+            var list = head.Forms.TopPage.Descendants().OfType<TaskListView>().Single();
+            bool Shown(Element e) => e == list || e is VisualElement { IsVisible: true } && Shown(e.Parent);
+            Until(() => head.Forms.Loop.Invoke(() => list.Descendants().OfType<Label>().Any(l => l.Text == "Loading dock light is out" && Shown(l))));
         }
 
         [Fact]
@@ -183,6 +199,20 @@ namespace Caltevia.Manager.Mobile.Tests
             // The list opens on the new ones.
             Until(() => own.FilteredTasks.Count > 0);
             Assert.Equal(held.Where(t => t.Status == Model.TaskStatus.New).Select(t => t.ProjectId), own.FilteredTasks.Select(t => t.Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void SearchFindsAFavouriteObject_AndTheChosenOneOpensOnItsTasks()
+        {
+            SignedIn();
+            Run(() => ((IMenuItemController)head.Forms.TopPage.ToolbarItems.Single(i => i.AutomationId == "SearchButton")).Activate());
+            var search = Top<SearchPage, SearchPageModel>();
+            Until(() => !search.IsBusy);
+            Run(() => search.SearchTerm = "valley");
+            Assert.Equal("Valley School", search.SearchResults.Single().Name);
+            Run(() => search.SelectedObject = search.SearchResults[0]);
+            Assert.Equal("Valley School", Top<CodedObjectTasksPage, CodedObjectTasksPageModel>().CodedObject.Name);
+            Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage", "CodedObjectTasksPage" }, Stack());
         }
 
         [Fact]
@@ -229,6 +259,15 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => (held = energy.Meters.Single(m => m.Name == "Water")) != water);
             Assert.Equal(1240, held.LastReading);
             Assert.DoesNotContain(held.History, h => h.Reading == 1234);
+
+            // The history arrow of the meter's row opens its history.
+            Run(() =>
+            {
+                var row = (View)head.Forms.TopPage.Descendants().OfType<CollectionView>().Single().ItemTemplate.CreateContent();
+                row.BindingContext = held;
+                ((TapGestureRecognizer)row.Descendants().OfType<OpenCloseButton>().Single().GestureRecognizers.Single()).Command.Execute(null);
+            });
+            Assert.True(held.ShowHistory);
         }
 
         [Fact]

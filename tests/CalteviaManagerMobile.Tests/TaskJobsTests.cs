@@ -37,7 +37,7 @@ namespace Caltevia.Manager.Mobile.Tests
 
         CodedObjectTasksPageModel Tasks(string objectName = "Harbour Centre")
         {
-            var item = SignedIn().Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings).First(o => o.Name == objectName);
+            var item = SignedIn().Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => o.Children.Append(o))).First(o => o.Name == objectName);
             Run(() => item.Tapped());
             var tasks = Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
             Until(() => tasks.Tasks.Count > 0);
@@ -178,9 +178,10 @@ namespace Caltevia.Manager.Mobile.Tests
         [Fact]
         public void WorkingAMaintenanceTaskStartsItMarksItsJobAndFinishesIt()
         {
-            var page = Open<MaintenanceTaskPage, MaintenanceTaskPageModel>(Tasks(), 553);
+            // Listed under Warehouse B, the task of two buildings works Warehouse B's job.
+            var page = Open<MaintenanceTaskPage, MaintenanceTaskPageModel>(Tasks("Warehouse B"), 553);
             Until(() => page.HasTaskItems);
-            Assert.Equal(new[] { "Office A" }, page.TaskItems.Select(i => i.Name));
+            Assert.Equal(new[] { "Warehouse B" }, page.TaskItems.Select(i => i.Name));
 
             Run(() => page.OpenCheckJobsMenu.Execute(null)); // the sheet's first choice: start
             Until(() => page.Task.Status == TaskStatus.InProgress && !page.IsBusy);
@@ -191,7 +192,7 @@ namespace Caltevia.Manager.Mobile.Tests
             head.Forms.Answers.Enqueue(head.App.Translations.GetText("MaintenanceTaskPage_ChangeStatus_MarkAsReady"));
             Run(() => page.OpenCheckJobsMenu.Execute(null));
             Until(() => page.Task.Status == TaskStatus.Finished && page.AllFinished);
-            Assert.True(Api.GetMaintenanceTask(553, Harbour, 102).Result.Objects.Single().Finished);
+            Assert.True(Api.GetMaintenanceTask(553, Harbour, 103).Result.Objects.Single().Finished);
         }
 
         [Fact]
