@@ -1065,7 +1065,7 @@ namespace Caltevia.Manager.Mobile.Services
                     $"Reading id is unexpectedly -1 for coded object id {codedObjectId}, meter id {meterId}");
             }
 
-            await Execute(new UpdateMeterReadingOperation(readingId, codedObjectId, customerId, editReading, currentUserProvider));
+            await Execute(new UpdateMeterReadingOperation(readingId, meterId, codedObjectId, customerId, editReading, currentUserProvider));
         }
 
         public Task InsertMeterReading(long meterId, double newReading, long codedObjectId, Guid customerId, bool ignoreWarnings)

@@ -12,7 +12,8 @@ using System.Collections.Generic;
 namespace Caltevia.Manager.Mobile.Operations.KSP
 {
 	/// <summary>
-	/// Changes the value of an existing reading, found by its id in the cached meter list.
+	/// Changes the value of an existing reading of a meter, also one that the cached meter list
+	/// does not hold (another user's reading of the same day).
 	/// </summary>
 	[OnlineActionMessage("KSP_MeterReading_Updated", false)]
 	public class UpdateMeterReadingOperation : SetMeterReadingOperationBase
@@ -23,23 +24,26 @@ namespace Caltevia.Manager.Mobile.Operations.KSP
 		[JsonProperty]
 		long ReadingId { get; set; }
 
-		public UpdateMeterReadingOperation(long readingId, long codedObjectId, Guid customerId, double newValue, ICurrentUserProvider currentUserProvider)
+		[JsonProperty]
+		long MeterId { get; set; }
+
+		public UpdateMeterReadingOperation(long readingId, long meterId, long codedObjectId, Guid customerId, double newValue, ICurrentUserProvider currentUserProvider)
 			: base(codedObjectId, customerId, newValue, currentUserProvider)
 		{
 			ReadingId = readingId;
+			MeterId = meterId;
 		}
 
 		public override async Task ExecuteOnline(ObjectCache cache, GMApiClient api)
 		{
 			string cacheKey = cache.CreateKeyForEnergyMeterList(CodedObjectId, CustomerId);
 			var meters = await GetMeterListFromCache(cache, cacheKey);
-			// If no cached meter holds this reading, the online call is skipped entirely.
-			var meter = meters.FindMeterByReadingId(ReadingId);
+			var meter = meters.FindMeterById(MeterId);
+			var reading = await api.UpdateEnergyMeterReading(MeterId, CustomerId, ReadingId, NewValue);
 			if(meter != null)
 			{
 				var readingToUpdate = meter;
 
-				var reading = await api.UpdateEnergyMeterReading(meter.Id, CustomerId, ReadingId, NewValue);
 				readingToUpdate.LastReading = reading;
 
 				await cache.InsertObject(cacheKey, meters);
