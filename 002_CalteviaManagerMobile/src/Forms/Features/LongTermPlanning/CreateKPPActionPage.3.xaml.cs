@@ -21,14 +21,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
     {
         protected override void OnAppearing()
         {
-            // Picker sources are read on each appearance because Settings loads asynchronously in
-            // Init and may be null on the first pass; the null-conditional leaves the class and
-            // account pickers empty then.
-            classPicker.ItemsSource = ((CreateKPPActionPageModel)BindingContext).Settings?.Classes;
             // AvailableReasons is replaced, not mutated, on every selection change, so this
             // binding holds the collection present at appearance time.
             reasonPicker.ItemsSource = ((CreateKPPActionPageModel)BindingContext).AvailableReasons;
-            accountPicker.ItemsSource = ((CreateKPPActionPageModel)BindingContext).Settings?.Accounts;
             base.OnAppearing();
         }
 
