@@ -199,7 +199,7 @@ namespace StubServer
                 {
                     Id = a.Rm.Id, Process = ProcessesRm.LongtermPlanning, Description = a.Rm.Name, AdditionalDescription = a.Rm.Code,
                     Status = a.Rm.Phase switch { ActionPhaseRm.InProgress => TaskStatusRm.InProgress, ActionPhaseRm.Finished => TaskStatusRm.Finished, ActionPhaseRm.ExecutionDecided => TaskStatusRm.Approved, _ => TaskStatusRm.New },
-                    Objects = new() { NameRm(a.ObjectId) }, Deadline = a.Rm.EndsAt, EstimatedStartsAt = a.Rm.StartsAt
+                    Objects = new() { NameRm(a.ObjectId) }, Deadline = a.Rm.EndsAt, FinishedAt = a.Rm.EndsAt, EstimatedStartsAt = a.Rm.StartsAt
                 }, a.CustomerId, new() { a.ObjectId }, a.Approvers.Where(x => x.Answer is ApprovingAnswerTypeRm.New or ApprovingAnswerTypeRm.NotAnswered).Select(x => x.UserGuid), a.Rm.AuditPoint?.AuditPointId);
             foreach (var a in Audits)
                 yield return (new TaskRm
