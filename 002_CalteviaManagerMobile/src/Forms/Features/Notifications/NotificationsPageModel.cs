@@ -5,7 +5,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Caltevia.Manager.Mobile.Cache;
 using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Features.Audit;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
@@ -17,6 +16,7 @@ using Caltevia.Manager.Mobile.Forms.Features.ServiceRequest;
 using Caltevia.Manager.Mobile.Forms.Services;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
 using Caltevia.Manager.Mobile.Model;
+using Caltevia.Manager.Mobile.Repository;
 using Caltevia.Manager.Mobile.Services;
 using Xamarin.Forms;
 
@@ -24,7 +24,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
 {
     public class NotificationsPageModel : ApplicationPageModel
     {
-        private readonly IGMCache _cache;
+        private readonly IAuditRepository _auditRepository;
         private StartupSettings startupSettings;
 
         public bool NoNotifications
@@ -34,9 +34,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
 
         public BindableCollection<GMNotificationVM> Notifications { get; } = new BindableCollection<GMNotificationVM>();
 
-        public NotificationsPageModel(LocalRepository repo, IGMCache cache) : base(repo)
+        public NotificationsPageModel(LocalRepository repo, IAuditRepository auditRepository) : base(repo)
         {
-            this._cache = cache;
+            this._auditRepository = auditRepository;
             this.Notifications.CollectionChanged += Notifications_CollectionChanged;
         }
 
@@ -349,7 +349,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
             var auditId = notification.SourceObjectId;
 
             var audits = await repo.GetAuditsFromCache(codedObjectId, customerId, null);
-            var audit = audits.FindAudit(auditId);
+            // Not cached (e.g. after a fresh sign-in): the audit's list of its status is fetched.
+            var audit = audits.FindAudit(auditId)
+                ?? (await repo.GetAudits(codedObjectId, customerId, (await _auditRepository.LoadAudit(customerId, codedObjectId, auditId)).Status, true)).FindAudit(auditId);
             var model = new AuditIdentifier
             {
                 CustomerId = customerId,
@@ -365,14 +367,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
         private async Task OpenAuditPointNotificationSource(GMNotificationVM notification)
         {
             // Both the customer and the audit set id (SourceObjectOwnerId) are needed to load the
-            // audit from the cache. If either is missing, the method returns without navigating or
-            // showing any dialog.
+            // audit, from the cache or else the server. If either is missing, the method returns
+            // without navigating or showing any dialog.
             if(notification.CustomerId is not {} custId || notification.SourceObjectOwnerId is not {} setId) return;
             
             // Awaiting the observable through GetAwaiter yields its last emitted value. A source
             // that emits a cached audit and then a fetched one therefore builds the model from the
             // final emission.
-            var model = await _cache.AuditCache.GetAudit(custId, setId)
+            var model = await _auditRepository.LoadAudit(custId, notification.CodedObjectId, setId)
                 .Select(audit =>
                 {
                     var point = audit.FindPoint(notification.SourceObjectId);
