@@ -158,9 +158,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
             if (newCulture != null) { SelectedCulture = newCulture; }
 
             await cache.ClearCache();
-            // The secure storage is cleared as well, the sign-in token with it, so a language change
-            // wipes more than the normal object cache.
-            await secureCache.ClearCache(persistAuthToken: false);
+            // The secure storage is cleared as well, all but the sign-in token, so the user stays
+            // signed in (and in the chosen language) at the next start.
+            await secureCache.ClearCache(persistAuthToken: true);
             await App.CurrentApp.ChangeCulture(SelectedCulture, true);
 
         }, _ => !IsBusy);
