@@ -708,13 +708,20 @@ namespace StubServer
 
             // Long-term planning
             Get("actions/settings", c => s.Customer(c.Customer).ActionSettings);
-            ActionDetailsRm ActionOut(ActionRec a) { a.Rm.Object = s.NameRm(a.ObjectId); return a.Rm; }
+            static bool Due(ApproverRec x) => x.Answer is ApprovingAnswerTypeRm.New or ApprovingAnswerTypeRm.NotAnswered;
+            // WaitingForResponse is the asking user's own: true while that user's answer is due.
+            ActionDetailsRm ActionOut(ActionRec a, Call c)
+            {
+                a.Rm.Object = s.NameRm(a.ObjectId);
+                if (a.Rm.ApprovingProcess != null) a.Rm.ApprovingProcess.WaitingForResponse = a.Approvers.Any(x => x.UserGuid == c.User.UserGuid && Due(x));
+                return a.Rm;
+            }
             Get("objects/{co:long}/actions", c =>
             {
                 var ids = s.Subtree(s.Obj(c.Customer, c.Id("co")).Id).ToHashSet();
-                return s.Actions.Where(a => a.CustomerId == c.Customer && ids.Contains(a.ObjectId)).Select(ActionOut).ToList();
+                return s.Actions.Where(a => a.CustomerId == c.Customer && ids.Contains(a.ObjectId)).Select(a => ActionOut(a, c)).ToList();
             });
-            Get("actions/{id:long}", c => ActionOut(s.Action(c.Customer, c.Id())));
+            Get("actions/{id:long}", c => ActionOut(s.Action(c.Customer, c.Id()), c));
             Get("actions/{id:long}/documents", c => s.Action(c.Customer, c.Id()).Documents.Select(d => new DocumentRm
                 { Id = d.Id, Name = d.Name, Modified = d.Modified, Files = d.Files.Select(f => new FileInfoRm { Id = f.Id, Name = f.Name, MimeType = f.MimeType, ContentLength = Convert.FromBase64String(f.Content).Length }).ToList() }).ToList());
             Get("actions/{id:long}/documents/{doc:long}/files/{file:long}", c => DocFile(s.Action(c.Customer, c.Id()).Documents, c));
@@ -728,7 +735,7 @@ namespace StubServer
                 return new ApprovingStatusRm
                 {
                     Id = a.Rm.ApprovingProcess?.Id ?? 0, CurrentRole = mine?.Role ?? ApprovalRoleRm.Creator,
-                    ExcpectedAction = mine == null ? (a.Rm.ApprovingProcess?.WaitingForResponse == true ? ApprovingRoleActionRm.Waiting : ApprovingRoleActionRm.Nothing)
+                    ExcpectedAction = mine == null ? (a.Approvers.Any(Due) ? ApprovingRoleActionRm.Waiting : ApprovingRoleActionRm.Nothing)
                         : pending ? ApprovingRoleActionRm.UserActionNeeded : ApprovingRoleActionRm.Complete
                 };
             });
@@ -770,7 +777,7 @@ namespace StubServer
                     a.Rm.AuditPoint = new AuditPointIdentifierRm { AuditId = au.Rm.Id, AuditName = au.Rm.Name, AuditGroupId = g.Id, AuditGroupCode = g.Code, AuditPointId = p.Id, AuditPointName = p.Name };
                 }
                 s.Actions.Add(a);
-                return Clone<ActionRm>(ActionOut(a));
+                return Clone<ActionRm>(ActionOut(a, c));
             });
             ApproverRec Approver(ActionRec a, long processId, ApprovalRoleRm role, Call c)
             {
@@ -786,7 +793,7 @@ namespace StubServer
                 var answer = m.State == ApprovalStateRm.Approved ? ApprovingAnswerTypeRm.Approve : ApprovingAnswerTypeRm.Rejected;
                 if (me.Answer == answer) throw AlreadyIn("Action", a.Rm.Id, a.Rm.ApprovingProcess.ApprovalState);
                 (me.Answer, me.Reasoning, me.AnsweredAt) = (answer, m.Reasoning, DateTime.UtcNow);
-                (a.Rm.ApprovingProcess.ApprovalState, a.Rm.ApprovingProcess.WaitingForResponse) = (m.State == ApprovalStateRm.Approved ? ApprovalProcedureStateRm.Approved : ApprovalProcedureStateRm.Rejected, false);
+                a.Rm.ApprovingProcess.ApprovalState = m.State == ApprovalStateRm.Approved ? ApprovalProcedureStateRm.Approved : ApprovalProcedureStateRm.Rejected;
                 a.Rm.Phase = m.State == ApprovalStateRm.Approved ? ActionPhaseRm.ExecutionDecided : ActionPhaseRm.NoExecution;
                 return null;
             });
