@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Caltevia.Manager.Mobile.Authorization;
 using Caltevia.Manager.Mobile.Droid.Services;
 using Caltevia.Manager.Mobile.Forms.Features.Login;
@@ -58,9 +59,13 @@ namespace Caltevia.Manager.Mobile.Host
             Forms.Loop.Invoke(() =>
             {
                 // A new App becomes Application.Current only where none is, as in a new process;
-                // an App started before it in this process no longer hears the login.
+                // an App started before it in this process no longer hears the login, nor the
+                // network, as the head's destruction cleans an app up.
                 if (Application.Current != null)
+                {
                     MessagingCenter.Unsubscribe<LoginPageModel>(Application.Current, Messaging.LoginSucceeded);
+                    typeof(Application).GetMethod("CleanUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Application.Current, null);
+                }
                 Application.Current = null;
                 App = new App(startup);
                 Forms.FollowedApp = App;

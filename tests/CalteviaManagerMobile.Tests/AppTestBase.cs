@@ -83,7 +83,7 @@ namespace Caltevia.Manager.Mobile.Tests
         {
             Run(() => { login.Username = user; login.Password = password; login.Login.Execute(null); });
             var model = (FavoritePortfoliosPageModel)head.Forms.WaitForPage<FavoritePortfoliosPage>(Wait).BindingContext;
-            Until(() => model.Portfolios.Count > 0 && !model.IsBusy);
+            Until(() => model.Portfolios.Count > 0 && !model.IsBusy && !model.IsRefreshing);
             return model;
         }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using Akavache;
+using Caltevia.Manager.Mobile.Forms.Controls;
 using Caltevia.Manager.Mobile.Forms.Features.Audit;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
 using Caltevia.Manager.Mobile.Features.ImageViewer;
@@ -201,6 +202,7 @@ namespace Caltevia.Manager.Mobile.Tests
         public void APointIsCopiedAndAnActionMadeFromItIsAmongItsTasks()
         {
             var point = OpenPoint(586);
+            Assert.True(point.AuditPoint.ShouldShowNoResult);
             Say("Copy audit point");
             Run(() => point.CreateActionsheet.Execute(null));
             var copy = Pushed<AuditPointPageModel>(point);
@@ -212,7 +214,7 @@ namespace Caltevia.Manager.Mobile.Tests
             Run(() => copy.CreateActionsheet.Execute(null));
             var create = Pushed<CreateKPPActionPageModel>(copy);
             Fill(create, "Replace stair B sign");
-            Until(() => head.Forms.TopPage.BindingContext == copy && copy.Tasks.Any(t => t.Description == "Replace stair B sign"));
+            Until(() => head.Forms.TopPage.BindingContext == copy && copy.ShowTasks && copy.Tasks.Any(t => t.Description == "Replace stair B sign"));
         }
 
         void Fill(CreateKPPActionPageModel create, string name)
@@ -221,7 +223,10 @@ namespace Caltevia.Manager.Mobile.Tests
             Say((DateTime.Now.Year + 1).ToString());
             Run(() => create.SelectScheduledYear.Execute(null));
             Until(() => create.ScheduledYear != null);
-            Run(() => { create.Name = name; create.CostEstimate = "1200"; create.SelectedClass = create.Settings.Classes[0]; create.Save.Execute(null); });
+            // The class as the page's picker offers it.
+            var classes = head.Forms.TopPage.FindByName<ExtendedPicker>("classPicker");
+            Run(() => classes.SelectedIndex = 0);
+            Run(() => { create.Name = name; create.CostEstimate = "1200"; create.Save.Execute(null); });
         }
 
         [Fact]

@@ -28,13 +28,14 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xunit;
+using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 
 namespace Caltevia.Manager.Mobile.Tests
 {
-    /// <summary>Jobs 5, 7-10, 12, 13, 21, 31-34, 38, driven from the favourites page as a user would.</summary>
+    /// <summary>Jobs 5, 7-10, 12, 13, 21, 31-35, 37, 38, driven from the favourites page as a user would.</summary>
     public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>
     {
-        /// <summary>The stand-in server on the seed data with a newer release; it records the usage logs posted.</summary>
+        /// <summary>The stand-in server on the seed data; it records the usage logs posted.</summary>
         public sealed class OwnServer : IAsyncLifetime
         {
             public WebApplication App;
@@ -42,9 +43,7 @@ namespace Caltevia.Manager.Mobile.Tests
 
             public async Task InitializeAsync()
             {
-                var file = Path.GetTempFileName();
-                File.WriteAllText(file, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")).Replace("\"3.8.0\"", "\"9.9.9.9\""));
-                App = StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }, file);
+                App = StubServer.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" });
                 App.Use(async (ctx, next) =>
                 {
                     if (ctx.Request.Path.Value.EndsWith("/usage-logs"))
@@ -200,35 +199,91 @@ namespace Caltevia.Manager.Mobile.Tests
             Assert.Same(pin.Tag, Top<CodedObjectTasksPage, CodedObjectTasksPageModel>().CodedObject);
         }
 
-        [Fact]
-        public void AMeterReadingIsSaved_AndASecondOnTheSameDayIsWarnedAndOverwrites()
+        CodedObjectEnergyPageModel Energy()
         {
             OpenObject("Office A");
             Tab("tabEnergy");
             var energy = Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>();
             Until(() => energy.Meters.Count == 3);
+            return energy;
+        }
+
+        void Save(EnergyMeterVM meter, string reading)
+        {
+            Run(() => meter.Add.Execute(null));
+            head.Forms.WaitForPage<MeterReadingPopup>(Wait);
+            Run(() => { meter.NewReadingBind = reading; meter.SaveMeterReading.Execute(null); });
+        }
+
+        [Fact]
+        public void AMeterReadingIsSaved_AndOneOnADayWithAnotherUsersIsWarnedAndOverwritesIt()
+        {
+            var energy = Energy();
+            // Today's reading by another user, which the page's meter list doesn't hold.
             var water = energy.Meters.Single(m => m.Name == "Water");
-
-            void Save(string reading)
-            {
-                Run(() => water.Add.Execute(null));
-                head.Forms.WaitForPage<MeterReadingPopup>(Wait);
-                Run(() => { water.NewReadingBind = reading; water.SaveMeterReading.Execute(null); });
-            }
-
-            Save("1234");
-            Until(() => water.LastReading == 1234 && !water.IsAddingNew);
-            Save("1240");
+            Api.SaveEnergyMeterReading(water.Id, energy.CodedObject.CustomerId, 1234, false, false).Wait();
+            Save(water, "1240");
             Until(() => water.HasReadingWarning);
             head.Forms.WaitForPage<MeterReadingPopup>(Wait);
             Run(() => water.SaveMeterReading.Execute(null));
             Until(() => water.LastReading == 1240 && !water.IsAddingNew);
+            var day = energy.Meters.Single(m => m.Name == "Electricity, day");
+            Save(day, "16100");
+            Until(() => day.LastReading == 16100 && !day.IsAddingNew);
             // Read back: the day's reading was replaced, not added.
             Run(() => energy.Refresh.Execute(null));
             EnergyMeterVM held = null;
             Until(() => (held = energy.Meters.Single(m => m.Name == "Water")) != water);
             Assert.Equal(1240, held.LastReading);
             Assert.DoesNotContain(held.History, h => h.Reading == 1234);
+        }
+
+        // The device's network comes or goes (the Essentials stand-in's call; the package has none).
+        static void Network(NetworkAccess access) => typeof(Xamarin.Essentials.Connectivity).GetMethod("SetNetworkAccess").Invoke(null, new object[] { access });
+
+        [Fact]
+        public void AReadingSavedOfflineShowsAtOnce_AndReachesTheServerWhenTheNetworkIsBack()
+        {
+            var energy = Energy();
+            var night = energy.Meters.Single(m => m.Name == "Electricity, night");
+            try
+            {
+                Network(NetworkAccess.None);
+                Until(() => !head.App.ConnectionStatus.IsOnline);
+                Save(night, "7100");
+                Until(() => night.LastReading == 7100 && !night.IsAddingNew);
+            }
+            finally
+            {
+                Network(NetworkAccess.Internet);
+            }
+            Until(() => head.App.ConnectionStatus.IsOnline);
+            Until(() => Api.GetEnergyMeters(102, energy.CodedObject.CustomerId).Result.FindMeterById(night.Id).LastReading.Value == 7100);
+        }
+
+        [Fact]
+        public void AuditAndAuditPointNotificationsOpenTheirSourcesAfterAFreshSignIn()
+        {
+            var home = SignedIn();
+            Run(() => home.NavigateToNotifications.Execute(null));
+            var page = Top<NotificationsPage, NotificationsPageModel>();
+            void Open(SourceObjectType type, long id, long? owner = null)
+            {
+                var n = new GMNotification { Id = Guid.NewGuid(), Message = "Audit", CustomerId = home.Portfolios.Cast<PortfolioVM>().First().CustomerId, CodedObjectId = 102,
+                    CodedObjectName = "Office A", SourceObjectType = SourceObjectTypeHelper.MakeString(type), SourceObjectId = id, SourceObjectOwnerId = owner, ReceivedAt = DateTime.UtcNow };
+                Run(() => FreshIOC.Container.Resolve<LocalNotificationService>().ReceiveNotification(n));
+                GMNotificationVM vm = null;
+                Until(() => head.Forms.Loop.Invoke(() => (vm = page.Notifications.FirstOrDefault(x => x.Id == n.Id)) != null && !page.IsBusy));
+                Run(() => page.OpenNotification.Execute(vm));
+            }
+
+            Open(SourceObjectType.AuditPoint, 583, 581);
+            var point = Top<Forms.Features.Audit.AuditPointPage, Forms.Features.Audit.AuditPointPageModel>();
+            Assert.Equal("1.1 Emergency exits are clear", point.AuditPoint.Name);
+            Run(() => point.CoreMethods.PopPageModel());
+            Open(SourceObjectType.Audit, 581);
+            var audit = Top<Forms.Features.Audit.AuditPage, Forms.Features.Audit.AuditPageModel>();
+            Until(() => audit.AuditName == "Fire safety audit" && audit.Groups.Count == 2);
         }
 
         [Fact]
@@ -278,6 +333,33 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => again != home && again.Portfolios.Count > 0 && !again.IsBusy && !again.IsRefreshing);
             Assert.Equal(new[] { "StartupPage", "FavoritePortfoliosPage" }, Stack());
             Assert.Equal("en-GB", System.Globalization.CultureInfo.CurrentUICulture.Name);
+
+            // The next start stays signed in, in the chosen language.
+            head = new AndroidHead(TextWriter.Null, head.Forms.DataFolder);
+            head.Start();
+            Top<FavoritePortfoliosPage, FavoritePortfoliosPageModel>();
+            Assert.Equal("en-GB", head.App.SelectedCulture.Name);
+        }
+
+        [Fact]
+        public void FiveTapsOnTheUserNameOpenTheDeveloperTools_WhichClearTheCaches()
+        {
+            var home = SignedInAt(server.Address);
+            Run(() => home.NavigateToSettings.Execute(null));
+            var settings = Top<SettingsPage, SettingsPageModel>();
+            var input = new UserInput(head.Forms);
+            for (var i = 0; i < 4; i++)
+                input.Handle("tap UserNameTitleActivateDevTools");
+            Assert.False(settings.DeveloperMode);
+            input.Handle("tap UserNameTitleActivateDevTools");
+            Assert.True(settings.DeveloperMode);
+
+            head.Forms.Answers.Enqueue("Clear");
+            Run(() => settings.DeveloperClearCache.Execute(null));
+            Until(() => Log.Contains("toast: Caches cleared!"));
+            Assert.Null(FreshIOC.Container.Resolve<ISecureCache>().GetObjectFromSecureStorage<object>(SecureCacheKeys.CreateKeyForAuthToken()).Result);
+            Run(() => settings.NormalModeCommand.Execute(null));
+            Assert.False(settings.DeveloperMode);
         }
 
         [Fact]
