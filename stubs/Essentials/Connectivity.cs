@@ -1,16 +1,27 @@
 // Stand-in for Xamarin.Essentials' Connectivity (a device): the network access comes from the host
-// setting CALTEVIA_NETWORK_ACCESS (a NetworkAccess name, default Internet) and stays as it is, so the
-// change event is never raised and keeps no handler.
+// setting CALTEVIA_NETWORK_ACCESS (a NetworkAccess name, default Internet) and changes through
+// SetNetworkAccess, which raises ConnectivityChanged.
 using System;
 
 namespace Xamarin.Essentials
 {
     public static class Connectivity
     {
-        public static NetworkAccess NetworkAccess { get; } =
+        static NetworkAccess access =
             Enum.TryParse(Environment.GetEnvironmentVariable("CALTEVIA_NETWORK_ACCESS"), true, out NetworkAccess a) ? a : NetworkAccess.Internet;
 
-        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
+        public static NetworkAccess NetworkAccess => access;
+
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+
+        /// <summary>For the host and the tests: the network comes or goes.</summary>
+        public static void SetNetworkAccess(NetworkAccess networkAccess)
+        {
+            if (access == networkAccess)
+                return;
+            access = networkAccess;
+            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(networkAccess));
+        }
     }
 
     // Values as the package's, since the app is compiled against it.
@@ -25,6 +36,11 @@ namespace Xamarin.Essentials
 
     public class ConnectivityChangedEventArgs : EventArgs
     {
+        public ConnectivityChangedEventArgs(NetworkAccess access)
+        {
+            NetworkAccess = access;
+        }
+
         public NetworkAccess NetworkAccess { get; }
     }
 }
