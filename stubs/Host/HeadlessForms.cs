@@ -84,6 +84,41 @@ namespace Caltevia.Manager.Mobile.Host
             return result;
         }
 
+        /// <summary>
+        /// Pickers on the page and those added to it later open their list when focused.
+        /// </summary>
+        private void FollowPickers(Element element)
+        {
+            if (element is Page page && followed.Add(page))
+                page.DescendantAdded += (s, e) => FollowPickers(e.Element);
+            if (element is Picker picker && followed.Add(picker))
+                picker.FocusChangeRequested += (s, e) =>
+                {
+                    e.Result = e.Focus;
+                    if (e.Focus)
+                        Loop.Post(() => Pick(picker));
+                };
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                FollowPickers(child);
+        }
+
+        /// <summary>
+        /// A focused picker's list, as the platform's dialog shows it while the picker has focus:
+        /// the next answer picks the item of that text (none queued: the first), another cancels.
+        /// </summary>
+        private void Pick(Picker picker)
+        {
+            var controller = (IVisualElementController)picker;
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            var items = picker.Items.ToList();
+            var answer = NextAnswer();
+            var index = answer == null ? Math.Min(0, items.Count - 1) : items.IndexOf(answer);
+            Print($"picker: {picker.Title} [{string.Join("|", items)}] -> {(index < 0 ? "cancel" : items[index])}");
+            if (index >= 0)
+                picker.SelectedIndex = index;
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+        }
+
         private string AnswerPrompt(PromptArguments a)
         {
             var result = NextAnswer();
@@ -119,6 +154,8 @@ namespace Caltevia.Manager.Mobile.Host
                 return;
             foreach (var page in chain)
                 page.IsPlatformEnabled = true;
+            if (top != null)
+                FollowPickers(top);
             var previous = TopPage;
             TopPage = top;
             if (top != null)
