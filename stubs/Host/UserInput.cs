@@ -120,14 +120,10 @@ namespace Caltevia.Manager.Mobile.Host
 
         private static string Selected(Picker picker) => picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : null;
 
-        /// <summary>What the eye sees of a view: its texts, placeholder, title or image file, else its kind.</summary>
-        private static IEnumerable<string> Texts(object view)
-        {
-            var texts = Shows(view).Where(t => !string.IsNullOrEmpty(t)).ToList();
-            return texts.Count > 0 ? texts : new[] { Kind(view) };
-        }
+        /// <summary>What the eye sees of a view: its texts, placeholder, title or image file, and its kind.</summary>
+        private static IEnumerable<string> Texts(object view) => Shows(view).Append(Kind(view)).Where(t => !string.IsNullOrEmpty(t));
 
-        /// <summary>What names a view that shows no text.</summary>
+        /// <summary>The kind of view the eye sees, which names it too.</summary>
         private static string Kind(object view) => view switch
         {
             Button _ => "button",
@@ -173,8 +169,8 @@ namespace Caltevia.Manager.Mobile.Host
         }
 
         /// <summary>
-        /// A touch as the platform delivers it: a wrapping view passes it to its content; a
-        /// disabled view takes it and does nothing; a button clicks, a picker opens, a check box or
+        /// A touch as the platform delivers it: a wrapping view passes it to its content, an
+        /// input-transparent one to the view it lies on; a disabled view takes it and does nothing; a button clicks, a picker opens, a check box or
         /// switch toggles, a pin clicks its info window; else the nearest tap gesture, the app's
         /// check box or list row on the view or around it takes it.
         /// </summary>
@@ -182,6 +178,9 @@ namespace Caltevia.Manager.Mobile.Host
         {
             while (view is ContentView { Content: { } content } wrapper && wrapper.GestureRecognizers.Count == 0)
                 view = content;
+            // An input-transparent view lets the touch through to the view it lies on.
+            while (view is VisualElement { InputTransparent: true } transparent)
+                view = transparent.Parent;
             if (view == null || !Enabled(view))
             {
                 if (view != null)
