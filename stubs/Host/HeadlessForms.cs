@@ -104,7 +104,7 @@ namespace Caltevia.Manager.Mobile.Host
 
         /// <summary>
         /// A focused picker's list, as the platform's dialog shows it while the picker has focus:
-        /// the next answer picks the item of that text (none queued: the first), another cancels.
+        /// the next answer picks the item of that text; none queued, or another, cancels.
         /// </summary>
         private void Pick(Picker picker)
         {
@@ -112,7 +112,7 @@ namespace Caltevia.Manager.Mobile.Host
             controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             var items = picker.Items.ToList();
             var answer = NextAnswer();
-            var index = answer == null ? Math.Min(0, items.Count - 1) : items.IndexOf(answer);
+            var index = answer == null ? -1 : items.IndexOf(answer);
             Print($"picker: {picker.Title} [{string.Join("|", items)}] -> {(index < 0 ? "cancel" : items[index])}");
             if (index >= 0)
                 picker.SelectedIndex = index;

@@ -85,13 +85,13 @@ namespace Caltevia.Manager.Mobile.Host
                 {
                     Entry e => $"entry \"{e.Text}\" ({e.Placeholder})",
                     Editor e => $"editor \"{e.Text}\" ({e.Placeholder})",
-                    Button b => $"button \"{b.Text}\"" + (string.IsNullOrEmpty(b.Text) ? $" ({File(b.ImageSource)})" : ""),
-                    ImageButton b => $"image button \"{File(b.Source)}\"",
-                    Image i => $"image \"{File(i.Source)}\"",
+                    Button b => $"button \"{b.Text}\" {Quoted(File(b.ImageSource))}",
+                    ImageButton b => $"image button {Quoted(File(b.Source))}",
+                    Image i => $"image {Quoted(File(i.Source))}",
                     Label l when l.FormattedText == null => $"label \"{l.Text}\"",
                     Span s => $"span \"{s.Text}\"",
                     TextCell c => $"row \"{c.Text}\" ({c.Detail})",
-                    ToolbarItem t => $"toolbar \"{t.Text}\" ({File(t.IconImageSource)})",
+                    ToolbarItem t => $"toolbar \"{t.Text}\" {Quoted(File(t.IconImageSource))}",
                     Picker p => $"picker \"{p.Title}\" = \"{Selected(p)}\"",
                     Xamarin.Forms.CheckBox c => $"check box {(c.IsChecked ? "[x]" : "[ ]")}",
                     Switch s => $"switch {(s.IsToggled ? "on" : "off")}",
@@ -100,7 +100,7 @@ namespace Caltevia.Manager.Mobile.Host
                 };
                 var id = (view as Element)?.AutomationId;
                 if (text != null || !string.IsNullOrEmpty(id))
-                    forms.Print($"  [{id}] {text ?? view.GetType().Name}" + (Enabled(view) ? "" : " (disabled)"));
+                    forms.Print($"  [{id}] {text?.TrimEnd() ?? view.GetType().Name}" + (Enabled(view) ? "" : " (disabled)"));
             }
         }
 
@@ -116,7 +116,20 @@ namespace Caltevia.Manager.Mobile.Host
         private static bool Enabled(Element element) =>
             element == null || ((element as VisualElement)?.IsEnabled != false && (element as MenuItem)?.IsEnabled != false && Enabled(element.Parent));
 
-        private static string File(ImageSource source) => (source as FileImageSource)?.File;
+        private static string Quoted(string text) => string.IsNullOrEmpty(text) ? "" : $"\"{text}\"";
+
+        private static string File(ImageSource source) => source switch
+        {
+            FileImageSource file => file.File,
+            // An embedded image (ImageSource.FromResource) keeps its resource name only in the
+            // delegates that open it: "A.B.Images.name.png" shows as "name.png".
+            StreamImageSource stream => string.Join(".", Captured(stream.Stream, 3)?.Split('.').TakeLast(2) ?? new string[0]),
+            _ => null
+        };
+
+        private static string Captured(Delegate opener, int depth) => opener?.Target == null || depth == 0 ? null :
+            opener.Target.GetType().GetFields().Select(f => f.GetValue(opener.Target))
+                .Select(v => v as string ?? Captured(v as Delegate, depth - 1)).FirstOrDefault(v => v != null);
 
         private static string Selected(Picker picker) => picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : null;
 
