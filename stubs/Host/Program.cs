@@ -1,7 +1,8 @@
 // The host program: runs the app as the Android head would, printing each page that comes to the
-// top, each alert and each toast. Each line read from standard input is a touch (`show`, `tap ID`,
-// `type ID TEXT`; see UserInput) or else the answer to the next alert, action sheet or prompt; the
-// run ends when standard input ends.
+// top, each alert and each toast. Each line read from standard input is a touch, a key or a push
+// (`show`, `tap NAME`, `type NAME TEXT`, `back`, `pull`, `scroll`, `push JSON`; see UserInput) or
+// else the answer to the next alert, action sheet, picker list or prompt; the run ends when
+// standard input ends.
 using System;
 using System.IO;
 

@@ -1,5 +1,5 @@
 // Stands in for the phone's screen and touch: a person drives the headless app with lines of text,
-// naming views by their AutomationId or, where a view has none, by what it shows (`show` lists them).
+// naming views by their AutomationId or by what they show (`show` lists them).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -183,9 +183,10 @@ namespace Caltevia.Manager.Mobile.Host
 
         /// <summary>
         /// A touch as the platform delivers it: a wrapping view passes it to its content, an
-        /// input-transparent one to the view it lies on; a disabled view takes it and does nothing; a button clicks, a picker opens, a check box or
-        /// switch toggles, a pin clicks its info window; else the nearest tap gesture, the app's
-        /// check box or list row on the view or around it takes it.
+        /// input-transparent one to the view it lies on; a disabled view takes it and does nothing;
+        /// a button clicks, a picker opens, a check box or switch toggles, a pin clicks its info
+        /// window; else the nearest tap gesture, the app's check box or list row on the view or
+        /// around it takes it.
         /// </summary>
         private void Tap(object view)
         {
