@@ -91,31 +91,42 @@ namespace Caltevia.Manager.Mobile.Host
         {
             if (element is Page page && followed.Add(page))
                 page.DescendantAdded += (s, e) => FollowPickers(e.Element);
-            if (element is Picker picker && followed.Add(picker))
-                picker.FocusChangeRequested += (s, e) =>
+            if ((element is Picker || element is DatePicker) && followed.Add(element))
+                ((VisualElement)element).FocusChangeRequested += (s, e) =>
                 {
                     e.Result = e.Focus;
                     if (e.Focus)
-                        Loop.Post(() => Pick(picker));
+                        Loop.Post(() => Pick((VisualElement)element));
                 };
             foreach (var child in ((IElementController)element).LogicalChildren)
                 FollowPickers(child);
         }
 
         /// <summary>
-        /// A focused picker's list, as the platform's dialog shows it while the picker has focus:
-        /// the next answer picks the item of that text; none queued, or another, cancels.
+        /// A focused picker's list (or a date picker's calendar), as the platform's dialog shows it
+        /// while the picker has focus: the next answer picks the item of that text (or that date);
+        /// none queued, or another, cancels.
         /// </summary>
-        private void Pick(Picker picker)
+        private void Pick(VisualElement view)
         {
-            var controller = (IVisualElementController)picker;
+            var controller = (IVisualElementController)view;
             controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-            var items = picker.Items.ToList();
             var answer = NextAnswer();
-            var index = answer == null ? -1 : items.IndexOf(answer);
-            Print($"picker: {picker.Title} [{string.Join("|", items)}] -> {(index < 0 ? "cancel" : items[index])}");
-            if (index >= 0)
-                picker.SelectedIndex = index;
+            if (view is DatePicker date)
+            {
+                var picked = DateTime.TryParse(answer, out var day);
+                Print($"date picker: {date.Date:d} -> {(picked ? day.ToString("d") : "cancel")}");
+                if (picked)
+                    date.Date = day;
+            }
+            else if (view is Picker picker)
+            {
+                var items = picker.Items.ToList();
+                var index = answer == null ? -1 : items.IndexOf(answer);
+                Print($"picker: {picker.Title} [{string.Join("|", items)}] -> {(index < 0 ? "cancel" : items[index])}");
+                if (index >= 0)
+                    picker.SelectedIndex = index;
+            }
             controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 

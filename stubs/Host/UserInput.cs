@@ -93,6 +93,7 @@ namespace Caltevia.Manager.Mobile.Host
                     TextCell c => $"row \"{c.Text}\" ({c.Detail})",
                     ToolbarItem t => $"toolbar \"{t.Text}\" {Quoted(File(t.IconImageSource))}",
                     Picker p => $"picker \"{p.Title}\" = \"{Selected(p)}\"",
+                    DatePicker d => $"date picker \"{d.Date:d}\"",
                     Xamarin.Forms.CheckBox c => $"check box {(c.IsChecked ? "[x]" : "[ ]")}",
                     Switch s => $"switch {(s.IsToggled ? "on" : "off")}",
                     MapPin p => $"pin \"{p.Pin.Label}\" ({p.Pin.Address}) {p.Pin.Position.Latitude}, {p.Pin.Position.Longitude}",
@@ -143,6 +144,7 @@ namespace Caltevia.Manager.Mobile.Host
             ImageButton _ => "image button",
             Image _ => "image",
             Picker _ => "picker",
+            DatePicker _ => "date picker",
             Xamarin.Forms.CheckBox _ => "check box",
             Switch _ => "switch",
             Entry _ => "entry",
@@ -209,7 +211,7 @@ namespace Caltevia.Manager.Mobile.Host
                 case MenuItem item:
                     ((IMenuItemController)item).Activate();
                     return;
-                case Picker picker:
+                case VisualElement picker when picker is Picker || picker is DatePicker:
                     picker.Focus();
                     return;
                 case Xamarin.Forms.CheckBox box:
@@ -227,7 +229,7 @@ namespace Caltevia.Manager.Mobile.Host
                 var tap = (e as IGestureRecognizers)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                 if (tap != null)
                 {
-                    tap.SendTapped(e as View ?? FindView(e));
+                    tap.SendTapped(FindView(e));
                     return;
                 }
                 if (e is AppCheckBox checkBox)
