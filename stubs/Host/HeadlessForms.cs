@@ -84,6 +84,52 @@ namespace Caltevia.Manager.Mobile.Host
             return result;
         }
 
+        /// <summary>
+        /// Pickers on the page and those added to it later open their list when focused.
+        /// </summary>
+        private void FollowPickers(Element element)
+        {
+            if (element is Page page && followed.Add(page))
+                page.DescendantAdded += (s, e) => FollowPickers(e.Element);
+            if ((element is Picker || element is DatePicker) && followed.Add(element))
+                ((VisualElement)element).FocusChangeRequested += (s, e) =>
+                {
+                    e.Result = e.Focus;
+                    if (e.Focus)
+                        Loop.Post(() => Pick((VisualElement)element));
+                };
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                FollowPickers(child);
+        }
+
+        /// <summary>
+        /// A focused picker's list (or a date picker's calendar), as the platform's dialog shows it
+        /// while the picker has focus: the next answer picks the item of that text (or that date);
+        /// none queued, or another, cancels.
+        /// </summary>
+        private void Pick(VisualElement view)
+        {
+            var controller = (IVisualElementController)view;
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            var answer = NextAnswer();
+            if (view is DatePicker date)
+            {
+                var picked = DateTime.TryParse(answer, out var day);
+                Print($"date picker: {date.Date:d} -> {(picked ? day.ToString("d") : "cancel")}");
+                if (picked)
+                    date.Date = day;
+            }
+            else if (view is Picker picker)
+            {
+                var items = picker.Items.ToList();
+                var index = answer == null ? -1 : items.IndexOf(answer);
+                Print($"picker: {picker.Title} [{string.Join("|", items)}] -> {(index < 0 ? "cancel" : items[index])}");
+                if (index >= 0)
+                    picker.SelectedIndex = index;
+            }
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+        }
+
         private string AnswerPrompt(PromptArguments a)
         {
             var result = NextAnswer();
@@ -119,6 +165,8 @@ namespace Caltevia.Manager.Mobile.Host
                 return;
             foreach (var page in chain)
                 page.IsPlatformEnabled = true;
+            if (top != null)
+                FollowPickers(top);
             var previous = TopPage;
             TopPage = top;
             if (top != null)
