@@ -19,7 +19,8 @@ namespace Caltevia.Manager.Mobile.Host
     /// <summary>
     /// Stands in for Xamarin.Forms' Android platform: runs Forms without renderers on a MainLoop,
     /// keeps Application.Properties in a file, marks shown pages platform-enabled and sends them
-    /// Appearing/Disappearing, and answers alerts, action sheets and prompts from a queue.
+    /// Appearing/Disappearing, and answers alerts, action sheets, prompts and focused pickers from
+    /// a queue.
     /// </summary>
     public class HeadlessForms : IPlatformServices
     {
@@ -27,7 +28,7 @@ namespace Caltevia.Manager.Mobile.Host
         public TextWriter Output { get; }
         public string DataFolder { get; }
 
-        /// <summary>Answers for the next alerts, action sheets and prompts, in order.</summary>
+        /// <summary>Answers for the next alerts, action sheets, prompts and pickers, in order.</summary>
         public ConcurrentQueue<string> Answers { get; } = new ConcurrentQueue<string>();
 
         /// <summary>The page on top after the last change.</summary>
