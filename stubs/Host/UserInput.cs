@@ -27,7 +27,7 @@ namespace Caltevia.Manager.Mobile.Host
 
         /// <summary>
         /// `show`, `tap NAME`, `type NAME TEXT`, `back`, `pull [NAME]`, `scroll [NAME]` or
-        /// `push JSON`; false for any other line, which is then an answer to the next alert.
+        /// `push JSON`, `network ACCESS`; false for any other line, which is then an answer to the next alert.
         /// A NAME is an AutomationId or a shown text ("quoted" where `type` needs it), with `#n`
         /// for the n-th shown view of that name.
         /// </summary>
@@ -61,6 +61,10 @@ namespace Caltevia.Manager.Mobile.Host
                     break;
                 case "push" when rest != "":
                     action = () => Push(rest);
+                    break;
+                case "network" when Enum.TryParse(rest, true, out Xamarin.Essentials.NetworkAccess access):
+                    // The phone's network comes or goes (the device stand-in's own call).
+                    action = () => typeof(Xamarin.Essentials.Connectivity).GetMethod("SetNetworkAccess").Invoke(null, new object[] { access });
                     break;
                 default:
                     return false;
