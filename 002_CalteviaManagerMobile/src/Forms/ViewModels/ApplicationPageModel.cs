@@ -163,9 +163,9 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 
 					ShowToast(forceFailedResourceKey);
 
-					// This retry runs with forceRefresh false, so a second failure reaches the
-					// logging branch instead of recursing again.
-					return await GetData(generator, forceFailedResourceKey, getFailedResourceKey, false, cancellationToken).ConfigureAwait(false);
+					// This retry's generator never forces, so stale data is returned as the cache holds it
+					// and a failure reaches the logging branch.
+					return await GetData((_, ct) => generator(false, ct), forceFailedResourceKey, getFailedResourceKey, false, cancellationToken).ConfigureAwait(false);
 				}
                 else
                 {
