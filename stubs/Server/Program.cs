@@ -498,12 +498,6 @@ namespace StubServer
             }
             Get("objects/{co:long}/maintenance-tasks/summary", MtSummary);
             Get("portfolios/{p:long}/maintenance-tasks/summary", MtSummary);
-            void MtSettle(MtRec t)
-            {
-                var done = t.Rm.Jobs.All(j => j.ServiceDone);
-                if (done && t.Phase != MaintenanceTaskPhaseRm.Finished) (t.Phase, t.Rm.Task.DoneDate) = (MaintenanceTaskPhaseRm.Finished, DateTime.UtcNow);
-                if (!done && t.Phase == MaintenanceTaskPhaseRm.Finished) (t.Phase, t.Rm.Task.DoneDate) = (MaintenanceTaskPhaseRm.InProgress, null);
-            }
             Put("maintenance-tasks/{id:long}/phase", c =>
             {
                 var t = s.Mt(c.Customer, c.Id());
@@ -516,14 +510,12 @@ namespace StubServer
                 {
                     case MaintenanceTaskPhaseRm.InProgress:
                         if (t.Phase == MaintenanceTaskPhaseRm.InProgress) throw AlreadyIn("Maintenance task", t.Rm.Task.Id, t.Phase);
-                        jobs.ForEach(j => { j.StartDate ??= now; j.ServiceDone = false; j.DoneDate = null; });
                         (t.Phase, t.Rm.Task.StartDate, t.Rm.Task.DoneDate) = (MaintenanceTaskPhaseRm.InProgress, t.Rm.Task.StartDate ?? now, null);
                         break;
                     case MaintenanceTaskPhaseRm.Finished:
-                        if (jobs.All(j => j.ServiceDone)) throw AlreadyIn("Maintenance task", t.Rm.Task.Id, MaintenanceTaskPhaseRm.Finished);
+                        if (t.Phase == MaintenanceTaskPhaseRm.Finished) throw AlreadyIn("Maintenance task", t.Rm.Task.Id, t.Phase);
                         jobs.ForEach(j => { j.StartDate ??= now; j.ServiceDone = true; j.DoneDate = now; });
-                        if (t.Phase == MaintenanceTaskPhaseRm.New) t.Phase = MaintenanceTaskPhaseRm.InProgress;
-                        MtSettle(t);
+                        (t.Phase, t.Rm.Task.StartDate, t.Rm.Task.DoneDate) = (MaintenanceTaskPhaseRm.Finished, t.Rm.Task.StartDate ?? now, now);
                         break;
                     default: throw Bad($"Phase {m.Phase} can't be set");
                 }
@@ -538,8 +530,6 @@ namespace StubServer
                 if (job.ServiceDone == done) throw AlreadyIn("Maintenance job", id, done ? MaintenanceJobPhaseRm.Finished : MaintenanceJobPhaseRm.New);
                 (job.ServiceDone, job.DoneDate) = (done, done ? DateTime.UtcNow : null);
                 job.StartDate ??= DateTime.UtcNow;
-                if (t.Phase == MaintenanceTaskPhaseRm.New) t.Phase = MaintenanceTaskPhaseRm.InProgress;
-                MtSettle(t);
                 return null;
             });
 

@@ -185,12 +185,15 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => page.HasTaskItems);
             Assert.Equal(new[] { "Warehouse B" }, page.TaskItems.Select(i => i.Name));
 
-            Run(() => page.OpenCheckJobsMenu.Execute(null)); // the sheet's first choice: start
-            Until(() => page.Task.Status == TaskStatus.InProgress && !page.IsBusy);
+            // Marking jobs leaves the task New: it starts afterwards, and with every job done it still finishes.
             Run(() => page.TaskItems[0].SetDone.Execute(null));
-            Until(() => page.AllFinished);
+            Until(() => page.AllFinished && !page.IsBusy);
             Run(() => page.TaskItems[0].SetDone.Execute(null));
             Until(() => !page.TaskItems[0].Finished && !page.IsBusy);
+            Run(() => page.TaskItems[0].SetDone.Execute(null));
+            Until(() => page.AllFinished && !page.IsBusy);
+            Run(() => page.OpenCheckJobsMenu.Execute(null)); // the sheet's first choice: start
+            Until(() => page.Task.Status == TaskStatus.InProgress && !page.IsBusy);
             head.Forms.Answers.Enqueue(head.App.Translations.GetText("MaintenanceTaskPage_ChangeStatus_MarkAsReady"));
             Run(() => page.OpenCheckJobsMenu.Execute(null));
             Until(() => page.Task.Status == TaskStatus.Finished && page.AllFinished);

@@ -96,15 +96,15 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceTask
         }
 
         /// <summary>
-        /// A new task can be started, and a task with objects not yet done finished, which marks
-        /// every object done.
+        /// A new task can be started or finished, a started one finished; finishing marks every
+        /// object done.
         /// </summary>
         public Command OpenCheckJobsMenu => new GMAsyncCommand(async () =>
         {
             var start = R("MaintenanceTaskPage_ChangeStatus_MarkAsInProgress");
             var ready = R("MaintenanceTaskPage_ChangeStatus_MarkAsReady");
-            var choices = new[] { Task.Status == TaskStatus.New ? start : null, AllFinished ? null : ready }.Where(c => c != null).ToArray();
-            var choice = choices.Any() ? await CoreMethods.DisplayActionSheet(R("MaintenanceTaskPage_TaskStatus"), R("MaintenanceTaskPage_ChangeStatus_Cancel"), null, choices) : null;
+            var choice = await CoreMethods.DisplayActionSheet(R("MaintenanceTaskPage_TaskStatus"), R("MaintenanceTaskPage_ChangeStatus_Cancel"), null,
+                Task.Status == TaskStatus.New ? new[] { start, ready } : new[] { ready });
             if (choice != start && choice != ready)
                 return;
 
