@@ -283,12 +283,25 @@ namespace Caltevia.Manager.Mobile.Tests
         [Fact]
         public void AReadingSavedOfflineShowsAtOnce_AndReachesTheServerWhenTheNetworkIsBack()
         {
-            var energy = Energy();
-            var night = energy.Meters.Single(m => m.Name == "Electricity, night");
+            Energy();
+            Tab("tabTasks");
+            Back();
+            var home = Top<FavoritePortfoliosPage, FavoritePortfoliosPageModel>();
+            Visit(home, "Harbour Centre"); // its tasks call caches Office A's as stale
+            CodedObjectEnergyPageModel energy;
+            EnergyMeterVM night;
             try
             {
                 Network(NetworkAccess.None);
                 Until(() => !head.App.ConnectionStatus.IsOnline);
+                // Offline, the failed refresh of the stale tasks falls back to the cache once.
+                Run(() => Object(home, "Office A").Tapped());
+                var tasks = Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+                Until(() => tasks.LoadingComplete && tasks.Tasks.Count > 0);
+                Tab("tabEnergy");
+                energy = Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>();
+                Until(() => energy.Meters.Count == 3);
+                night = energy.Meters.Single(m => m.Name == "Electricity, night");
                 Save(night, "7100");
                 Until(() => night.LastReading == 7100 && !night.IsAddingNew);
             }
