@@ -153,6 +153,7 @@ namespace Caltevia.Manager.Mobile.Host
             Switch _ => "switch",
             Entry _ => "entry",
             Editor _ => "editor",
+            SearchBar _ => "search bar",
             _ => null
         };
 
