@@ -514,8 +514,10 @@ namespace StubServer
                         break;
                     case MaintenanceTaskPhaseRm.Finished:
                         if (t.Phase == MaintenanceTaskPhaseRm.Finished) throw AlreadyIn("Maintenance task", t.Rm.Task.Id, t.Phase);
+                        // The jobs on the objects sent are done; the task is finished once all its jobs are.
                         jobs.ForEach(j => { j.StartDate ??= now; j.ServiceDone = true; j.DoneDate = now; });
-                        (t.Phase, t.Rm.Task.StartDate, t.Rm.Task.DoneDate) = (MaintenanceTaskPhaseRm.Finished, t.Rm.Task.StartDate ?? now, now);
+                        var all = t.Rm.Jobs.All(j => j.ServiceDone);
+                        (t.Phase, t.Rm.Task.StartDate, t.Rm.Task.DoneDate) = (all ? MaintenanceTaskPhaseRm.Finished : MaintenanceTaskPhaseRm.InProgress, t.Rm.Task.StartDate ?? now, all ? now : null);
                         break;
                     default: throw Bad($"Phase {m.Phase} can't be set");
                 }
@@ -698,12 +700,14 @@ namespace StubServer
 
             // Long-term planning
             Get("actions/settings", c => s.Customer(c.Customer).ActionSettings);
-            static bool Due(ApproverRec x) => x.Answer is ApprovingAnswerTypeRm.New or ApprovingAnswerTypeRm.NotAnswered;
+            static bool Open(ApproverRec x) => x.Answer is ApprovingAnswerTypeRm.New or ApprovingAnswerTypeRm.NotAnswered;
+            // An approver's answer is due only once no advocator's answer is; until then she waits.
+            static bool Due(ActionRec a, ApproverRec x) => Open(x) && (x.Role != ApprovalRoleRm.Approver || !a.Approvers.Any(y => y.Role == ApprovalRoleRm.Advocator && Open(y)));
             // WaitingForResponse is the asking user's own: true while that user's answer is due.
             ActionDetailsRm ActionOut(ActionRec a, Call c)
             {
                 a.Rm.Object = s.NameRm(a.ObjectId);
-                if (a.Rm.ApprovingProcess != null) a.Rm.ApprovingProcess.WaitingForResponse = a.Approvers.Any(x => x.UserGuid == c.User.UserGuid && Due(x));
+                if (a.Rm.ApprovingProcess != null) a.Rm.ApprovingProcess.WaitingForResponse = a.Approvers.Any(x => x.UserGuid == c.User.UserGuid && Due(a, x));
                 return a.Rm;
             }
             Get("objects/{co:long}/actions", c =>
@@ -721,12 +725,11 @@ namespace StubServer
             {
                 var a = s.Action(c.Customer, c.Id());
                 var mine = a.Approvers.FirstOrDefault(x => x.UserGuid == c.User.UserGuid);
-                var pending = mine?.Answer is ApprovingAnswerTypeRm.New or ApprovingAnswerTypeRm.NotAnswered;
                 return new ApprovingStatusRm
                 {
                     Id = a.Rm.ApprovingProcess?.Id ?? 0, CurrentRole = mine?.Role ?? ApprovalRoleRm.Creator,
-                    ExcpectedAction = mine == null ? (a.Approvers.Any(Due) ? ApprovingRoleActionRm.Waiting : ApprovingRoleActionRm.Nothing)
-                        : pending ? ApprovingRoleActionRm.UserActionNeeded : ApprovingRoleActionRm.Complete
+                    ExcpectedAction = mine == null ? (a.Approvers.Any(Open) ? ApprovingRoleActionRm.Waiting : ApprovingRoleActionRm.Nothing)
+                        : Due(a, mine) ? ApprovingRoleActionRm.UserActionNeeded : Open(mine) ? ApprovingRoleActionRm.Waiting : ApprovingRoleActionRm.Complete
                 };
             });
             object CostSummary(Call c)

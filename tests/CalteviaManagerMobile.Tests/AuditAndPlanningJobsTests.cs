@@ -251,13 +251,21 @@ namespace Caltevia.Manager.Mobile.Tests
         [Fact]
         public void TheAdvocatorRecommendsFromOwnTasksThenTheApproverApprovesFromTheLtpTab()
         {
+            // anna, the approver, waits while the advocator hasn't answered.
+            var action = FromLtpTab();
+            Until(() => action.Executors.Count > 0 && action.Documents.Count == 1 && !action.IsBusy);
+            Assert.False(action.CanApprove);
+            Assert.Contains(action.Executors, e => e.IsNextPhase);
+
+            BlobCache.Secure.InvalidateAll().Wait();
+            BlobCache.LocalMachine.InvalidateAll().Wait();
             var home = SignedIn("ben", "ben-pass");
             Run(() => home.NavigateToOwnTasks.Execute(null));
             var own = Top<OwnTasksPage, OwnTasksPageModel>();
             CodedObjectTaskVM task = null;
             Until(() => (task = head.Forms.Loop.Invoke(() => own.FilteredTasks.FirstOrDefault(t => t.Id == 561))) != null);
             Run(() => task.TaskTappedCommand.Execute(null));
-            var action = Pushed<LongTermPlanningActionPageModel>(own);
+            action = Pushed<LongTermPlanningActionPageModel>(own);
             Until(() => action.CanRecommend);
 
             Answer(action, action.Recommend, "Recommend", "Roof leaks already");
@@ -267,16 +275,21 @@ namespace Caltevia.Manager.Mobile.Tests
             // anna, signed in anew, approves from the object's LTP tab.
             BlobCache.Secure.InvalidateAll().Wait();
             BlobCache.LocalMachine.InvalidateAll().Wait();
-            var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
-            Until(() => ltp.ProjectsAndActions.Any(a => a.Id == 561));
-            Run(() => ltp.ProjectsAndActions.Single(a => a.Id == 561).Tapped());
-            action = Pushed<LongTermPlanningActionPageModel>(ltp);
+            action = FromLtpTab();
             Until(() => action.CanApprove && action.Documents.Count == 1);
             Assert.Contains("Roof renewal", action.Title);
 
             Answer(action, action.Approve, "Approve", "Within budget");
             var anna = Participant(ActionParticipantRole.Approver);
             Assert.Equal((ActionAnswerType.Approved, "Within budget"), (anna.Answer, anna.Reason));
+        }
+
+        LongTermPlanningActionPageModel FromLtpTab()
+        {
+            var ltp = OnTab<CodedObjectLTPPage, CodedObjectLTPPageModel>("PageNames_LTP");
+            Until(() => ltp.ProjectsAndActions.Any(a => a.Id == 561));
+            Run(() => ltp.ProjectsAndActions.Single(a => a.Id == 561).Tapped());
+            return Pushed<LongTermPlanningActionPageModel>(ltp);
         }
 
         // The answer through the comment popup, then the page reloaded with nothing more asked.

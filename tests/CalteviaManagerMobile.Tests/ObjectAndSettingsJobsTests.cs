@@ -447,7 +447,27 @@ namespace Caltevia.Manager.Mobile.Tests
         {
             var home = SignedInAt(own.App.Urls.First());
             Until(() => FreshIOC.Container.Resolve<ICurrentUserProvider>().UserId != null);
+            Run(() => Object(home, "Harbour Centre").Tapped());
+            Tab("tabGraphs");
+            Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
+            Back();
             var sent = own.UsageLogs.Count;
+            // Offline, opening an object on its graphs queues its selection and its page visit at one moment.
+            try
+            {
+                Network(NetworkAccess.None);
+                Until(() => !head.App.ConnectionStatus.IsOnline);
+                Run(() => Object(home, "Office A").Tapped());
+                Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
+                Tab("tabTasks");
+                Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+                Back();
+            }
+            finally
+            {
+                Network(NetworkAccess.Internet);
+            }
+            Until(() => !FreshIOC.Container.Resolve<LocalRepository>().HasDelayedOnlineActionsQueued().Result);
             for (var i = 0; i < 6 && own.UsageLogs.Count == sent; i++)
                 Visit(home, "Harbour Centre");
             // Sent in batches of ten, with the user and the page that was opened.
@@ -456,6 +476,9 @@ namespace Caltevia.Manager.Mobile.Tests
             Assert.Equal(10, batch.Count);
             Assert.Contains(batch, e => (string)e["UserGUID"] == "a0000000-0000-4000-8000-00000000000a"
                 && ((string)e["Data"]).Contains("\"Name\":\"Harbour Centre\"") && ((string)e["Data"]).Contains("CodedObjectTasksPage"));
+            var offline = batch.Select(e => (string)e["Data"]).Where(d => d.Contains("\"Name\":\"Office A\"")).ToList();
+            Assert.Contains(offline, d => d.Contains("Filter") && d.Contains("CodedObjectGraphPage")); // the page visit
+            Assert.Contains(offline, d => !d.Contains("Filter") && !d.Contains("CustomerName")); // the selection
         }
     }
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using Akavache;
 using Caltevia.Manager.Mobile.Features.ImageViewer;
+using Caltevia.Manager.Mobile.Forms.Controls.GenericClassification;
 using Caltevia.Manager.Mobile.Forms.Features.CodedObject;
 using Caltevia.Manager.Mobile.Forms.Features.MaintenanceTask;
 using Caltevia.Manager.Mobile.Forms.Features.ObjectSelection;
@@ -35,9 +37,11 @@ namespace Caltevia.Manager.Mobile.Tests
 
         void Shows<T>() where T : Page => head.Forms.WaitForPage<T>(Wait);
 
-        CodedObjectTasksPageModel Tasks(string objectName = "Harbour Centre")
+        CodedObjectTasksPageModel Tasks(string objectName = "Harbour Centre") => Tasks(SignedIn(), objectName);
+
+        CodedObjectTasksPageModel Tasks(FavoritePortfoliosPageModel home, string objectName)
         {
-            var item = SignedIn().Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => o.Children.Append(o))).First(o => o.Name == objectName);
+            var item = home.Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => o.Children.Append(o))).First(o => o.Name == objectName);
             Run(() => item.Tapped());
             var tasks = Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
             Until(() => tasks.Tasks.Count > 0);
@@ -133,29 +137,37 @@ namespace Caltevia.Manager.Mobile.Tests
         }
 
         [Fact]
-        public void AMaintenanceNoteCreatedWithAClassificationShowsInTheObjectsTasks()
+        public void MaintenanceNotesCreatedWithAClassificationShowInTheObjectsTasks()
         {
             var tasks = Tasks();
-            head.Forms.Answers.Enqueue(head.App.Translations.GetText("CreateNewMenu_MaintenanceNote"));
-            Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
-            var create = Top<Note.CreatePage, Note.CreatePageModel>();
-            Until(() => create.SettingsAvailable && create.ServiceAreas.Count == 2);
-            Run(() =>
+            // The second note's settings come from the cache.
+            foreach (var description in new[] { "Broken window in the stairwell", "Door closer leaks oil" })
             {
-                // What the single-selection field does when its option is picked.
-                var cause = create.SelectedClassifications.ClassificationFields.Single(f => f.Name == "Cause");
-                cause.BooleanValue = cause.Children[1].BooleanValue = true;
-                create.Description = "Broken window in the stairwell";
-                create.SelectedServiceArea = create.ServiceAreas[0];
-                create.Save.Execute(null);
-            });
+                head.Forms.Answers.Enqueue(head.App.Translations.GetText("CreateNewMenu_MaintenanceNote"));
+                Run(() => tasks.ShowCreateActions.Execute(tasks.CodedObject));
+                var create = Top<Note.CreatePage, Note.CreatePageModel>();
+                Until(() => create.SettingsAvailable && create.ServiceAreas.Count == 2);
+                // The Cause field the page shows, picked as its picker does.
+                SingleSelection field = null;
+                Until(() => (field = head.Forms.Loop.Invoke(() => Within(head.Forms.TopPage).OfType<SingleSelection>().FirstOrDefault())) != null);
+                var cause = (SingleSelectionPageModel)field.BindingContext;
+                Run(() =>
+                {
+                    cause.SelectedClassification = cause.AvailableClassifications.Single(c => c.Name == "Damage");
+                    create.Description = description;
+                    create.SelectedServiceArea = create.ServiceAreas[0];
+                    create.Save.Execute(null);
+                });
 
-            Shows<CodedObjectTasksPage>();
-            var made = Listed(tasks, "Broken window in the stairwell");
-            Assert.Equal((TaskType.MaintenanceNote, "Plumbing"), (made.Type, made.ServiceArea));
-            var held = Api.GetMaintenanceNote(made.Id, Harbour).Result;
-            Assert.Equal(("Cause", "Damage"), (held.Classifications.Single().DisplayName, held.Classifications.Single().DisplayValue));
+                Shows<CodedObjectTasksPage>();
+                var made = Listed(tasks, description);
+                Assert.Equal((TaskType.MaintenanceNote, "Plumbing"), (made.Type, made.ServiceArea));
+                var held = Api.GetMaintenanceNote(made.Id, Harbour).Result;
+                Assert.Equal(("Cause", "Damage"), (held.Classifications.Single().DisplayName, held.Classifications.Single().DisplayValue));
+            }
         }
+
+        static IEnumerable<Element> Within(Element element) => ((IElementController)element).LogicalChildren.SelectMany(Within).Prepend(element);
 
         [Fact]
         public void FinishingAMaintenanceNoteWithACommentClosesIt()
@@ -196,8 +208,21 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => page.Task.Status == TaskStatus.InProgress && !page.IsBusy);
             head.Forms.Answers.Enqueue(head.App.Translations.GetText("MaintenanceTaskPage_ChangeStatus_MarkAsReady"));
             Run(() => page.OpenCheckJobsMenu.Execute(null));
+            Until(() => Api.GetMaintenanceTask(553, Harbour, 103).Result.Objects.Single().Finished && !page.IsBusy);
+
+            // Office A's job is still open, so the task stays in progress and is finished from Office A.
+            Run(() => head.Forms.TopPage.Navigation.PopAsync());
+            Shows<CodedObjectTasksPage>();
+            Run(() => head.Forms.TopPage.Navigation.PopAsync());
+            var home = Top<FavoritePortfoliosPage, FavoritePortfoliosPageModel>();
+            page = Open<MaintenanceTaskPage, MaintenanceTaskPageModel>(Tasks(home, "Office A"), 553);
+            Until(() => page.HasTaskItems && !page.IsBusy);
+            Assert.Equal((TaskStatus.InProgress, "Office A", false), (page.Task.Status, page.TaskItems.Single().Name, page.TaskItems[0].Finished));
+            Run(() => page.TaskItems[0].SetDone.Execute(null));
+            Until(() => page.AllFinished && !page.IsBusy);
+            head.Forms.Answers.Enqueue(head.App.Translations.GetText("MaintenanceTaskPage_ChangeStatus_MarkAsReady"));
+            Run(() => page.OpenCheckJobsMenu.Execute(null));
             Until(() => page.Task.Status == TaskStatus.Finished && page.AllFinished);
-            Assert.True(Api.GetMaintenanceTask(553, Harbour, 103).Result.Objects.Single().Finished);
         }
 
         [Fact]

@@ -32,6 +32,7 @@ namespace Caltevia.Manager.Mobile.Services
         private readonly ILocalization localization;
         private readonly string ActionQueueCacheKey;
         private static readonly SemaphoreSlim offlineUpdatesSemaphore = new SemaphoreSlim(1, 1);
+        private static readonly SemaphoreSlim enqueueSemaphore = new SemaphoreSlim(1, 1);
         private IOfflineOperationListener offlineOperationListener;
 
         public LocalRepository(
@@ -795,14 +796,22 @@ namespace Caltevia.Manager.Mobile.Services
         }
 
         /// <summary>
-        /// Read, enqueue and write are three separate cache steps with no lock, so two enqueues at
-        /// the same moment could both read the same list and one would overwrite the other.
+        /// Read, enqueue and write are three cache steps, so enqueues run one at a time and two at
+        /// the same moment are both kept, in order.
         /// </summary>
         private async Task EnqueueDelayedRepositoryAction(DelayedOnlineAction dra)
         {
-            var queue = await GetCachedDelayedRepositoryActionQueue();
-            queue.Enqueue(dra);
-            await this.UpdateCachedDelayedRepositoryActionQueue(queue);
+            await enqueueSemaphore.WaitAsync();
+            try
+            {
+                var queue = await GetCachedDelayedRepositoryActionQueue();
+                queue.Enqueue(dra);
+                await this.UpdateCachedDelayedRepositoryActionQueue(queue);
+            }
+            finally
+            {
+                enqueueSemaphore.Release();
+            }
         }
 
         private Task UpdateCachedDelayedRepositoryActionQueue(DelayedRepositoryActionQueue draq)

@@ -1,11 +1,12 @@
 // Stand-in for Akavache's blob cache (package not served): in memory, or kept in one JSON file when
 // given a path. Each call does its work at once, subscribed or not, and hands back the outcome as an
-// observable.
+// observable; a read answers after the call returns, as a device's store does.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using System.Reactive;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 
 namespace Akavache
@@ -43,8 +44,8 @@ namespace Akavache
         {
             lock (entries)
                 return TryGet(key, out var entry)
-                    ? Observable.Return(entry.Data)
-                    : Observable.Throw<byte[]>(new KeyNotFoundException($"The given key '{key}' was not present in the cache."));
+                    ? Observable.Return(entry.Data, Scheduler.Default)
+                    : Observable.Throw<byte[]>(new KeyNotFoundException($"The given key '{key}' was not present in the cache."), Scheduler.Default);
         }
 
         public IObservable<DateTimeOffset?> GetCreatedAt(string key)

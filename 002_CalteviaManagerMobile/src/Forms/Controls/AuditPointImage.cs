@@ -1,4 +1,4 @@
-using Caltevia.Manager.Mobile.Model;
+using Caltevia.Manager.Mobile.Forms.Features.Audit;
 using Xamarin.Forms;
 
 namespace Caltevia.Manager.Mobile.Forms.Controls
@@ -8,17 +8,17 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
     /// </summary>
     public class AuditPointImage : Image
     {
-        public static readonly BindableProperty StatusProperty = BindableProperty.Create(nameof(Status), typeof(TaskStatus), typeof(AuditPointImage),
-            TaskStatus.Unknown, propertyChanged: (b, o, n) => ((AuditPointImage)b).Update());
+        public static readonly BindableProperty StatusProperty = BindableProperty.Create(nameof(Status), typeof(AuditPointStatus), typeof(AuditPointImage),
+            AuditPointStatus.New, propertyChanged: (b, o, n) => ((AuditPointImage)b).Update());
 
         public AuditPointImage()
         {
             Update();
         }
 
-        public TaskStatus Status
+        public AuditPointStatus Status
         {
-            get { return (TaskStatus)GetValue(StatusProperty); }
+            get { return (AuditPointStatus)GetValue(StatusProperty); }
             set { SetValue(StatusProperty, value); }
         }
 

@@ -658,6 +658,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls {
 
 			public virtual void Clear() {
 				Items?.Clear();
+				OnPropertyChanged(nameof(ItemCount));
 				CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 			}
 
