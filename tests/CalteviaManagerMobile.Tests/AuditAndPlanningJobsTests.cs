@@ -138,6 +138,10 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => page.Group != null);
             Assert.Equal("1.1 Emergency exits are clear", page.Group.Points.Single().Name);
             Run(() => page.CoreMethods.PopPageModel());
+            // Back on the audit, once it has reloaded as it appears.
+            Until(() => head.Forms.TopPage is AuditPage);
+            head.Forms.WaitUntilIdle(TimeSpan.FromMilliseconds(300));
+            Until(() => !audit.IsBusy);
 
             Say("Yes");
             Run(() => audit.OpenChangeStatusMenu.Execute(null));

@@ -194,10 +194,9 @@ namespace Caltevia.Manager.Mobile.Tests
             var home = SignedIn();
             Run(() => home.NavigateToOwnTasks.Execute(null));
             var own = Top<OwnTasksPage, OwnTasksPageModel>();
-            var held = Api.GetOwnTasks().Result.Tasks;
+            var held = Api.GetOwnTasks().Result.Tasks.Where(t => t.Status == Model.TaskStatus.New).Select(t => t.ProjectId).ToList();
             // The list opens on the new ones.
-            Until(() => own.FilteredTasks.Count > 0);
-            Assert.Equal(held.Where(t => t.Status == Model.TaskStatus.New).Select(t => t.ProjectId), own.FilteredTasks.Select(t => t.Id).OrderBy(i => i));
+            Until(() => head.Forms.Loop.Invoke(() => own.FilteredTasks.Select(t => t.Id).OrderBy(i => i).SequenceEqual(held)));
         }
 
         [Fact]

@@ -41,7 +41,8 @@ namespace Caltevia.Manager.Mobile.Tests
 
         CodedObjectTasksPageModel Tasks(FavoritePortfoliosPageModel home, string objectName)
         {
-            var item = home.Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => o.Children.Append(o))).First(o => o.Name == objectName);
+            CodedObjectVM item = null;
+            Until(() => (item = head.Forms.Loop.Invoke(() => home.Portfolios.Cast<PortfolioVM>().SelectMany(p => p.FacilitiesAndBuildings.SelectMany(o => o.Children.Append(o))).FirstOrDefault(o => o.Name == objectName))) != null);
             Run(() => item.Tapped());
             var tasks = Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
             Until(() => tasks.Tasks.Count > 0);

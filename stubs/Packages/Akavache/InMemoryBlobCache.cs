@@ -1,9 +1,11 @@
 // Stand-in for Akavache's blob cache (package not served): in memory, or kept in one JSON file when
 // given a path. Each call does its work at once, subscribed or not, and hands back the outcome as an
-// observable; a read answers after the call returns, as a device's store does.
+// observable; a read answers after the call returns, as a device's store does: through the caller's
+// main loop where it has one, else on the thread pool.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Newtonsoft.Json;
 using System.Reactive;
 using System.Reactive.Concurrency;
@@ -23,6 +25,8 @@ namespace Akavache
             if (file != null && File.Exists(file))
                 entries = JsonConvert.DeserializeObject<Dictionary<string, (byte[], DateTimeOffset, DateTimeOffset?)>>(File.ReadAllText(file));
         }
+
+        static IScheduler Later => SynchronizationContext.Current is { } loop ? new SynchronizationContextScheduler(loop) : Scheduler.Default;
 
         void Save()
         {
@@ -44,8 +48,8 @@ namespace Akavache
         {
             lock (entries)
                 return TryGet(key, out var entry)
-                    ? Observable.Return(entry.Data, Scheduler.Default)
-                    : Observable.Throw<byte[]>(new KeyNotFoundException($"The given key '{key}' was not present in the cache."), Scheduler.Default);
+                    ? Observable.Return(entry.Data, Later)
+                    : Observable.Throw<byte[]>(new KeyNotFoundException($"The given key '{key}' was not present in the cache."), Later);
         }
 
         public IObservable<DateTimeOffset?> GetCreatedAt(string key)
