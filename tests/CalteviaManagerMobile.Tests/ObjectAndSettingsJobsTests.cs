@@ -452,12 +452,18 @@ namespace Caltevia.Manager.Mobile.Tests
             Back();
             var sent = own.UsageLogs.Count;
             // Offline, opening an object on its graphs queues its selection and its page visit at one moment.
+            var names = new[] { "North Depot", "Office A" };
             try
             {
                 Network(NetworkAccess.None);
                 Until(() => !head.App.ConnectionStatus.IsOnline);
-                Run(() => Object(home, "Office A").Tapped());
-                Top<CodedObjectGraphPage, CodedObjectGraphPageModel>();
+                foreach (var name in names)
+                {
+                    Run(() => Object(home, name).Tapped());
+                    Until(() => head.Forms.TopPage is CodedObjectGraphPage page && ((CodedObjectGraphPageModel)page.BindingContext).CodedObject.Name == name);
+                    if (name == "North Depot")
+                        Back();
+                }
                 Tab("tabTasks");
                 Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
                 Back();
@@ -467,17 +473,22 @@ namespace Caltevia.Manager.Mobile.Tests
                 Network(NetworkAccess.Internet);
             }
             Until(() => !FreshIOC.Container.Resolve<LocalRepository>().HasDelayedOnlineActionsQueued().Result);
-            for (var i = 0; i < 6 && own.UsageLogs.Count == sent; i++)
+            // Sent in batches of ten, with the user and the page that was opened; the queued ones
+            // may fill the first batch.
+            for (var i = 0; i < 24 && own.UsageLogs.Count < sent + 2; i++)
                 Visit(home, "Harbour Centre");
-            // Sent in batches of ten, with the user and the page that was opened.
-            Until(() => own.UsageLogs.Count > sent);
-            var batch = JArray.Parse(own.UsageLogs[sent]);
-            Assert.Equal(10, batch.Count);
+            Until(() => own.UsageLogs.Count >= sent + 2);
+            var batches = own.UsageLogs.Skip(sent).Take(2).Select(JArray.Parse).ToList();
+            Assert.Equal(10, batches[0].Count);
+            var batch = batches.SelectMany(b => b).ToList();
             Assert.Contains(batch, e => (string)e["UserGUID"] == "a0000000-0000-4000-8000-00000000000a"
                 && ((string)e["Data"]).Contains("\"Name\":\"Harbour Centre\"") && ((string)e["Data"]).Contains("CodedObjectTasksPage"));
-            var offline = batch.Select(e => (string)e["Data"]).Where(d => d.Contains("\"Name\":\"Office A\"")).ToList();
-            Assert.Contains(offline, d => d.Contains("Filter") && d.Contains("CodedObjectGraphPage")); // the page visit
-            Assert.Contains(offline, d => !d.Contains("Filter") && !d.Contains("CustomerName")); // the selection
+            foreach (var name in names)
+            {
+                var offline = batch.Select(e => (string)e["Data"]).Where(d => d.Contains($"\"Name\":\"{name}\"")).ToList();
+                Assert.Contains(offline, d => d.Contains("Filter") && d.Contains("CodedObjectGraphPage")); // the page visit
+                Assert.Contains(offline, d => !d.Contains("Filter") && !d.Contains("CustomerName")); // the selection
+            }
         }
     }
 }

@@ -122,7 +122,8 @@ namespace Caltevia.Manager.Mobile.ServerIntegration
         private readonly ILocalization localization;
         private readonly IBackendAddressManager backendAddressManager;
         private readonly PolicyRegistry policies = RestClientPolicyConfiguration.Configure(new PolicyRegistry());
-        private readonly Subject<long> transferRates = new Subject<long>();
+        // Responses arrive on many threads at once; their rates reach listeners one at a time.
+        private readonly ISubject<long> transferRates = Subject.Synchronize(new Subject<long>());
         private readonly Subject<Unit> connectionLost = new Subject<Unit>();
         private ConnectionState connectivity = ConnectionState.Online;
 
