@@ -116,19 +116,19 @@ namespace Caltevia.Manager.Mobile.Cache
 
         /// <summary>
         /// Read-modify-write under _auditSemaphore, so two edits never both start from the same
-        /// stored copy. The wait begins when this method is called, so edits take the lock in call
-        /// order.
+        /// stored copy. The wait begins on subscription and is cancelled on disposal, so edits take
+        /// the lock in subscription order.
         /// </summary>
         public IObservable<AuditData> ModifyAudit(Guid customerId, long auditId, Func<AuditData, IObservable<AuditData>> modification)
         {
             string key = CreateKey(customerId, auditId);
 
-            return _auditSemaphore.WaitAsync()
-                .ToObservable()
+            return Observable.FromAsync(ct => _auditSemaphore.WaitAsync(ct))
                 .Select(unit => Observable.Create<AuditData>(observer =>
                 {
                     // A missing audit ends in KeyNotFoundException, and the lock is still
                     // released.
+                    bool released = false;
                     _cache.GetObject<AuditData>(key)
                         .SelectMany(audit => modification(audit))
                         .SelectMany(audit => _cache.InsertObject(key, audit, _expiresIn).Select(_ => audit))
@@ -137,15 +137,19 @@ namespace Caltevia.Manager.Mobile.Cache
                             {
                                 // The lock is released once the write is done, before listeners
                                 // are told.
-                                _auditSemaphore.Release();
+                                if (!released) { released = true; _auditSemaphore.Release(); }
                                 observer.OnNext(x);
                             },
                             ex =>
                             {
-                                _auditSemaphore.Release();
+                                if (!released) { released = true; _auditSemaphore.Release(); }
                                 observer.OnError(ex);
                             },
-                            () => { observer.OnCompleted(); });
+                            () =>
+                            {
+                                if (!released) { released = true; _auditSemaphore.Release(); }
+                                observer.OnCompleted();
+                            });
 
                     // Unsubscribing does not stop the inner chain, so the write still completes
                     // and frees the lock.
@@ -267,10 +271,10 @@ namespace Caltevia.Manager.Mobile.Cache
         {
             string key = CreateAuditPointPictureKey(customerId, auditPointId, fileId);
 
-            return _auditPointPictureDataSemaphore.WaitAsync()
-                .ToObservable()
+            return Observable.FromAsync(ct => _auditPointPictureDataSemaphore.WaitAsync(ct))
                 .Select(unit => Observable.Create<AuditPointPictureData>(observer =>
                 {
+                    bool released = false;
                     _cache.GetObject<AuditPointPictureData>(key)
                         .Catch<AuditPointPictureData, KeyNotFoundException>(ex =>
                         {
@@ -296,15 +300,19 @@ namespace Caltevia.Manager.Mobile.Cache
                         .Subscribe(
                             x =>
                             {
-                                _auditPointPictureDataSemaphore.Release();
+                                if (!released) { released = true; _auditPointPictureDataSemaphore.Release(); }
                                 observer.OnNext(x);
                             },
                             ex =>
                             {
-                                _auditPointPictureDataSemaphore.Release();
+                                if (!released) { released = true; _auditPointPictureDataSemaphore.Release(); }
                                 observer.OnError(ex);
                             },
-                            () => { observer.OnCompleted(); });
+                            () =>
+                            {
+                                if (!released) { released = true; _auditPointPictureDataSemaphore.Release(); }
+                                observer.OnCompleted();
+                            });
 
                     return Disposable.Empty;
                 }))
@@ -328,8 +336,7 @@ namespace Caltevia.Manager.Mobile.Cache
         {
             string key = CreateAuditCollectionKey(customerId, codedObjectId);
 
-            return _auditCollectionSemaphore.WaitAsync()
-                .ToObservable()
+            return Observable.FromAsync(ct => _auditCollectionSemaphore.WaitAsync(ct))
                 .Select(unit => Observable.Create<AuditCollection>(observer =>
                 {
                     _cache.GetObject<AuditCollection>(key)
