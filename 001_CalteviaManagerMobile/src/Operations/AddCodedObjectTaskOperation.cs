@@ -179,13 +179,17 @@ namespace Caltevia.Manager.Mobile.Operations
 
             public override async Task RollbackOfflineAction (ObjectCache cache)
             {
-                var cacheKey = cache.CreateKeyForCodedObjectTaskList(Model.ObjectId, Model.CustomerId);
+                var listsToUpdate = await Operation.GetTaskListsToUpdate(cache);
                 // If the list is not cached, nothing is removed.
-                var taskList = await cache.GetObjectOrDefault<CodedObjectTaskList>(cacheKey);
-                var originalPlaceholder = taskList?.Tasks.FirstOrDefault(t => t.ProjectId == 0 && t.Process == Operation.taskType);
-                if (originalPlaceholder != null)
+                foreach (var cacheKey in listsToUpdate.Keys)
                 {
-                    taskList.Tasks.Remove(originalPlaceholder);
+                    var taskList = listsToUpdate[cacheKey];
+                    var originalPlaceholder = taskList?.Tasks.FirstOrDefault(t => t.ProjectId == 0 && t.Process == Operation.taskType);
+                    if (originalPlaceholder != null)
+                    {
+                        taskList.Tasks.Remove(originalPlaceholder);
+                        await cache.InsertObject(cacheKey, taskList);
+                    }
                 }
             }
         }
