@@ -137,9 +137,9 @@ namespace Caltevia.Manager.Mobile.Operations.KPP
                     await cache.InsertObject(cacheKey, taskList);
 
 
-                    // AuditId.Value throws if AuditId is null even when AuditPointId is set.
-                    string auditKey = cache.CreateKeyForAuditData(kppModel.AuditId.Value, kppModel.CustomerId);
-                    AuditData audit = await cache.GetObjectOrDefault<AuditData>(auditKey);
+                    // AuditId may be null even when AuditPointId is set; audit data is then left as is.
+                    string auditKey = kppModel.AuditId.HasValue ? cache.CreateKeyForAuditData(kppModel.AuditId.Value, kppModel.CustomerId) : null;
+                    AuditData audit = auditKey == null ? null : await cache.GetObjectOrDefault<AuditData>(auditKey);
                     if (audit != null)
                     {
                         // Every point with this id in every group gets its procedure count raised
