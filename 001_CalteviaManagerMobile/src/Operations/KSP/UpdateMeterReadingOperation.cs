@@ -66,6 +66,8 @@ namespace Caltevia.Manager.Mobile.Operations.KSP
 			}
 
 			var meter = meters.FindMeterByReadingId(ReadingId);
+			if (meter == null)
+				throw new UnableToExecuteOfflineException(new InvalidOperationException("No cached meter holds reading " + ReadingId));
 
 			// The old value, date and author are captured before the cache is changed, because
 			// RollbackOfflineAction restores exactly these three fields.
@@ -166,7 +168,8 @@ namespace Caltevia.Manager.Mobile.Operations.KSP
 				if(energyMeterList != null)
 				{
 					var meter = energyMeterList.FindMeterByReadingId(ReadingId);
-					meter.LastReading = reading;
+					if (meter != null)
+						meter.LastReading = reading;
 
 					await cache.InsertObject(cacheKey, energyMeterList);
 				}
