@@ -44,10 +44,10 @@ namespace Caltevia.Manager.Mobile.Operations
         }
 
         /// <summary>
-        /// async void: callers cannot await this or observe its exceptions, and the write may
-        /// finish after the call returns.
+        /// Applies the change to the cached service request; the returned task completes once the
+        /// write has finished and carries any exception to the caller.
         /// </summary>
-        public static async void UpdateServiceRequest(this ObjectCache cache, long serviceRequestId, long codedObjectId, Guid customerId, Action<ServiceRequest> modification)
+        public static async Task UpdateServiceRequest(this ObjectCache cache, long serviceRequestId, long codedObjectId, Guid customerId, Action<ServiceRequest> modification)
         {
             var cacheKey = cache.CreateKeyForServiceRequest(codedObjectId, customerId, serviceRequestId);
 

@@ -80,9 +80,7 @@ namespace Caltevia.Manager.Mobile.Operations.PPP
 
             var serviceArea = settings.ServiceAreas.FirstOrDefault(sa => sa.Id == serviceAreaId);
 
-            // This call is not awaited, so the task-list update below may run before the request
-            // change is written.
-            cache.UpdateServiceRequest(id, codedObjectId, customerId, t =>
+            await cache.UpdateServiceRequest(id, codedObjectId, customerId, t =>
             {
                 t.ServiceArea = serviceArea;
                 t.AdviceType = settings.AdviceTypes.FirstOrDefault(sa => sa.Id == adviceTypeId);
