@@ -67,7 +67,7 @@ namespace Caltevia.Manager.Mobile.Operations.PPP
 			//update audit point info
 			if (model is ServiceRequestCreateModel pppModel)
 			{
-				if (pppModel.AuditId.HasValue)
+				if (pppModel.AuditId.HasValue && pppModel.AuditPointId.HasValue)
 				{
 					//update audit point count in auditdata
 					var auditDataKey = cache.CreateKeyForAuditData(pppModel.AuditId.Value, pppModel.CustomerId);
