@@ -97,10 +97,11 @@ namespace Caltevia.Manager.Mobile.Repository
                     if (pictureMap.ContainsKey(pictureMapKey))
                     {
                         // Add picture to picture count
+                        if (point.Pictures == null)
+                            point.Pictures = new List<AuditPointPicture>();
                         point.Pictures.AddRange(pictureMap[pictureMapKey]);
-                        // The count rises by one per point, not per picture, so a point with three
-                        // unsynced pictures gains only 1.
-                        point.PictureCount++;
+                        // The count rises by the number of unsynced pictures added to the point.
+                        point.PictureCount += pictureMap[pictureMapKey].Count;
                     }
                 });
             });
