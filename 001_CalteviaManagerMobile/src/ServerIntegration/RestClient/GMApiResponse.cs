@@ -70,7 +70,7 @@ namespace Caltevia.Manager.Mobile.ServerIntegration.RestClient
 
         public string RawContent => lazyStringContent.Value;
         public byte[] RawBytes { get; }
-        public string ContentType => Response.Content.Headers.ContentType.MediaType;
+        public string ContentType => Response.Content?.Headers?.ContentType?.MediaType;
 
         protected GMApiResponse(HttpResponseMessage response, byte[] byteContent)
         {
