@@ -4,6 +4,7 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 using System.Threading.Tasks;
 using Caltevia.Manager.Mobile.Extensions;
 using Caltevia.Manager.Mobile.Model;
@@ -31,6 +32,7 @@ namespace Caltevia.Manager.Mobile.Services
         private readonly ISchedulerProvider schedulerProvider;
         private readonly IDebugLogger debugLogger;
         private IConnectionState connectionState;
+        private readonly SemaphoreSlim stateChangeLock = new SemaphoreSlim(1, 1);
 
         private readonly BehaviorSubject<ConnectionStatus> connectionStatusSubject;
 
@@ -133,13 +135,13 @@ namespace Caltevia.Manager.Mobile.Services
 
             unSubscribeTrasferRateSource = badTransferRateTransitions.Subscribe(async _ =>
             {
-                connectionState = await connectionState.ChangeState(ConnectionState.BadConnection);
+                await ChangeConnectionState(ConnectionState.BadConnection);
                 debugLogger.Log("Bad connection event (TransferRate)");
             });
 
             unSubscribeConnectionLost = connectionTrasferRateSource.ConnectionLost().Subscribe(async _ =>
             {
-                connectionState = await connectionState.ChangeState(ConnectionState.BadConnection);
+                await ChangeConnectionState(ConnectionState.BadConnection);
                 debugLogger.Log("Bad connection event (ConnectionLost)");
             });
         }
@@ -166,8 +168,21 @@ namespace Caltevia.Manager.Mobile.Services
 
         private async Task HandlePhoneConnectionStatus(ConnectionState state)
         {
-            connectionState = await connectionState.ChangeState(state);
+            await ChangeConnectionState(state);
             debugLogger.Log($"Connection State change event ({state})");
+        }
+
+        private async Task ChangeConnectionState(ConnectionState state)
+        {
+            await stateChangeLock.WaitAsync();
+            try
+            {
+                connectionState = await connectionState.ChangeState(state);
+            }
+            finally
+            {
+                stateChangeLock.Release();
+            }
         }
 
 
