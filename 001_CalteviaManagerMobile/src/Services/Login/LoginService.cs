@@ -324,14 +324,18 @@ namespace Caltevia.Manager.Mobile.Services.Login
 			if (reauthenticationResult is AuthenticationResult.Success)
 			{
 				// Address, preset username and migrated flag change only after a successful
-				// sign-in at the new address. A failure still comes back with migration data, and
-				// the migration is tried again next time.
+				// sign-in at the new address. A failure signs in again at the current address, as the
+				// attempt dropped the first sign-in, and the migration is tried again next time.
 				await AddPreferredIdpAddressIntoAddressManagerAndSetAsCurrent(newAddress);
 
 				// Update preset username for the newly created backend address.
 				await UpdatePresetUsernameForCurrentBackendAddress(username);
 
 				await MarkUserMigratedToSingleMasterIdp(username);
+			}
+			else
+			{
+				return new InternalAuthenticationResult(await _authenticator.AuthenticateAsync(currentBackendAddress.IdpAddress, username, password), null);
 			}
 
 			return new InternalAuthenticationResult(reauthenticationResult, new AddressMigrationData(newAddress.AddressString));
