@@ -59,7 +59,7 @@ namespace Caltevia.Manager.Mobile.Services
                                                   {
                                                       _userNotifier.ShowMessage(notification, true);
                                                   }
-                                              }, () =>
+                                              }, observer.OnError, () =>
                                               {
                                                   // Sends a single result with both totals, then
                                                   // completes, and only once the manager's sequence
@@ -70,7 +70,7 @@ namespace Caltevia.Manager.Mobile.Services
 
                         return Unit.Default;
                     })
-                    .Subscribe();
+                    .Subscribe(_ => { }, observer.OnError);
 
                 // Returning an empty disposable means unsubscribing does not stop either inner
                 // subscription; work already started runs to the end.
