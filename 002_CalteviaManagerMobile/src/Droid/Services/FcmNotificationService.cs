@@ -49,7 +49,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
             intent.PutExtra("NEW-NOTIFICATION", notification.Id.ToString());          
             intent.PutExtra("NEW-NOTIFICATION-DATA", JsonConvert.SerializeObject(notification));
 
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, notification.Id.GetHashCode(), intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var notificationTitle = notification.CodedObjectName;
             var notificationMessage = notification.Message;
