@@ -74,7 +74,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
             intent.PutExtra("NEW-NOTIFICATION", notification.Id.ToString());
             intent.PutExtra("NEW-NOTIFICATION-DATA", JsonConvert.SerializeObject(notification));
             // OneShot means the pending intent can be sent only once.
-            var pendingIntent = PendingIntent.GetActivity(mainActivity, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(mainActivity, notification.Id.GetHashCode(), intent, PendingIntentFlags.OneShot);
 
             var androringTitle = notification.CodedObjectName;
             var androidMessage = notification.Message;
