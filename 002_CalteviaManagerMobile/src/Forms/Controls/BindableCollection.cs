@@ -144,7 +144,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls
 			}
 			OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Count"));
 			OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Item[]"));
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, list));
+			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, list, index - list.Count));
 		}
 	}
 }
