@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Caltevia.Manager.Mobile.Extensions;
 using Caltevia.Manager.Mobile.Forms.ViewModels;
@@ -91,7 +92,7 @@ namespace Caltevia.Manager.Mobile.Forms.Extensions
                 var options = new StoreCameraMediaOptions
                 {
                     Directory = storageLocation,
-                    Name = $"{DateTime.UtcNow}.jpg",
+                    Name = $"{DateTime.UtcNow.ToString("yyyyMMdd_HHmmss_fff", CultureInfo.InvariantCulture)}.jpg",
                     SaveToAlbum = true
                 };
                 
