@@ -46,11 +46,11 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit {
             nameLabel.GestureRecognizers.Add (nameTap);
 
             // Negate turns "answers enabled" into "disabled", so the row dims to half opacity only
-            // when answers are disabled. The comparison value is the string "False", which the
+            // when answers are disabled. The comparison value is the string "True", which the
             // trigger matches against the bound bool.
             var labelTrigger = new DataTrigger (typeof (Label)) {
                 Binding = new Binding ("Point.IsAnswersEnabled", converter: (IValueConverter)FindResource ("Negate")),
-                Value = "False"
+                Value = "True"
             };
             labelTrigger.Setters.Add (new Setter { Property = VisualElement.OpacityProperty, Value = 0.5 });
             nameLabel.Triggers.Add (labelTrigger);
@@ -65,7 +65,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit {
 
             var gridTrigger = new DataTrigger (typeof (Grid)) {
                 Binding = new Binding ("Point.IsAnswersEnabled", converter: (IValueConverter)FindResource ("Negate")),
-                Value = "False"
+                Value = "True"
             };
             gridTrigger.Setters.Add (new Setter { Property = VisualElement.OpacityProperty, Value = 0.5 });
             answerGrid.Triggers.Add (gridTrigger);
