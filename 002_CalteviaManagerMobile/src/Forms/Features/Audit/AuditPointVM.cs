@@ -89,7 +89,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 
         public bool IsAnswersEnabled
         {
-            get => IsNotInUse || IsSavingAnswer;
+            get => !IsNotInUse && !IsSavingAnswer;
         }
 
         private AuditPointOptionVM answer;
