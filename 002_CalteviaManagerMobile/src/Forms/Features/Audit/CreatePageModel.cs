@@ -44,8 +44,13 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             set
             {
                 selectedAuditTemplate = value;
-                // Throws when the binding sets null, since AuditPeriods is read without a null
-                // check.
+                // When the binding sets null, the dates stay as they are and only the name is
+                // refreshed.
+                if (selectedAuditTemplate == null)
+                {
+                    RaisePropertyChanged(nameof(SelectedAuditTemplateName));
+                    return;
+                }
                 if (selectedAuditTemplate.AuditPeriods.Count > 0)
                 {
                     // When the template has periods, its first period sets the audit dates;
