@@ -286,6 +286,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 					IsAddingNew = false;
 					IsEditing = false;
 					ReadingWarning = null;
+					retryStatus = RetryStatus.Normal;
 					await PopupNavigation.Instance.SafePopAsync();
 					Refresh();
 				});
@@ -331,6 +332,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.CodedObject
 						// throw.
 						if (wasSuccess)
 						{
+							retryStatus = RetryStatus.Normal;
 							Refresh();
 						}
 						else
