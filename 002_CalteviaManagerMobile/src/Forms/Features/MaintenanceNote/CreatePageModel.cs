@@ -187,7 +187,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                             if (settings != null) {
                                 // This replaces the visible settings, clearing the chosen service
                                 // area; the options field still holds the ones loaded in Init, and
-                                // Save checks options.ServiceAreaRequired from it.
+                                // Save checks ServiceAreaRequired from the updated settings.
                                 UpdateSettings(settings, false);
                                 toaster.ShowToast(R("ServiceRequest_Create_BuildingSettingsUpdated"));
                             } else
@@ -237,9 +237,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                 return;
             }
 
-            // This reads options straight away, so it relies on the settings load in Init having
-            // succeeded.
-            if (options.ServiceAreaRequired && SelectedServiceArea == null) {
+            // This reads the service area requirement of the most recently loaded settings.
+            if (ServiceAreaRequired && SelectedServiceArea == null) {
                 toaster.ShowToast(R("MaintenanceNote_Create_ServiceAreaRequired"));
                 return;
             }
@@ -265,18 +264,23 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
 
                 // This fallback reaches the toast only when the error holds no ResponseContent.
                 string message = "Something went wrong";
+                bool created = false;
 
                 try {
                     await repo.CreateMaintenanceNote(maintenanceNoteCreateModel);
                     message = R("MaintenanceNote_Create_Success");
+                    created = true;
                 } catch (Exception e) {
                     message = GetApiMessageFromError(message, e);
                 }
 
                 toaster.ShowToast(message);
 
-                // The refresh is queued and the page closes on success and on failure alike, so
-                // after a failed save the entered data is lost.
+                // The refresh is queued and the page closes only after a successful save, so
+                // after a failed save the entered data stays.
+                if (!created)
+                    return;
+
                 QueueRefreshFromPreviousPage();
 
                 await CoreMethods.PopPageModel();
@@ -291,10 +295,13 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
         {
             if (e.Data.Contains("ResponseContent")) {
                 message = e.Data["ResponseContent"].ToString();
-                // Parse throws on a body that is not a JSON object, and nothing here catches it.
-                var errorMessage = (string)Newtonsoft.Json.Linq.JObject.Parse(message).SelectToken("error");
-                if (errorMessage != null) {
-                    message = errorMessage;
+                // Parse throws on a body that is not a JSON object; the raw body is then kept.
+                try {
+                    var errorMessage = (string)Newtonsoft.Json.Linq.JObject.Parse(message).SelectToken("error");
+                    if (errorMessage != null) {
+                        message = errorMessage;
+                    }
+                } catch (Newtonsoft.Json.JsonReaderException) {
                 }
             }
             return message;
