@@ -133,6 +133,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.MaintenanceNote
                                                R("MaintenanceNotePage_Task_NotSynced_Message"),
                                                R("MaintenanceNotePage_Task_NotSynced_Cancel"));
                 await CoreMethods.PopPageModel(modal: false, animate: true);
+                return;
             }
 
             try
