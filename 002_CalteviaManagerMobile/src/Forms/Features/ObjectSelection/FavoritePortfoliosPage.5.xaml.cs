@@ -64,10 +64,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
         private int columnWidthClose = 220;
         private int columnWidthMru = 220;
 
-        public FavoritePortfoliosPage( int winWidth )
+        public FavoritePortfoliosPage( int winWidth ) : this()
         {
-            InitializeComponent();
-            BindingContext = this;
             ComputeDpiColumnWidth( winWidth );
         }
 
