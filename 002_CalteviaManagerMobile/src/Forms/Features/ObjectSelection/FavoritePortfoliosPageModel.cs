@@ -91,8 +91,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
         }
 
         /// <summary>
-        /// Version strings are compared as integers after the dots are removed, e.g. "1.2.3"
-        /// becomes 123.
+        /// Version strings are compared part by part; where one does not parse, as integers after
+        /// the dots are removed, e.g. "1.2.3" becomes 123.
         /// </summary>
         private bool ApplicationUpdateAvailable(MobileVersion version)
         {
@@ -102,6 +102,12 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
 
             // A missing server version becomes "0", which never reports an update.
             string serverSideVersion = version?.MobileReleaseVersion?.Replace(".", string.Empty) ?? "0";
+
+            System.Version assemblyParsed, serverParsed;
+            if (System.Version.TryParse(AssemblyVersion, out assemblyParsed) && System.Version.TryParse(version?.MobileReleaseVersion, out serverParsed))
+            {
+                return assemblyParsed < serverParsed;
+            }
 
             if (ParseInt(assemblyVersion, 0) < ParseInt(serverSideVersion, 0))
             {
@@ -118,6 +124,12 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
             assemblyVersion = assemblyVersion.Replace(".", string.Empty);
 
             string serverSideVersion = version?.MobileMinimumVersion?.Replace(".", string.Empty) ?? "0";
+
+            System.Version assemblyParsed, serverParsed;
+            if (System.Version.TryParse(AssemblyVersion, out assemblyParsed) && System.Version.TryParse(version?.MobileMinimumVersion, out serverParsed))
+            {
+                return assemblyParsed < serverParsed;
+            }
 
             if (ParseInt(assemblyVersion, 0) < ParseInt(serverSideVersion, 0))
             {
