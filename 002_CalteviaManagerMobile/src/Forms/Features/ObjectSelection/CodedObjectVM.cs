@@ -82,6 +82,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
         }
         bool meterReadingLate;
 
+        // Read back with the recently viewed objects, so that they open before the counts load.
+        [Newtonsoft.Json.JsonProperty]
         public Process[] AllowedProcesses { get; private set; }
 
         /// <summary>

@@ -40,6 +40,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
             using(BusyBlock())
             {
                 var data = await GetData(force => repo.GetFavoritePortfolios(force), "ObjectSelectorPageModel_CouldNotRefresh", "ObjectSelectorPageModel_NoDataAvailable", refresh);
+                // Read before the list is cleared, so that the clear and the refill run without a
+                // break and two overlapping loads do not both fill the list.
+                var mru = await GetMostRecentlyUsedLists();
 
                 Portfolios.Clear();
 
@@ -48,9 +51,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
                     return;
                 }
 
-                // This local shadows the field, stays null in this method, and keeps the MRU check
-                // below from running.
-                PortfolioVM mruPortfolio = null;
+                // Builds the most-recently-viewed section and keeps it in the field, so the MRU
+                // check below and the count updates can use it.
+                mruPortfolio = PopulateMruList(mru);
 
                 var portfolios = new List<PortfolioVM>();
 
@@ -220,10 +223,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
         /// Builds the most-recently-viewed section only when the cache holds at least one object;
         /// otherwise returns null and adds nothing.
         /// </summary>
-        private async Task<PortfolioVM> PopulateMruList()
+        private PortfolioVM PopulateMruList(MostRecentlyUsed mru)
         {
-            MostRecentlyUsed mru = await GetMostRecentlyUsedLists();
-
             if (mru?.RecentCodedObjects?.Count > 0)
             {
                 // Id -1 and an empty customer id mark this as a synthetic section, not a real
