@@ -22,6 +22,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
                 this.searchTerm = value;
 
                 SearchResults.Clear();
+                if (this.favorites == null)
+                    return;
                 // Copies each portfolio's customer onto its objects before projecting, so each
                 // result carries its portfolio's customer id.
                 foreach (var p in this.favorites.Portfolios)
@@ -86,6 +88,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
             {
                 favorites = await repo.GetFavoritePortfolios(false);
             }
+            // A term typed while the favourites were loading is searched now.
+            if (searchTerm != null)
+                SearchTerm = searchTerm;
         }
     }
 }
