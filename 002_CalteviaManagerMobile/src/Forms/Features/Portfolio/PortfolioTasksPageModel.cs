@@ -170,12 +170,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                 else
                     TooManyCodedObjects = false;
 
+                CancellationTokenSource cancellationSource = null;
                 try
                 {
                     IsLoadingInProgress = true;
 
                     LoadingProgressCount = 0;
-                    loadCancellationSource = new CancellationTokenSource();
+                    cancellationSource = new CancellationTokenSource();
+                    loadCancellationSource = cancellationSource;
 
                     var data = await GetData(
                             (force, ct) => repo.GetCodedObjectTasks(ct, Portfolio.CustomerId, force, loaded => Device.BeginInvokeOnMainThread(() => LoadingProgressCount = loaded),
@@ -183,14 +185,14 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                             "PortfolioTasksPageModel_CouldNotRefresh",
                             "PortfolioTasksPageModel_NoDataAvailable",
                             forceRefresh,
-                            loadCancellationSource.Token);
+                            cancellationSource.Token);
 
                     if (data == null)
                     {
                         NoTasksFound = true;
                         // A null result is either a failed fetch or a cancelled one; only the
                         // token tells them apart, and only cancellation is reported to the caller.
-                        wasCancelled = loadCancellationSource.Token.IsCancellationRequested;
+                        wasCancelled = cancellationSource.Token.IsCancellationRequested;
                         return wasCancelled;
                     }
 
@@ -198,6 +200,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                     // the previous tasks in place.
                     Tasks.Clear();
                     Tasks.AddRange(data.Tasks.Select(CodedObjectTaskVM.CreateFromTaskItem));
+                    NoTasksFound = Tasks.Count == 0;
                 }
                 finally
                 {
@@ -208,9 +211,12 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Portfolio
                     {
                         IsLoadingInProgress = false;
                     }
-                    // Cleared on every exit so a later ViewIsDisappearing cancels nothing once
-                    // this load has finished.
-                    loadCancellationSource = null;
+                    // Cleared on exit, unless a newer load has replaced it, so a later
+                    // ViewIsDisappearing cancels nothing once this load has finished.
+                    if (loadCancellationSource == cancellationSource)
+                    {
+                        loadCancellationSource = null;
+                    }
                 }
             }
 
