@@ -596,6 +596,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ServiceRequest
                     {
                         // skipPickerItems is false here, so the picker lists are filled from the
                         // building's settings and earlier selections are dropped.
+                        SettingsAvailable = true;
                         UpdateSettings(settings);
                         toaster.ShowToast(R(StringResources.ServiceRequest_Create_BuildingSettingsUpdated));
                     }
