@@ -176,7 +176,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
 
         /// <summary>
         /// Checks for queued delayed online actions first. When some exist, logout goes ahead only
-        /// if the user picks the logout button on the action sheet. Cancelling or dismissing the
+        /// if the user picks the logout or proceed button on the action sheet. Cancelling or dismissing the
         /// sheet keeps the session.
         /// </summary>
         public ICommand Logout => new GMAsyncCommand(async _ =>
@@ -190,12 +190,13 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Settings
                     if (await repo.HasDelayedOnlineActionsQueued())
                     {
                         var logoutText = R("SettingsPage_Logout");
+                        var proceedText = R("SettingsPage_YouHaveUnsavedChangesProceedWithLogout");
                         var action = await CoreMethods.DisplayActionSheet(
                             R("SettingsPage_LogoutQuestion"),
                             R("CreateNewMenu_Cancel"),
                             logoutText,
-                            R("SettingsPage_YouHaveUnsavedChangesProceedWithLogout"));
-                        if (action == logoutText) { await ExecuteLogoutActions(); }
+                            proceedText);
+                        if (action == logoutText || action == proceedText) { await ExecuteLogoutActions(); }
                     }
                     else
                     {
