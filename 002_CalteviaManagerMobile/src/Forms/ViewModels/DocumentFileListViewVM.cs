@@ -27,6 +27,7 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
             if( value != canAddFiles ) {
                canAddFiles = value;
                RaisePropertyChanged( "CanAddDocumentFile" );
+               ( AddDocumentFileCommand as Command )?.ChangeCanExecute();
             }
          }
       }
