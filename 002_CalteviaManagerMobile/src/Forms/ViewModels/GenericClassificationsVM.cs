@@ -69,8 +69,8 @@ namespace Caltevia.Manager.Mobile.Forms.ViewModels
 				{
 					if (cf.Type == ClassificationFieldTypeRm.SingleSelection || cf.Type == ClassificationFieldTypeRm.MultiSelection)
 					{
-						//invalid if no children are set or all of them are unchecked
-						if (cf.Children.All(c => !c.BooleanValue.HasValue) || cf.Children.All(c => c.BooleanValue == false))
+						//invalid if none of the children is checked
+						if (!cf.Children.Any(c => c.BooleanValue == true))
 						{
 							return false;
 						}
