@@ -141,6 +141,9 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => Stack().Length == 3);
             Assert.Equal(CodedObjectView.Audit, head.App.LastVisitedView);
             Back();
+            // Back home, the object opened heads the most recently viewed.
+            Until(() => head.Forms.Loop.Invoke(() => home.Portfolios.Cast<PortfolioVM>().First() is { PortfolioType: PortfolioType.MostRecentlyUsedObjects } recent
+                && recent.FacilitiesAndBuildings.First().Name == "Harbour Centre"));
             Run(() => Object(home, "North Depot").Tapped());
             Top<CodedObjectAuditPage, CodedObjectAuditPageModel>();
             Back();
