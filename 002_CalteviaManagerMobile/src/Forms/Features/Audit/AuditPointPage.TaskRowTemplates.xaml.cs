@@ -5,7 +5,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
 {
     public partial class AuditPointPage
     {
-        private sealed partial class qb
+        private sealed partial class LongTermPlanningRowTemplateLoader
         {
             internal object[] parentValues;
             internal AuditPointPage root;
@@ -111,7 +111,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             }
         }
 
-        private sealed partial class qc
+        private sealed partial class OptionRowTemplateLoader
         {
             internal object[] parentValues;
             internal AuditPointPage root;
@@ -123,10 +123,10 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
         }
 
         /// <summary>
-        /// The service request row of the task list: like qb's row, with a task image that shows
+        /// The service request row of the task list: like the long-term planning row, with a task image that shows
         /// the request's type and status.
         /// </summary>
-        private sealed class qa
+        private sealed class ServiceRequestRowTemplateLoader
         {
             internal object[] parentValues;
             internal AuditPointPage root;

@@ -35,12 +35,12 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             resources.Add("AuditPointBackgroundColor", new AuditPointAnswerBackgroundColorConverter());
             resources.Add("AuditPointTextColor", new AuditPointAnswerTextColorConverter());
 
-            qa pppLoader = new qa { root = this };
+            ServiceRequestRowTemplateLoader pppLoader = new ServiceRequestRowTemplateLoader { root = this };
             DataTemplate pppTemplate = new DataTemplate(pppLoader.LoadDataTemplate);
             pppLoader.parentValues = new object[] { pppTemplate, resources, this };
             resources.Add("pppTemplate", pppTemplate);
 
-            qb kppLoader = new qb { root = this };
+            LongTermPlanningRowTemplateLoader kppLoader = new LongTermPlanningRowTemplateLoader { root = this };
             DataTemplate kppTemplate = new DataTemplate(kppLoader.LoadDataTemplate);
             kppLoader.parentValues = new object[] { kppTemplate, resources, this };
             resources.Add("kppTemplate", kppTemplate);
@@ -269,7 +269,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Audit
             };
             optionItems.SetBinding(RepeaterView.ItemsSourceProperty, "AuditPoint.Options");
 
-            qc optionLoader = new qc { root = this };
+            OptionRowTemplateLoader optionLoader = new OptionRowTemplateLoader { root = this };
             DataTemplate optionTemplate = new DataTemplate(optionLoader.LoadDataTemplate);
             optionLoader.parentValues = new object[] { optionTemplate, optionItems, mainContent, scrollView, pageContent, this };
             optionItems.SetValue(RepeaterView.ItemTemplateProperty, optionTemplate);

@@ -173,7 +173,7 @@ public partial class FavoritePortfoliosPage : CalteviaContentPage, IProvideCusto
 		object[] TemplateParents (DataTemplate template) => new object[] { template, listView, refreshView, layout, this };
 
 		var sectionTemplate = new DataTemplate ();
-		((IDataTemplate)sectionTemplate).LoadTemplate = new go { parentValues = TemplateParents (sectionTemplate), root = this }.LoadDataTemplate;
+		((IDataTemplate)sectionTemplate).LoadTemplate = new SectionTemplateLoader { parentValues = TemplateParents (sectionTemplate), root = this }.LoadDataTemplate;
 		listView.SectionTemplate = sectionTemplate;
 
 		var itemTemplate = new DataTemplate ();

@@ -11,7 +11,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.ObjectSelection
       public partial class FavoritePortfoliosPage : Pages.Shared.CalteviaContentPage, IProvideCustomStyle
      {
 
-          private sealed partial class go
+          private sealed partial class SectionTemplateLoader
           {
               internal object[] parentValues;
               internal object root;
