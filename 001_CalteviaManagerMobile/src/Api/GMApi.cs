@@ -35,12 +35,11 @@ namespace Caltevia.Manager.Mobile.Api
         }
 
         /// <summary>
-        /// answerId must not be null, because .Value throws InvalidOperationException before any
-        /// request is made. Use ClearAuditPointAnswer to remove an answer.
+        /// A null answerId clears the answer, since the server's answer body carries no null.
         /// </summary>
         public IObservable<Unit> SetAuditPointAnswer(long auditPointId, Guid customerId, long? answerId)
         {
-            return _apiClient.SetAuditPointAnswer(auditPointId, customerId, answerId.Value).ToObservable();
+            return answerId.HasValue ? _apiClient.SetAuditPointAnswer(auditPointId, customerId, answerId.Value).ToObservable() : ClearAuditPointAnswer(auditPointId, customerId);
         }
 
         public IObservable<Unit> ClearAuditPointAnswer(long auditPointId, Guid customerId)
