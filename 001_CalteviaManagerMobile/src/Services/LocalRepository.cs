@@ -796,8 +796,8 @@ namespace Caltevia.Manager.Mobile.Services
         }
 
         /// <summary>
-        /// Read, enqueue and write are three cache steps, so enqueues run one at a time and two at
-        /// the same moment are both kept, in order.
+        /// Read, enqueue and write are three cache steps, so enqueues, and a replay's save of what
+        /// is left, run one at a time, and two at the same moment are both kept, in order.
         /// </summary>
         private async Task EnqueueDelayedRepositoryAction(DelayedOnlineAction dra)
         {
@@ -891,10 +891,12 @@ namespace Caltevia.Manager.Mobile.Services
             int failedCount = 0;
             var updatedDataTypes = new List<UpdateInfo>();
             DelayedRepositoryActionQueue delayedActionQueue = await GetCachedDelayedRepositoryActionQueue();
+            int loadedCount = delayedActionQueue.Count;
             bool sendOfflineOperationsExecuted = delayedActionQueue.Count > 0;
             try
             {
-                while (delayedActionQueue.Count > 0)
+                // Each loaded action is tried once per replay.
+                for (int tried = 0; tried < loadedCount; tried++)
                 {
                     DelayedOnlineAction delayedAction = delayedActionQueue.Dequeue();
                     // Every dequeued action counts towards the update info sent to the listener,
@@ -914,10 +916,8 @@ namespace Caltevia.Manager.Mobile.Services
                         await delayedAction.RollbackOfflineAction(cache);
                         if (actionResult.IsRetryable)
                         {
-                            // A retryable failure goes to the back of the same in-memory queue. If
-                            // the connection stays online and the action keeps failing as
-                            // retryable, this loop keeps cycling it and only the offline check
-                            // below ends the loop.
+                            // A retryable failure goes to the back of the queue and is tried
+                            // again by the next replay.
                             delayedActionQueue.Enqueue(delayedAction);
                         }
                         else
@@ -940,8 +940,21 @@ namespace Caltevia.Manager.Mobile.Services
             {
                 // The queue is saved in a finally so that an exception from one action still
                 // persists what is left. The action that threw has already been dequeued and is
-                // not in the saved queue.
-                await UpdateCachedDelayedRepositoryActionQueue(delayedActionQueue);
+                // not in the saved queue. Actions enqueued while the replay ran stand in the cache
+                // after the loaded ones and are kept behind what is left.
+                await enqueueSemaphore.WaitAsync();
+                try
+                {
+                    foreach (var queuedMeanwhile in (await GetCachedDelayedRepositoryActionQueue()).Skip(loadedCount))
+                    {
+                        delayedActionQueue.Enqueue(queuedMeanwhile);
+                    }
+                    await UpdateCachedDelayedRepositoryActionQueue(delayedActionQueue);
+                }
+                finally
+                {
+                    enqueueSemaphore.Release();
+                }
             }
 
             // The listener is told only when there was something to replay, even if every action
