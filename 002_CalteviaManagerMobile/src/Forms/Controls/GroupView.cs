@@ -370,6 +370,8 @@ namespace Caltevia.Manager.Mobile.Forms.Controls {
 
 				SetupSpinner();
 				Padding = new Thickness(0, 5);
+				// The items the group already holds are shown as if they had just been added.
+				Items_CollectionChanged(items, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items.Items.ToList()));
 			}
 
 			private void SetupSpinner() {
@@ -708,7 +710,7 @@ namespace Caltevia.Manager.Mobile.Forms.Controls {
 				for (int i = 0; i < numberOfMinorGroups; i++) {
 					tempItems[i] = new List<TItem>();
 				}
-				foreach (var item in items) {
+				foreach (var item in Items) {
 					// Here the splitter must return 0 to numberOfMinorGroups - 1, and any other
 					// value throws. Add, by contrast, drops such items.
 					int groupIndex = minorGroupSplitter(item, majorGroupNumber);
