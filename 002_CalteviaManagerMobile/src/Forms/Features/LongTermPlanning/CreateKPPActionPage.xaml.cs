@@ -11,6 +11,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
         public CreateKPPActionPage()
         {
             InitializeComponent();
+            selectedReasons.ItemTemplate = CreateSelectedReasonTemplate();
         }
 
         void BtnOpenClassPicker_OnClicked(object sender, EventArgs e)

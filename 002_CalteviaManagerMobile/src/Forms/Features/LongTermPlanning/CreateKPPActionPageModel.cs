@@ -21,9 +21,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.LongTermPlanning
     {
         protected override void OnAppearing()
         {
-            // AvailableReasons is replaced, not mutated, on every selection change, so this
-            // binding holds the collection present at appearance time.
-            reasonPicker.ItemsSource = ((CreateKPPActionPageModel)BindingContext).AvailableReasons;
+            // AvailableReasons is replaced, not mutated, on every selection change, so the picker
+            // is bound to the property and follows each new collection.
+            reasonPicker.SetBinding(Picker.ItemsSourceProperty, nameof(CreateKPPActionPageModel.AvailableReasons));
             base.OnAppearing();
         }
 
