@@ -254,9 +254,8 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
 
             using (BusyBlock())
             {
-                // Requires CustomerId to have a value; .Value throws InvalidOperationException
-                // when it is null.
-                var action = await GetData(force => repo.GetActionDetails(selectedNotification.SourceObjectId, selectedNotification.CustomerId.Value, force), "NotificationsPageModel_CouldNotRefresh", "NotificationsPageModel_NoDataAvailable", true);
+                // Without a customer id there is nothing to look up, and the action is not found.
+                var action = selectedNotification.CustomerId == null ? null : await GetData(force => repo.GetActionDetails(selectedNotification.SourceObjectId, selectedNotification.CustomerId.Value, force), "NotificationsPageModel_CouldNotRefresh", "NotificationsPageModel_NoDataAvailable", true);
                 if (action == null)
                 {
                     await ShowNotFoundDialog();
@@ -289,7 +288,7 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
 
         private async Task OpenCodedObjectPage<T>(GMNotificationVM notif) where T : CodedObjectPageModel
         {
-            var codedObject = await GetCodedObject(notif.CustomerId.Value, notif.CodedObjectId);
+            var codedObject = await GetCodedObject(notif.CustomerId, notif.CodedObjectId);
             if (codedObject == null)
             {
                 return;
@@ -298,9 +297,9 @@ namespace Caltevia.Manager.Mobile.Forms.Features.Notifications
             await this.CoreMethods.PushPageModel<T>(codedObject, false);
         }
 
-        private async Task<CodedObjectVM> GetCodedObject(Guid customerId, long codedObjectId)
+        private async Task<CodedObjectVM> GetCodedObject(Guid? customerId, long codedObjectId)
         {
-            var customer = await this.repo.FindFirstCodedObject(customerId, codedObjectId);
+            var customer = customerId == null ? null : await this.repo.FindFirstCodedObject(customerId.Value, codedObjectId);
             
             if (customer == null)
             {
