@@ -57,7 +57,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
             var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
           
             var notificationBuilder = new NotificationCompat.Builder(this, NotificationTopics.GM_NOTIFICATION_MAIN_CHANNEL_ID)
-                .SetSmallIcon(2131165365)                
+                .SetSmallIcon(Droid.Resource.Drawable.notification_icon)                
                 .SetContentTitle(notificationTitle)
                 .SetContentText(notificationMessage)
                 .SetSound(soundUri)

@@ -84,7 +84,7 @@ namespace Caltevia.Manager.Mobile.Droid.Services
             androidStyle.AddLine(notification.ReceivedAt.ToString());
             androidStyle.AddLine(notification.EventDetails);
             var defaultSoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
-            var notificationBuilder = new NotificationCompat.Builder(mainActivity)
+            var notificationBuilder = new NotificationCompat.Builder(mainActivity, NotificationTopics.GM_NOTIFICATION_MAIN_CHANNEL_ID)
                             .SetSmallIcon(Droid.Resource.Drawable.notification_icon)
                             .SetContentTitle(androringTitle)
                             .SetContentText(androidMessage)
