@@ -244,7 +244,17 @@ namespace Caltevia.Manager.Mobile.Tests
 
             Say("Yes");
             Run(() => ltp.ShowCreateActions.Execute(ltp.CodedObject));
-            Fill(Pushed<CreateKPPActionPageModel>(ltp), "Repaint the lobby");
+            var create = Pushed<CreateKPPActionPageModel>(ltp);
+            // A reason picked leaves the page's reason list, and one removed comes back to it.
+            Until(() => create.Settings != null);
+            var reasons = head.Forms.TopPage.FindByName<Picker>("reasonPicker");
+            Say("Safety");
+            new UserInput(head.Forms).Handle("tap Add reason");
+            Until(() => create.SelectedReasons.Count == 1);
+            Assert.Equal(new[] { "End of service life" }, head.Forms.Loop.Invoke(() => reasons.Items.ToArray()));
+            new UserInput(head.Forms).Handle("tap Safety");
+            Assert.Equal(new[] { "End of service life", "Safety" }, head.Forms.Loop.Invoke(() => reasons.Items.ToArray()));
+            Fill(create, "Repaint the lobby");
             Until(() => head.Forms.TopPage.BindingContext == ltp);
 
             var stored = Api.GetActions(102, Harbour).Result.Actions.Single(a => a.Name == "Repaint the lobby");

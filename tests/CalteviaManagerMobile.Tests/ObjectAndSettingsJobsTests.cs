@@ -35,11 +35,17 @@ namespace Caltevia.Manager.Mobile.Tests
     /// <summary>Jobs 5-10, 12, 13, 21, 31-35, 37, 38, driven from the favourites page as a user would.</summary>
     public class ObjectAndSettingsJobsTests : AppTestBase, IClassFixture<ObjectAndSettingsJobsTests.OwnServer>
     {
-        /// <summary>The stand-in server on the seed data; it records the usage logs posted.</summary>
+        /// <summary>
+        /// The stand-in server on the seed data; it records the usage logs posted, and a meter
+        /// reading posted fails while ReadingsFail is set and waits for ReadingsHeld while it is.
+        /// </summary>
         public sealed class OwnServer : IAsyncLifetime
         {
             public WebApplication App;
             public readonly List<string> UsageLogs = new List<string>();
+            public volatile bool ReadingsFail;
+            public volatile TaskCompletionSource<bool> ReadingsHeld;
+            public int ReadingPosts;
 
             public async Task InitializeAsync()
             {
@@ -52,6 +58,17 @@ namespace Caltevia.Manager.Mobile.Tests
                         var body = await new StreamReader(ctx.Request.Body, leaveOpen: true).ReadToEndAsync();
                         ctx.Request.Body.Position = 0;
                         lock (UsageLogs) UsageLogs.Add(body);
+                    }
+                    if (ctx.Request.Method == "POST" && ctx.Request.Path.Value.EndsWith("/readings"))
+                    {
+                        Interlocked.Increment(ref ReadingPosts);
+                        if (ReadingsFail)
+                        {
+                            ctx.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
+                            return;
+                        }
+                        if (ReadingsHeld is { } held)
+                            await held.Task;
                     }
                     await next();
                 });
@@ -189,6 +206,12 @@ namespace Caltevia.Manager.Mobile.Tests
             var list = head.Forms.TopPage.Descendants().OfType<TaskListView>().Single();
             bool Shown(Element e) => e == list || e is VisualElement { IsVisible: true } && Shown(e.Parent);
             Until(() => head.Forms.Loop.Invoke(() => list.Descendants().OfType<Label>().Any(l => l.Text == "Loading dock light is out" && Shown(l))));
+
+            // Bound again to the tasks it holds, the list shows them, each counted in its own group.
+            Run(() => list.ItemsSource = tasks.Tasks.ToList());
+            Until(() => head.Forms.Loop.Invoke(() => list.Descendants().OfType<Label>().Any(l => l.Text == "Loading dock light is out" && Shown(l))));
+            Assert.Equal(tasks.Tasks.Count(t => t.Status != Model.TaskStatus.Finished && t.Status != Model.TaskStatus.Approved),
+                head.Forms.Loop.Invoke(() => list.Descendants().OfType<Badge>().Sum(b => (int)b.Value)));
         }
 
         [Fact]
@@ -316,6 +339,58 @@ namespace Caltevia.Manager.Mobile.Tests
         }
 
         [Fact]
+        public void AReplayThatTheServerKeepsFailingEnds_AndAReadingSavedOfflineDuringAReplayIsKept()
+        {
+            var home = SignedInAt(own.App.Urls.First());
+            Run(() => Object(home, "Office A").Tapped());
+            Top<CodedObjectTasksPage, CodedObjectTasksPageModel>();
+            Tab("tabEnergy");
+            var energy = Top<CodedObjectEnergyPage, CodedObjectEnergyPageModel>();
+            Until(() => energy.Meters.Count == 3);
+            var night = energy.Meters.Single(m => m.Name == "Electricity, night");
+            var water = energy.Meters.Single(m => m.Name == "Water");
+            string Toast(string key) => "toast: " + head.App.Translations.GetText(key);
+            void Offline()
+            {
+                Network(NetworkAccess.None);
+                Until(() => !head.App.ConnectionStatus.IsOnline);
+            }
+            try
+            {
+                Offline();
+                Save(night, "7100");
+                Until(() => night.LastReading == 7100 && !night.IsAddingNew);
+                own.ReadingsFail = true;
+                Network(NetworkAccess.Internet);
+                // The server keeps failing: the replay ends, and the reading waits for the next.
+                Until(() => Log.Contains(Toast("Syncing_Pending_Operations_Failed")));
+                Assert.True(FreshIOC.Container.Resolve<LocalRepository>().HasDelayedOnlineActionsQueued().Result);
+
+                own.ReadingsFail = false;
+                own.ReadingsHeld = new TaskCompletionSource<bool>();
+                var posts = own.ReadingPosts;
+                Offline();
+                Network(NetworkAccess.Internet);
+                Until(() => own.ReadingPosts > posts);
+                // While the replay waits for the server, the network goes and a reading is saved.
+                Offline();
+                Save(water, "850");
+                Until(() => water.LastReading == 850 && !water.IsAddingNew);
+                own.ReadingsHeld.SetResult(true);
+                Until(() => Log.Contains(Toast("OfflineOperationsSyncedToServerPartially")));
+            }
+            finally
+            {
+                own.ReadingsFail = false;
+                own.ReadingsHeld?.TrySetResult(true);
+                Network(NetworkAccess.Internet);
+            }
+            Until(() => head.App.ConnectionStatus.IsOnline);
+            Until(() => Api.GetEnergyMeters(102, energy.CodedObject.CustomerId).Result.FindMeterById(water.Id).LastReading.Value == 850);
+            Assert.Equal(7100, Api.GetEnergyMeters(102, energy.CodedObject.CustomerId).Result.FindMeterById(night.Id).LastReading.Value);
+        }
+
+        [Fact]
         public void AuditAndAuditPointNotificationsOpenTheirSourcesAfterAFreshSignIn()
         {
             var home = SignedIn();
@@ -341,9 +416,9 @@ namespace Caltevia.Manager.Mobile.Tests
         }
 
         [Fact]
-        public void AReceivedNotificationShows_AndMarkAllReadReadsIt()
+        public void AReceivedNotificationShows_AndMarkAllReadReadsIt_AndOneOfAnObjectWithNoCustomerIsNotFound()
         {
-            var home = SignedIn();
+            var home = SignedInAt(own.App.Urls.First());
             Run(() => home.NavigateToNotifications.Execute(null));
             var page = Top<NotificationsPage, NotificationsPageModel>();
             var notification = new GMNotification { Id = Guid.NewGuid(), Message = "Leak in Office A", CodedObjectName = "Office A", ReceivedAt = DateTime.UtcNow };
@@ -354,6 +429,14 @@ namespace Caltevia.Manager.Mobile.Tests
             Run(() => page.MarkAllAsRead.Execute(null));
             Until(() => page.Notifications.Single().IsRead);
             Assert.NotNull(FreshIOC.Container.Resolve<LocalRepository>().GetNotifications().Result.Single().ReadAt);
+
+            var meter = new GMNotification { Id = Guid.NewGuid(), Message = "Meter", CodedObjectName = "Office A", CodedObjectId = 102,
+                SourceObjectType = SourceObjectTypeHelper.MakeString(SourceObjectType.Meter), ReceivedAt = DateTime.UtcNow };
+            Run(() => FreshIOC.Container.Resolve<LocalNotificationService>().ReceiveNotification(meter));
+            GMNotificationVM vm = null;
+            Until(() => head.Forms.Loop.Invoke(() => (vm = page.Notifications.FirstOrDefault(x => x.Id == meter.Id)) != null && !page.IsBusy));
+            Run(() => page.OpenNotification.Execute(vm));
+            Until(() => Log.Contains("alert: " + head.App.Translations.GetText("NotificationsView_NotFoundDialog_Title")));
         }
 
         [Fact]
