@@ -390,21 +390,24 @@ namespace Caltevia.Manager.Mobile.Tests
             Assert.Equal(7100, Api.GetEnergyMeters(102, energy.CodedObject.CustomerId).Result.FindMeterById(night.Id).LastReading.Value);
         }
 
+        // The notification arrives, shows on the page, and is opened from it.
+        void ReceiveAndOpen(NotificationsPageModel page, GMNotification n)
+        {
+            Run(() => FreshIOC.Container.Resolve<LocalNotificationService>().ReceiveNotification(n));
+            GMNotificationVM vm = null;
+            Until(() => head.Forms.Loop.Invoke(() => (vm = page.Notifications.FirstOrDefault(x => x.Id == n.Id)) != null && !page.IsBusy));
+            Run(() => page.OpenNotification.Execute(vm));
+        }
+
         [Fact]
         public void AuditAndAuditPointNotificationsOpenTheirSourcesAfterAFreshSignIn()
         {
             var home = SignedIn();
             Run(() => home.NavigateToNotifications.Execute(null));
             var page = Top<NotificationsPage, NotificationsPageModel>();
-            void Open(SourceObjectType type, long id, long? owner = null)
-            {
-                var n = new GMNotification { Id = Guid.NewGuid(), Message = "Audit", CustomerId = home.Portfolios.Cast<PortfolioVM>().First().CustomerId, CodedObjectId = 102,
-                    CodedObjectName = "Office A", SourceObjectType = SourceObjectTypeHelper.MakeString(type), SourceObjectId = id, SourceObjectOwnerId = owner, ReceivedAt = DateTime.UtcNow };
-                Run(() => FreshIOC.Container.Resolve<LocalNotificationService>().ReceiveNotification(n));
-                GMNotificationVM vm = null;
-                Until(() => head.Forms.Loop.Invoke(() => (vm = page.Notifications.FirstOrDefault(x => x.Id == n.Id)) != null && !page.IsBusy));
-                Run(() => page.OpenNotification.Execute(vm));
-            }
+            void Open(SourceObjectType type, long id, long? owner = null) => ReceiveAndOpen(page, new GMNotification { Id = Guid.NewGuid(), Message = "Audit",
+                CustomerId = home.Portfolios.Cast<PortfolioVM>().First().CustomerId, CodedObjectId = 102, CodedObjectName = "Office A",
+                SourceObjectType = SourceObjectTypeHelper.MakeString(type), SourceObjectId = id, SourceObjectOwnerId = owner, ReceivedAt = DateTime.UtcNow });
 
             Open(SourceObjectType.AuditPoint, 583, 581);
             var point = Top<Forms.Features.Audit.AuditPointPage, Forms.Features.Audit.AuditPointPageModel>();
@@ -430,12 +433,8 @@ namespace Caltevia.Manager.Mobile.Tests
             Until(() => page.Notifications.Single().IsRead);
             Assert.NotNull(FreshIOC.Container.Resolve<LocalRepository>().GetNotifications().Result.Single().ReadAt);
 
-            var meter = new GMNotification { Id = Guid.NewGuid(), Message = "Meter", CodedObjectName = "Office A", CodedObjectId = 102,
-                SourceObjectType = SourceObjectTypeHelper.MakeString(SourceObjectType.Meter), ReceivedAt = DateTime.UtcNow };
-            Run(() => FreshIOC.Container.Resolve<LocalNotificationService>().ReceiveNotification(meter));
-            GMNotificationVM vm = null;
-            Until(() => head.Forms.Loop.Invoke(() => (vm = page.Notifications.FirstOrDefault(x => x.Id == meter.Id)) != null && !page.IsBusy));
-            Run(() => page.OpenNotification.Execute(vm));
+            ReceiveAndOpen(page, new GMNotification { Id = Guid.NewGuid(), Message = "Meter", CodedObjectName = "Office A", CodedObjectId = 102,
+                SourceObjectType = SourceObjectTypeHelper.MakeString(SourceObjectType.Meter), ReceivedAt = DateTime.UtcNow });
             Until(() => Log.Contains("alert: " + head.App.Translations.GetText("NotificationsView_NotFoundDialog_Title")));
         }
 
